@@ -1,0 +1,41 @@
+using Seldara.Web.Api.Models;
+using Seldara.Web.Vale.Repositorio;
+using Newtonsoft.Json;
+using System;
+using System.Net.Http;
+using System.Web.Http;
+using System.Web.Http.Cors;
+
+
+namespace Seldara.Web.Api.Controllers
+{
+    [Authorize(Roles = "Cliente")]
+    [EnableCors(origins: "*", headers: "*", methods: "*", SupportsCredentials = true)]
+    public class APIS_TOKENController : ApiController
+
+    {
+
+
+        public IHttpActionResult Get([FromBody]dynamic value)
+        {
+
+            Repo repo = new Repo();
+
+            var token = (APIS_TOKEN)repo.CLAPP_GET_TOKEN(Convert.ToDecimal(value.numcte));
+
+
+
+            return Ok(token);
+
+        }
+
+        public IHttpActionResult Post([FromBody]dynamic value)
+        {
+
+            Repo repo = new Repo();
+            var token = (APIS_TOKEN)repo.CLAPP_CREAR_TOKEN(Convert.ToDecimal(value.numcte), Convert.ToString(value.plataforma), Convert.ToString(value.longitude), Convert.ToString(value.latitude));
+
+            return Ok(token);
+        }
+    }
+}

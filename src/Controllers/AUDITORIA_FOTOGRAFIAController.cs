@@ -1,0 +1,44 @@
+using System;
+using Seldara.Web.Vale.Repositorio;
+using System.Net.Http;
+using System.Web;
+using System.Web.Http;
+using Seldara.Web.Api.Models;
+using Newtonsoft.Json;
+
+namespace Seldara.Web.Api.Controllers
+{
+    public class AUDITORIA_FOTOGRAFIAController : ApiController
+    {
+   
+        public async System.Threading.Tasks.Task<IHttpActionResult> PostAsync([FromBody] dynamic value)
+        {
+            try
+            {
+                string lista = Convert.ToString(value.lista);
+                string enc = Convert.ToString(value.enc);
+
+                int IDUSuario =      value.usuario;
+                int IDAuditoria =      value.ident;
+                int IDREFERENCIA =      value.id_enc;
+               
+
+                Repo pol = new Repo();
+                var model1 = new FOTO_DETALLES();
+                var model = new RUBRO_DETALLE();
+                model1 = Newtonsoft.Json.JsonConvert.DeserializeObject<FOTO_DETALLES>(lista);
+                model = Newtonsoft.Json.JsonConvert.DeserializeObject<RUBRO_DETALLE>(enc);
+
+                var rubrosF = pol.insertFotografias(model1, IDREFERENCIA, model, IDUSuario, IDAuditoria);
+  
+                var data = new FOTO_DETALLES(){FOTOBYTE = rubrosF};
+                return Ok(data);
+            }
+            catch (System.Exception e)
+            {
+                var data = new FOTO_DETALLES(){ FOTOBYTE =e.ToString() ?? ""};
+                return Ok(data);
+            }
+        }
+    }
+}

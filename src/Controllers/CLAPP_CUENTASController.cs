@@ -1,0 +1,82 @@
+using Seldara.Web.Api.Models;
+using Seldara.Web.Vale.Repositorio;
+using System;
+using System.Net.Http;
+using System.Web.Http;
+using System.Web.Http.Cors;
+using System.Net.Mail;
+using System.Text;
+
+namespace Seldara.Web.Api.Controllers
+{
+    public class CLAPP_CUENTASController : ApiController
+    {
+
+        // POST: api/CLAPP_CUENTAS
+        /// <summary>
+        /// Login o registro de clientes para la app móvil. En caso de hacer el registro regresa el código para verificar y enviarlo por correo electronico
+        /// </summary>
+        /// <param name="value"></param>
+        /// <returns></returns>
+        [EnableCors(origins: "*", headers: "*", methods: "*", SupportsCredentials = true)]
+        [HttpPost()]
+        public IHttpActionResult Post([FromBody]dynamic value)
+        {
+            CLAPP_CUENTA cUENTA;
+            Repo repositorio = new Repo();
+            if (Convert.ToInt32(value.tipo) == 1)
+            {
+                cUENTA = repositorio.CLAPP_VALIDA_CUENTA(Convert.ToString(value.USERID));
+            }
+            else
+            {
+                if (Convert.ToInt32(value.tipo) == 2)
+                {
+                    cUENTA = repositorio.CLAPP_VALIDA_CODIGO(Convert.ToString(value.USERID), Convert.ToInt32(value.CODIGO));
+                }
+                else
+                {
+                    if (Convert.ToInt32(value.tipo) == 3)
+                    {
+                        int valido = Convert.ToInt32(value.VALIDO);
+                        cUENTA = repositorio.CLAPP_CREAR_CUENTA(Convert.ToString(value.USERID), Convert.ToString(value.EMAIL), Convert.ToString(value.NOMBRE), Convert.ToInt32(value.VALIDO));
+                        if (cUENTA.enviarCorreo && valido == 0)
+                        {
+                            cUENTA.mensaje = EnviarCorreo(cUENTA);
+                        }
+                    }
+                    else
+                    {
+                        cUENTA = repositorio.CLAPP_ELIMINA_CUENTA(Convert.ToString(value.USERID));
+                    }
+                }
+            }
+            return Ok(cUENTA);
+        }
+
+        private string EnviarCorreo(CLAPP_CUENTA cuenta)
+        {
+            MailMessage msg = new MailMessage();
+            msg.To.Add(cuenta.EMAIL);
+            msg.From = new MailAddress("verificacion@correo.example", "TIENDA EJEMPLO, S.A. DE C.V.", Encoding.UTF8);
+            msg.Subject = "VERIFICA TU CORREO";
+            msg.SubjectEncoding = Encoding.UTF8;
+            msg.Body = string.Format("Hola {0}, tu código de verificación es el siguiente:\n{1}", cuenta.NOMBRE,cuenta.CODIGO);
+            msg.BodyEncoding = Encoding.UTF8;
+            msg.IsBodyHtml = false;
+            SmtpClient client = new SmtpClient("smtp.office365.com", 587);
+            System.Net.NetworkCredential basicauthenticationinfo = new System.Net.NetworkCredential("verificacion@correo.example", "<SMTP_PASSWORD>");
+            client.Credentials = basicauthenticationinfo;
+            client.EnableSsl = true;
+            try
+            {
+                client.Send(msg);
+                return "Correo Enviado";
+            }
+            catch (Exception e)
+            {
+                return string.Format("Error: {0}", e.Message);
+            }
+        }
+    }
+}

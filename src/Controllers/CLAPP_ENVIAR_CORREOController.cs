@@ -1,0 +1,17 @@
+using Seldara.Web.Api.Models;
+using Seldara.Web.Vale.Repositorio;
+using System.Net.Http;
+using System.Web.Http.Cors;
+
+using Seldara.Web.Api.Models;
+using System.Web.Http;
+
+namespace Seldara.Web.Api.Controllers
+{
+    [EnableCors(origins: "*", headers: "*", methods: "*", SupportsCredentials = true)]
+    public class CLAPP_ENVIAR_CORREOController : ApiController
+    {
+
+    
+    }
+}

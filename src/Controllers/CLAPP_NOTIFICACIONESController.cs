@@ -1,0 +1,36 @@
+using Seldara.Web.Api.Models;
+using Seldara.Web.Vale.Repositorio;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Web.Http.Cors;
+using Seldara.Web.Api.Models;
+using System.Web.Http;
+
+namespace Seldara.Web.Api.Controllers
+{
+    [EnableCors(origins: "*", headers: "*", methods: "*", SupportsCredentials = true)]
+    public class CLAPP_NOTIFICACIONESController : ApiController
+    {
+        public IHttpActionResult Post([FromBody] dynamic value)
+        {
+            try
+            {
+                decimal numcte = value.numcte;
+            
+
+
+                Repo r = new Repo();
+
+                List<Notificacion> a = r.get_Notificaciones_usuario(numcte);
+
+                return Ok(a);
+            }
+            catch
+            {
+                return null;
+            }
+
+        }
+
+    }
+}

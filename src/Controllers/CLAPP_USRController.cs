@@ -1,0 +1,39 @@
+using Seldara.Web.Api.Models;
+using Seldara.Web.Vale.Repositorio;
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.Net.Http;
+
+using System.Web.Http;
+using System.Web.Http.Cors;
+
+namespace Seldara.Web.Api.Controllers
+{
+    [Authorize(Roles = "Cliente")]
+    [EnableCors(origins: "*", headers: "*", methods: "*", SupportsCredentials = true)]
+    public class CLAPP_USRController : ApiController
+    {
+
+        public IHttpActionResult Get(string id)
+        {
+            Repo repo = new Repo();
+            byte[] data = System.Convert.FromBase64String(id);
+            string email = System.Text.Encoding.UTF8.GetString(data);
+            List<CLAPP_USUARIO> clapp_cliente = repo.Clapp_Cliente(email);
+            return Ok(clapp_cliente);
+        }
+
+        public void Post([FromBody]dynamic value)
+        {
+            Repo repo = new Repo();
+            if (value.tipo == 4)
+            {
+                string token = value.fbToken;
+                byte[] data = System.Convert.FromBase64String(value.email);
+                string email = System.Text.Encoding.UTF8.GetString(data);
+                repo.CLAPP_actualizarTokenFirebase(email, token);                            
+            }
+        }
+    }
+}

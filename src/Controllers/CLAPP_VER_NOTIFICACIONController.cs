@@ -1,0 +1,47 @@
+using Seldara.Web.Api.Models;
+using Seldara.Web.Vale.Repositorio;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Net.Http;
+using System.Web.Http;
+using System.Web.Http.Cors;
+using Newtonsoft.Json;
+
+namespace Seldara.Web.Api.Controllers
+{
+    [EnableCors(origins: "*", headers: "*", methods: "*", SupportsCredentials = true)]
+    public class CLAPP_VER_NOTIFICACIONController : ApiController
+    {
+        // POST api/<CLAPP_VER_NOTIFICACIONController>
+        public IHttpActionResult Post([FromBody] dynamic value)
+        {
+            try
+            {
+                decimal numcte = value.numcte;
+                int accion = value.accion;
+                List<CLAPP_VISTAS> registros = new List<CLAPP_VISTAS>();
+                if (accion == 1)
+                {
+                    Repo ada = new Repo();
+                    ada.UpdateNotificacionesVistas(numcte);
+                    registros.Add(new CLAPP_VISTAS { MSJ_NO_VISTOS = 0 });
+                    return Ok(registros);
+                }
+                else
+                {
+                    Repo ada = new Repo();
+                    int vemensajes = ada.VerficiarNotificacionesNoVistas(numcte);
+                    registros.Add(new CLAPP_VISTAS { MSJ_NO_VISTOS = vemensajes });
+                    return Ok(registros);
+                }
+
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
+
+    }
+}

@@ -1,0 +1,25 @@
+using Seldara.Web.Api.Models;
+using Seldara.Web.Vale.Repositorio;
+using System.Collections.Generic;
+using System.Web.Http;
+
+namespace Seldara.Web.Api.Controllers
+{
+    public class DISAPP_CONFIGURACIONESController : ApiController
+    {
+        public IHttpActionResult Post([FromBody]dynamic value)
+        {
+            try
+            {
+                long numDis = value.numdis;
+                Repo repo = new Repo();
+                List<DISAPP_COONFIGURACION> result = repo.getDISAPP_CONFIGURACION(numDis);
+                return Ok(result);
+            }
+            catch
+            {
+                return null;
+            }
+        }
+    }
+}

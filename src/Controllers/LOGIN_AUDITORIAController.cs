@@ -1,0 +1,40 @@
+using Seldara.Web.Api.Models;
+using Seldara.Web.Vale.Repositorio;
+using System.Net.Http;
+using System.Web.Http;
+
+namespace Seldara.Web.Api.Controllers
+{
+    public class LOGIN_AUDITORIAController : ApiController
+    {
+        public IHttpActionResult Post([FromBody] dynamic value)
+        {
+           
+
+
+            try
+            {
+
+                int id = value.usuario;
+
+                string contrasena = value.clave;
+
+                Repo Repo = new Repo();
+
+                var usr = Repo.lOGIN_AUDITORIAS(id, contrasena);
+
+                return Ok(usr);
+
+                
+
+
+            }
+            catch
+            {
+                return null;
+            }
+
+
+        }
+    }
+}

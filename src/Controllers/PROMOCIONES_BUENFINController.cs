@@ -1,0 +1,48 @@
+using Seldara.Web.Api.Models;
+using Seldara.Web.Vale.Repositorio;
+using System.Net.Http;
+using System.Web.Http;
+using System.Web.Http.Cors;
+
+namespace Seldara.Web.Api.Controllers
+{
+    [EnableCors("*", "*", "*", SupportsCredentials = true)]
+    public class PROMOCIONES_BUENFINController : ApiController
+    {
+
+        public IHttpActionResult Post([FromBody] dynamic value)
+        {
+
+
+
+            try
+            {
+
+                int numero = value.numalm;
+
+                int estilo = value.estilom;
+
+
+                Repo Repo = new Repo();
+
+                var usr = Repo.BUEN_FIN_ARTICULO(numero , estilo);
+              
+                return Ok(usr);
+
+
+
+
+            }
+            catch
+            {
+                return null;
+            }
+
+
+        }
+
+
+
+
+    }
+}

@@ -1,0 +1,43 @@
+using Seldara.Web.Api.Models;
+using Seldara.Web.Vale.Repositorio;
+using System.Net.Http;
+using System.Web.Http;
+using System.Web.Http.Cors;
+
+namespace Seldara.Web.Api.Controllers
+{
+    [EnableCors("*", "*", "*", SupportsCredentials = true)]
+    public class PROMOCIONES_BUENFIN_ACTUALController : ApiController
+    {
+        public IHttpActionResult Post([FromBody] dynamic value)
+        {
+
+
+
+            try
+            {
+
+                int numero = value.numalm;
+
+                int estilo = value.estilom;
+
+
+                Repo Repo = new Repo();
+
+                var usr = Repo.BUEN_FIN_PROMO_ACTUAL(numero , estilo);
+              
+                return Ok(usr);
+
+
+
+
+            }
+            catch
+            {
+                return null;
+            }
+
+
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using System.Collections.Generic;
+using System.Web.Http;
+using System.Web.Http.Cors;
+using Seldara.Web.Vale.Repositorio;
+using Seldara.Web.Api.Models;
+
+namespace Seldara.Web.Api.Controllers
+{
+    [EnableCors(origins: "*", headers: "*", methods: "*", SupportsCredentials = true)]
+    public class PROMOCIONES_BUENFIN_PROMOController : ApiController
+    {
+        public IHttpActionResult Post([FromBody]dynamic value)
+        {
+            try
+            {
+                int numalm = value.numalm;
+                int estilom = value.estilom;
+
+                Repo repo = new Repo();
+                List<BUEN_FIN_PROMOCIONES> resultado = repo.BUEN_FIN_PROMOCIONES(numalm, estilom);
+
+                return Ok(resultado);
+            }
+            catch
+            {
+                return null;
+            }
+        }
+    }
+}

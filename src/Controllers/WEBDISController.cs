@@ -1,0 +1,60 @@
+using Seldara.Web.Api.Models;
+using Seldara.Web.Vale.Repositorio;
+using System;
+using System.Net.Http;
+using System.Web.Http;
+using System.Web.Http.Cors;
+using System.Web.Http.Description;
+
+namespace Seldara.Web.Api.Controllers
+{
+    [Authorize]
+    [EnableCors(origins: "*", headers: "*", methods: "*", SupportsCredentials = true)]
+    public class WEBDISController : ApiController
+    {
+        [ResponseType(typeof(WEBDIS))]
+        public IHttpActionResult Get(int id)
+        {
+            Repo repo = new Repo();
+            var request = repo.WEBDIS(id);
+            return Ok(request);
+        }
+        // POST api/<controller>
+        public void Post([FromBody] dynamic value)
+        {
+            Repo repo = new Repo();
+
+            if (value.tipo == 1)
+            {
+                String usuario = value.teldis;
+                String email = value.celdis;
+                String pass = value.emaildis;
+                int idchofer = value.numdis;
+                repo.actualizardatos(idchofer, usuario, email, pass);
+                return;
+            }
+            if (value.tipo == 2)
+            {
+                String pass = value.newcondis;
+                int idchofer = value.numdis;
+                repo.actualizarpass(idchofer, pass);
+                return;
+            }
+            //Terminos y condiciones
+            if (value.tipo == 3)
+            {
+                DateTime fnac = value.fecnac;
+                int chofer = value.numdis;
+                repo.actualizarTyC(chofer, fnac);
+                return;
+            }
+            //Token
+            if (value.tipo == 4)
+            {
+                String token = value.fbToken;
+                int chofer = value.numdis;
+                repo.actualizarTokenFirebase(chofer, token);
+            }
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Seldara.Web.Api.Models
+{
+    /// <summary>
+    /// Holds a single photo path as a string.
+    /// </summary>
+    public class Fotos
+    {
+        public string path { get; set; }
+    }
+}
