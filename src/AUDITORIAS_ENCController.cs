@@ -4,8 +4,6 @@ using System . Linq ;
 using System . Net ;
 using System . Net . Http ;
 using System . Web . Http ;
-using Seldara . Web . Vale . Entidades ;
-using Seldara . Web . Vale . Negocios ;
 using Seldara . Web . Vale . Repositorio ;
 
 namespace Seldara . Web . Api . Controllers

@@ -1,6 +1,4 @@
-using Seldara.Logica;
 using Seldara.Web.Vale.Repositorio;
-using Seldara.Web.Vale.Servicios;
 using System;
 using System.Net.Http;
 using System.Web.Http;

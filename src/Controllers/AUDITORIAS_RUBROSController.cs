@@ -1,6 +1,3 @@
-using Seldara.Web.Vale.DAO;
-using Seldara.Web.Vale.DAOQuerys;
-using Seldara.Web.Vale.DTO;
 using Seldara.Web.Vale.Repositorio;
 using System;
 using System.Data.SqlClient;

@@ -4,7 +4,6 @@ using System.Web.Http;
 using Seldara.Web.Api.Models;
 using Seldara.Web.Vale.Repositorio;
 using Newtonsoft.Json;
-using Seldara.DBSeldara;
 
 namespace Seldara.Web.Api.Controllers
 {

@@ -6,7 +6,6 @@ using Seldara.Web.Api.Models;
 using Seldara.Web.Vale.Repositorio;
 
 using Newtonsoft.Json;
-using Seldara.DBSeldara;
 
 namespace Seldara.Web.Api.Controllers
 {

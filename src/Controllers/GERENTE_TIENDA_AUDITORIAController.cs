@@ -3,7 +3,6 @@ using System.Web.Http;
 using Seldara.Web.Api.Models;
 using Seldara.Web.Vale.Repositorio;
 using Newtonsoft.Json;
-using Seldara.DBSeldara;
 
 namespace Seldara.Web.Api.Controllers
 {

@@ -1,7 +1,5 @@
 using Seldara.Web.Api.Models;
-using Seldara.Web.Api.Services;
 using Seldara.Web.Vale.Repositorio;
-using Seldara.Web.Vale.Services;
 using Newtonsoft.Json;
 using System;
 using System.Net.Http;

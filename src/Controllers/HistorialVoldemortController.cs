@@ -1,8 +1,5 @@
 using Seldara.Web.Api.Models;
-using Seldara.Web.Api.Services;
-using Seldara.Web.Vale.Models;
 using Seldara.Web.Vale.Repositorio;
-using Seldara.Web.Vale.Services;
 using System.Net.Http;
 using System.Web.Http;
 using System.Web.Http.Description;

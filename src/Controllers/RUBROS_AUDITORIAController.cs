@@ -4,14 +4,10 @@ using System.Net.Http;
 using System.Web.Http;
 using Newtonsoft.Json;
 using Seldara.Web.Api.Models;
-using Seldara.Web.Controllers;
 using Seldara.Web.Vale.Repositorio;
-using Seldara.Web.Vale.Data.Models;
 using System.Web.Mvc;
-using DirectorScopeNET;
 using System.Net.Http.Headers;
 using System.Data.OleDb;
-using Excel;
 
 namespace Seldara.Web.Api.Controllers
 {

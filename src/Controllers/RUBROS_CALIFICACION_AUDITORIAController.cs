@@ -1,15 +1,5 @@
 using System;
-using Seldara.Utilerias.AccesoDatos;
-using Seldara.Utilerias.Contexto;
-using Seldara.Web.Api.Clases;
-using Seldara.Web.Api.Modelo;
-using Seldara.Web.Api.Utilidades;
-using Seldara.Web.Api.ControlAcceso.Utilidades;
-using Seldara.Web.Api.ControlAcceso;
-using Microsoft.Owin.Security.OAuth;
 using Seldara.Web.Vale.Repositorio;
-using Seldara.Web.Api.Repositorio;
-using Seldara.Web.Api.Utilidades.Constantes;
 
 namespace Seldara.Web.Api.Controllers
 {

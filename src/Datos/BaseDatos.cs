@@ -375,4 +375,14 @@ namespace Seldara.Web.Api.Datos
         }  
 
     }
+
+    /// <summary>
+    /// How CrearComando sends a statement: query is the name the inline SQL uses for plain text.
+    /// </summary>
+    public enum tipoComando
+    {
+        Texto,
+        query = Texto,
+        storedProcedure
+    }
 }

@@ -13,7 +13,7 @@ namespace Seldara.Web.Vale.Repositorio
     /// it in finally, so no connection outlives a call and an instance holds no state between
     /// calls.
     /// </summary>
-    public class Repo
+    public partial class Repo
     {
 
         /// <summary>

@@ -5,7 +5,6 @@ using System.Data.SqlTypes;
 using System.Linq;
 using Seldara.Web.Api.Models;
 using Seldara.Web.Api.Datos;
-using Seldara.Web.Api.Models.B1SLRequest;
 using Newtonsoft.Json;
 
 namespace Seldara.Web.Vale.Repositorio

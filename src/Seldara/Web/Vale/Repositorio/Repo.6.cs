@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace Seldara.Web.Vale.Repositorio
 {
-    public class Repo
+    public partial class Repo
     {
         public List<DISAPP_DATOS_VD> DISAPP_OBTENER_DATOS_VD(decimal NUMCTE, int NUMDIS)
         {

@@ -10,7 +10,7 @@ using Seldara.Web.Api.Models;
 
 namespace Seldara.Web.Vale.Repositorio
 {
-    public class Repo
+    public partial class Repo
     {
         #region AUDITORIAS
 
