@@ -53,8 +53,9 @@ namespace Seldara.Web.Api.Datos
         {
             try
             {
-                
-                cadenaConexion =    "Data Source=dbserver.example;" +    
+                var configurada = ConfigurationManager.ConnectionStrings["SELDARAWEB"];
+                cadenaConexion = configurada != null ? configurada.ConnectionString :
+                                    "Data Source=dbserver.example;" +    
                                     "Initial Catalog=SELDARAWEB;" +
                                     "User ID=<user>;" +
                                     "Password=<password>";
@@ -68,7 +69,8 @@ namespace Seldara.Web.Api.Datos
 
         public void Desconectar()
         {
-            if (Conexion.State.Equals(ConnectionState.Open))
+            // Nothing to close when Conectar never ran (e.g. a parameter failed to parse before it).
+            if (Conexion != null && Conexion.State.Equals(ConnectionState.Open))
                 Conexion.Close();
         }
 

@@ -23,15 +23,26 @@ namespace Seldara.Tests
     public class ServiceFixture : IDisposable
     {
         public static readonly string Root = FindRoot();
-        private readonly Process host;
+        private readonly Process sqlServer, host;
         public HttpClient Client { get; }
 
         public ServiceFixture()
         {
-            var hostExe = Directory.GetFiles(Path.Combine(Root, "stubs", "Host", "bin"), "Seldara.Host.exe", SearchOption.AllDirectories)
-                .OrderByDescending(File.GetLastWriteTimeUtc).First();
+            var sqlPort = FreePort();
+            var scripts = Directory.GetFiles(Path.Combine(Root, "database"), "*.sql").OrderBy(f => f, StringComparer.Ordinal)
+                .Concat(Directory.GetFiles(Path.Combine(Root, "tests", "seed"), "*.sql").OrderBy(f => f, StringComparer.Ordinal));
+            sqlServer = Start("dotnet", $"\"{Newest("stubs/SqlServer/bin", "SqlServer.dll")}\" {sqlPort} " + string.Join(" ", scripts.Select(s => $"\"{s}\"")));
+            WaitUntil(() => { using (var probe = new TcpClient()) { probe.Connect(IPAddress.Loopback, sqlPort); return true; } }, sqlServer);
+
+            // The host runs from a copy whose configuration points at this run's database stand-in.
+            var hostDir = Path.GetDirectoryName(Newest("stubs/Host/bin", "Seldara.Host.exe"));
+            var copy = Directory.CreateTempSubdirectory("seldara-host").FullName;
+            foreach (var file in Directory.GetFiles(hostDir))
+                File.Copy(file, Path.Combine(copy, Path.GetFileName(file)));
+            var config = Path.Combine(copy, "Seldara.Host.exe.config");
+            File.WriteAllText(config, File.ReadAllText(config).Replace("127.0.0.1,14330", "127.0.0.1," + sqlPort));
             var baseAddress = $"http://127.0.0.1:{FreePort()}/";
-            host = Start("mono", $"\"{hostExe}\" {baseAddress}");
+            host = Start("mono", $"\"{Path.Combine(copy, "Seldara.Host.exe")}\" {baseAddress}");
             Client = new HttpClient { BaseAddress = new Uri(baseAddress) };
             WaitUntil(() => Client.PostAsync("seldara/Prueba", null).Result.StatusCode == HttpStatusCode.OK, host);
         }
@@ -63,6 +74,9 @@ namespace Seldara.Tests
 
         public Task<HttpResponseMessage> RequestToken(params (string, string)[] form) =>
             Client.PostAsync("token", new FormUrlEncodedContent(form.Select(f => new System.Collections.Generic.KeyValuePair<string, string>(f.Item1, f.Item2))));
+
+        private static string Newest(string folder, string name) =>
+            Directory.GetFiles(Path.Combine(Root, folder), name, SearchOption.AllDirectories).OrderByDescending(File.GetLastWriteTimeUtc).First();
 
         private static Process Start(string file, string arguments)
         {
@@ -108,8 +122,9 @@ namespace Seldara.Tests
         public void Dispose()
         {
             Client.Dispose();
-            if (!host.HasExited)
-                host.Kill(true);
+            foreach (var process in new[] { host, sqlServer })
+                if (!process.HasExited)
+                    process.Kill(true);
         }
     }
 }
