@@ -4,6 +4,7 @@
 // stream written back (TokenWriter).
 using System.Buffers.Binary;
 using System.Net.Sockets;
+using System.Globalization;
 using System.Numerics;
 using System.Text;
 
@@ -209,7 +210,7 @@ sealed class TokenWriter
             {
                 if (v == null) { U8(0); break; }
                 decimal d;
-                try { d = Math.Round((decimal)(double)v, Math.Min(t.Scale, 28), MidpointRounding.AwayFromZero); }
+                try { d = Math.Round(decimal.Parse(((double)v).ToString("R", CultureInfo.InvariantCulture), NumberStyles.Float, CultureInfo.InvariantCulture), Math.Min(t.Scale, 28), MidpointRounding.AwayFromZero); }
                 catch (OverflowException) { throw new TsqlError(8115, "Arithmetic overflow error converting float to data type numeric."); }
                 int[] bits = decimal.GetBits(d);
                 int scale = (bits[3] >> 16) & 0xFF;
