@@ -64,7 +64,7 @@ namespace Seldara.Web.Api.Controllers
             msg.Body = string.Format("Hola {0}, tu código de verificación es el siguiente:\n{1}", cuenta.NOMBRE,cuenta.CODIGO);
             msg.BodyEncoding = Encoding.UTF8;
             msg.IsBodyHtml = false;
-            SmtpClient client = new SmtpClient("smtp.office365.com", 587);
+            SmtpClient client = new SmtpClient(System.Configuration.ConfigurationManager.AppSettings["SmtpHost"] ?? "smtp.office365.com", int.Parse(System.Configuration.ConfigurationManager.AppSettings["SmtpPort"] ?? "587"));
             System.Net.NetworkCredential basicauthenticationinfo = new System.Net.NetworkCredential("verificacion@correo.example", "<SMTP_PASSWORD>");
             client.Credentials = basicauthenticationinfo;
             client.EnableSsl = true;

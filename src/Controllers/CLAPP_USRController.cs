@@ -30,7 +30,7 @@ namespace Seldara.Web.Api.Controllers
             if (value.tipo == 4)
             {
                 string token = value.fbToken;
-                byte[] data = System.Convert.FromBase64String(value.email);
+                byte[] data = System.Convert.FromBase64String((string)value.email);
                 string email = System.Text.Encoding.UTF8.GetString(data);
                 repo.CLAPP_actualizarTokenFirebase(email, token);                            
             }

@@ -23,7 +23,7 @@ namespace Seldara.Tests
     public class ServiceFixture : IDisposable
     {
         public static readonly string Root = FindRoot();
-        private readonly Process sqlServer, host;
+        private readonly Process sqlServer, smtp, host;
         public HttpClient Client { get; }
 
         public ServiceFixture()
@@ -34,13 +34,22 @@ namespace Seldara.Tests
             sqlServer = Start("dotnet", $"\"{Newest("stubs/SqlServer/bin", "SqlServer.dll")}\" {sqlPort} " + string.Join(" ", scripts.Select(s => $"\"{s}\"")));
             WaitUntil(() => { using (var probe = new TcpClient()) { probe.Connect(IPAddress.Loopback, sqlPort); return true; } }, sqlServer);
 
+            // The mail server stand-in; ClienteAppTests reads what it receives from this folder.
+            var smtpPort = FreePort();
+            var mail = Path.Combine(AppContext.BaseDirectory, "mail");
+            if (Directory.Exists(mail))
+                Directory.Delete(mail, true);
+            smtp = Start("dotnet", $"\"{Newest("stubs/Smtp/bin", "Smtp.dll")}\" {smtpPort} \"{mail}\"");
+            WaitUntil(() => { using (var probe = new TcpClient()) { probe.Connect(IPAddress.Loopback, smtpPort); return true; } }, smtp);
+
             // The host runs from a copy whose configuration points at this run's database stand-in.
             var hostDir = Path.GetDirectoryName(Newest("stubs/Host/bin", "Seldara.Host.exe"));
             var copy = Directory.CreateTempSubdirectory("seldara-host").FullName;
             foreach (var file in Directory.GetFiles(hostDir))
                 File.Copy(file, Path.Combine(copy, Path.GetFileName(file)));
             var config = Path.Combine(copy, "Seldara.Host.exe.config");
-            File.WriteAllText(config, File.ReadAllText(config).Replace("127.0.0.1,14330", "127.0.0.1," + sqlPort));
+            File.WriteAllText(config, File.ReadAllText(config).Replace("127.0.0.1,14330", "127.0.0.1," + sqlPort)
+                .Replace("<add key=\"SmtpPort\" value=\"2525\" />", $"<add key=\"SmtpPort\" value=\"{smtpPort}\" />"));
             var baseAddress = $"http://127.0.0.1:{FreePort()}/";
             host = Start("mono", $"\"{Path.Combine(copy, "Seldara.Host.exe")}\" {baseAddress}");
             Client = new HttpClient { BaseAddress = new Uri(baseAddress) };
@@ -122,7 +131,7 @@ namespace Seldara.Tests
         public void Dispose()
         {
             Client.Dispose();
-            foreach (var process in new[] { host, sqlServer })
+            foreach (var process in new[] { host, smtp, sqlServer })
                 if (!process.HasExited)
                     process.Kill(true);
         }
