@@ -1,6 +1,7 @@
 using System.Net;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Xunit;
 using static Seldara.Tests.ServiceFixture;
 
@@ -44,14 +45,20 @@ namespace Seldara.Tests
             Assert.Equal("", await response.Content.ReadAsStringAsync());
         }
 
-        [Fact]
-        public async Task AuditoriaReadsItsFieldsAndFailsOnOneThatDoesNotConvert()
+        [Theory]
+        [InlineData("AUDITORIA", "{opcion:1, usuario_alta:7, auditoria:'GENERAL'}", "usuario_alta")]
+        [InlineData("AUDITORIAS_RUBROS", "{opcion:1, id_auditoria:1, id_rubro:2, usuario_alta:7, estatus:1}", "id_rubro")]
+        [InlineData("AUDITORIA_DETALLE", "{opcion:1, id_rubro:2, id_auditoria:1, numalm:101, valor:'SI', comentario:'', foto:'', usuario_alta:7}", "numalm")]
+        [InlineData("RUBROS_CALIFICACION_AUDITORIA", "{opcion:1, id_rubro:2, id_cat_calificacion:3, usuario_alta:7, estatus:1}", "estatus")]
+        [InlineData("AUDITORIAS_ENC", "{id_auditoria:1, numalm:101, tot_cumple:1.5, tot_no_cumple:0, tot_intermedio:0, tot_calificacion:1.5, usuario_alta:7}", "tot_cumple")]
+        public async Task TheVoidAuditPostsReadTheirFieldsAndFailOnOneThatDoesNotConvert(string route, string body, string field)
         {
-            var stored = await service.Post("AUDITORIA", new { opcion = 1, usuario_alta = 7, auditoria = "GENERAL" });
+            var stored = await service.Post(route, JObject.Parse(body));
             Assert.Equal(HttpStatusCode.NoContent, stored.StatusCode);
 
-            var refused = await service.Post("AUDITORIA", new { opcion = 1, usuario_alta = "siete", auditoria = "GENERAL" });
-            Assert.Equal(HttpStatusCode.InternalServerError, refused.StatusCode);
+            var wrong = JObject.Parse(body);
+            wrong[field] = "siete";
+            Assert.Equal(HttpStatusCode.InternalServerError, (await service.Post(route, wrong)).StatusCode);
         }
 
         [Fact]
@@ -66,7 +73,7 @@ namespace Seldara.Tests
         {
             var response = await service.RequestToken(("grant_type", "client_credentials"));
             Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
-            Assert.Equal("unsupported_grant_type", (string)Newtonsoft.Json.Linq.JObject.Parse(await response.Content.ReadAsStringAsync())["error"]);
+            Assert.Equal("unsupported_grant_type", (string)JObject.Parse(await response.Content.ReadAsStringAsync())["error"]);
         }
     }
 }
