@@ -30,11 +30,10 @@ sealed class TokenWriter
     public static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };   // SQL_Latin1_General_CP1_CI_AS
     public const byte DONE = 0xFD, DONEPROC = 0xFE, DONEINPROC = 0xFF;
     public const ushort More = 0x01, Error = 0x02, Count = 0x10, Attn = 0x20;
-    public const ushort CmdSelect = 0xC1, CmdInsert = 0xC3, CmdDelete = 0xC4, CmdUpdate = 0xC5, CmdNone = 0;
+    public const ushort CmdSelect = 0xC1, CmdInsert = 0xC3, CmdDelete = 0xC4, CmdUpdate = 0xC5;
 
     MemoryStream ms = new();
     int lastDone = -1;
-    public int Length => (int)ms.Length;
 
     void U8(int v) => ms.WriteByte((byte)v);
     void U16(int v) { Span<byte> b = stackalloc byte[2]; BinaryPrimitives.WriteUInt16LittleEndian(b, (ushort)v); ms.Write(b); }
@@ -78,23 +77,23 @@ sealed class TokenWriter
     }
 
     /// <summary>Clears DONE_MORE on the final DONE of the response, or appends one.</summary>
-    public void Finish(byte token, ushort status = 0)
+    public void Finish(byte token)
     {
         if (lastDone >= 0 && lastDone + 13 == ms.Length && ms.GetBuffer()[lastDone] == token)
         {
             var buf = ms.GetBuffer();
             ushort st = (ushort)(buf[lastDone + 1] | buf[lastDone + 2] << 8);
-            st = (ushort)((st & ~More) | status);
+            st = (ushort)(st & ~More);
             buf[lastDone + 1] = (byte)st; buf[lastDone + 2] = (byte)(st >> 8);
         }
-        else Done(token, status, 0, 0);
+        else Done(token, 0, 0, 0);
     }
 
-    public void Message(TsqlError e, bool info, string proc, int line)
+    public void Message(TsqlError e, bool info)
     {
         var end = LengthToken(info ? (byte)0xAB : (byte)0xAA);
         I32(e.Number); U8(e.State); U8(info ? Math.Min(e.Class, (byte)10) : e.Class);
-        UsVarChar(e.Message); BVarChar("SQLSTUB"); BVarChar(proc ?? ""); I32(line);
+        UsVarChar(e.Message); BVarChar("SQLSTUB"); BVarChar(""); I32(1);
         end();
     }
 
@@ -143,12 +142,6 @@ sealed class TokenWriter
             int limit = t.IsUnicode ? 4000 : 8000;
             return max > limit ? new SqlType(t.IsUnicode ? TK.NVarChar : TK.VarChar, -1) : max != t.Length ? new SqlType(t.Kind, Math.Max(1, max)) : t;
         }
-        if (t.IsBinary && !t.IsMax)
-        {
-            int max = t.Length;
-            foreach (var r in rows) if (r[c] is byte[] b) max = Math.Max(max, b.Length);
-            return max > 8000 ? SqlType.VarBinaryMax : max != t.Length ? new SqlType(t.Kind, Math.Max(1, max)) : t;
-        }
         if (t.Kind == TK.Decimal)
         {
             int intDigits = t.Precision - t.Scale;
@@ -170,25 +163,15 @@ sealed class TokenWriter
         {
             case TK.Int: U8(0x26); U8(4); break;
             case TK.BigInt: U8(0x26); U8(8); break;
-            case TK.SmallInt: U8(0x26); U8(2); break;
-            case TK.TinyInt: U8(0x26); U8(1); break;
             case TK.Bit: U8(0x68); U8(1); break;
             case TK.Decimal: U8(0x6A); U8(17); U8(t.Precision); U8(t.Scale); break;
-            case TK.Money: U8(0x6E); U8(8); break;
-            case TK.SmallMoney: U8(0x6E); U8(4); break;
             case TK.Float: U8(0x6D); U8(8); break;
-            case TK.Real: U8(0x6D); U8(4); break;
-            case TK.DateTime: case TK.DateTime2: U8(0x6F); U8(8); break;
-            case TK.SmallDateTime: U8(0x6F); U8(4); break;
+            case TK.DateTime: U8(0x6F); U8(8); break;
             case TK.Date: U8(0x28); break;
-            case TK.Time: U8(0x29); U8(7); break;
-            case TK.Guid: U8(0x24); U8(16); break;
-            case TK.Char: case TK.VarChar: case TK.Text:
+            case TK.Char: case TK.VarChar:
                 U8(t.Kind == TK.Char && !t.IsMax ? 0xAF : 0xA7); U16(t.IsMax ? 0xFFFF : Math.Clamp(t.Length, 1, 8000)); Raw(Collation); break;
-            case TK.NChar: case TK.NVarChar: case TK.NText:
-                U8(t.Kind == TK.NChar && !t.IsMax ? 0xEF : 0xE7); U16(t.IsMax ? 0xFFFF : Math.Clamp(t.Length * 2, 2, 8000)); Raw(Collation); break;
-            default:
-                U8(t.Kind == TK.Binary && !t.IsMax ? 0xAD : 0xA5); U16(t.IsMax ? 0xFFFF : Math.Clamp(t.Length, 1, 8000)); break;
+            case TK.NVarChar:
+                U8(0xE7); U16(t.IsMax ? 0xFFFF : Math.Clamp(t.Length * 2, 2, 8000)); Raw(Collation); break;
         }
     }
 
@@ -198,11 +181,11 @@ sealed class TokenWriter
         catch (TsqlError) { if (!t.IsString) throw; v = Conv.ToText(v, null); }
         switch (t.Kind)
         {
-            case TK.Int: case TK.BigInt: case TK.SmallInt: case TK.TinyInt:
+            case TK.Int: case TK.BigInt:
             {
                 if (v == null) { U8(0); break; }
                 long l = (long)v;
-                switch (t.Kind) { case TK.Int: U8(4); I32((int)l); break; case TK.BigInt: U8(8); U64((ulong)l); break; case TK.SmallInt: U8(2); U16((int)l); break; default: U8(1); U8((int)l); break; }
+                if (t.Kind == TK.Int) { U8(4); I32((int)l); } else { U8(8); U64((ulong)l); }
                 break;
             }
             case TK.Bit: if (v == null) U8(0); else { U8(1); U8((long)v != 0 ? 1 : 0); } break;
@@ -221,22 +204,13 @@ sealed class TokenWriter
                 var buf = new byte[16]; Array.Copy(bytes, buf, Math.Min(16, bytes.Length)); Raw(buf);
                 break;
             }
-            case TK.Money: case TK.SmallMoney:
-            {
-                if (v == null) { U8(0); break; }
-                long m = (long)Math.Round((double)v * 10000, MidpointRounding.AwayFromZero);
-                if (t.Kind == TK.SmallMoney) { U8(4); I32((int)m); } else { U8(8); I32((int)(m >> 32)); U32((uint)m); }
-                break;
-            }
             case TK.Float: if (v == null) U8(0); else { U8(8); U64((ulong)BitConverter.DoubleToInt64Bits((double)v)); } break;
-            case TK.Real: if (v == null) U8(0); else { U8(4); U32(BitConverter.SingleToUInt32Bits((float)(double)v)); } break;
-            case TK.DateTime: case TK.DateTime2: case TK.SmallDateTime:
+            case TK.DateTime:
             {
                 if (v == null) { U8(0); break; }
                 var d = Conv.ToDate(v);
                 if (d < new DateTime(1753, 1, 1)) d = new DateTime(1753, 1, 1);
                 int days = (int)(d.Date - new DateTime(1900, 1, 1)).TotalDays;
-                if (t.Kind == TK.SmallDateTime) { U8(4); U16(days); U16((int)d.TimeOfDay.TotalMinutes); break; }
                 long ticks = (long)Math.Round(d.TimeOfDay.TotalMilliseconds * 0.3, MidpointRounding.AwayFromZero);
                 if (ticks >= 25920000) { days++; ticks = 0; }
                 U8(8); I32(days); U32((uint)ticks);
@@ -249,19 +223,9 @@ sealed class TokenWriter
                 U8(3); U8(days); U8(days >> 8); U8(days >> 16);
                 break;
             }
-            case TK.Time:
-            {
-                if (v == null) { U8(0); break; }
-                long ticks = Conv.ToDate(v).TimeOfDay.Ticks;
-                U8(5); for (int i = 0; i < 5; i++) U8((int)(ticks >> (8 * i)));
-                break;
-            }
-            case TK.Guid:
-                if (v == null) U8(0); else { U8(16); Raw(Guid.Parse((string)v).ToByteArray()); }
-                break;
             default:
             {
-                byte[] data = v == null ? null : v is byte[] b ? b : t.IsUnicode ? Encoding.Unicode.GetBytes((string)v) : Conv.Ansi.GetBytes((string)v);
+                byte[] data = v == null ? null : t.IsUnicode ? Encoding.Unicode.GetBytes((string)v) : Conv.Ansi.GetBytes((string)v);
                 if (t.IsMax)
                 {
                     if (data == null) { U64(ulong.MaxValue); break; }
@@ -277,14 +241,13 @@ sealed class TokenWriter
     }
 
     public byte[] ToArray() => ms.ToArray();
-    public void Clear() { ms = new MemoryStream(); lastDone = -1; }
 }
 
 /// <summary>Reads TDS values from a request payload.</summary>
 sealed class TdsReader
 {
     readonly byte[] b; public int Pos;
-    public TdsReader(byte[] data, int pos = 0) { b = data; Pos = pos; }
+    public TdsReader(byte[] data) { b = data; }
     public bool AtEnd => Pos >= b.Length;
     public byte U8() => b[Pos++];
     public ushort U16() { var v = BinaryPrimitives.ReadUInt16LittleEndian(b.AsSpan(Pos)); Pos += 2; return v; }
@@ -311,27 +274,10 @@ sealed class TdsReader
         byte type = U8();
         switch (type)
         {
-            case 0x1F: return (SqlType.Int, null);
-            case 0x30: return (SqlType.TinyInt, (long)U8());
-            case 0x32: return (SqlType.Bit, (long)(U8() != 0 ? 1 : 0));
-            case 0x34: return (SqlType.SmallInt, (long)(short)U16());
-            case 0x38: return (SqlType.Int, (long)(int)U32());
-            case 0x7F: return (SqlType.BigInt, (long)U64());
-            case 0x3B: return (SqlType.Real, (double)BitConverter.UInt32BitsToSingle(U32()));
-            case 0x3E: return (SqlType.Float, BitConverter.Int64BitsToDouble((long)U64()));
-            case 0x3C: return (SqlType.Money, Money(8));
-            case 0x7A: return (new SqlType(TK.SmallMoney), Money(4));
-            case 0x3D: return (SqlType.DateTime, DateTime(8));
-            case 0x3A: return (new SqlType(TK.SmallDateTime), DateTime(4));
-            case 0x26: { U8(); int n = U8(); var t = n switch { 1 => SqlType.TinyInt, 2 => SqlType.SmallInt, 8 => SqlType.BigInt, _ => SqlType.Int };
+            case 0x26: { U8(); int n = U8(); var t = n == 8 ? SqlType.BigInt : SqlType.Int;
                 if (n == 0) return (t, null);
-                long v = n switch { 1 => U8(), 2 => (short)U16(), 4 => (int)U32(), _ => (long)U64() }; return (t, v); }
-            case 0x68: { U8(); int n = U8(); return (SqlType.Bit, n == 0 ? null : (object)(long)(U8() != 0 ? 1 : 0)); }
-            case 0x6D: { int max = U8(); int n = U8(); var t = max == 4 ? SqlType.Real : SqlType.Float;
-                if (n == 0) return (t, null); return (t, n == 4 ? (double)BitConverter.UInt32BitsToSingle(U32()) : BitConverter.Int64BitsToDouble((long)U64())); }
-            case 0x6E: { int max = U8(); int n = U8(); var t = max == 4 ? new SqlType(TK.SmallMoney) : SqlType.Money; return (t, n == 0 ? null : Money(n)); }
-            case 0x6F: { int max = U8(); int n = U8(); var t = max == 4 ? new SqlType(TK.SmallDateTime) : SqlType.DateTime; return (t, n == 0 ? null : DateTime(n)); }
-            case 0x24: { U8(); int n = U8(); return (SqlType.Guid, n == 0 ? null : new Guid(Bytes(16)).ToString("D").ToUpperInvariant()); }
+                long v = n == 8 ? (long)U64() : (int)U32(); return (t, v); }
+            case 0x6F: { U8(); int n = U8(); return (SqlType.DateTime, n == 0 ? null : DateTime()); }
             case 0x6A: case 0x6C:
             {
                 U8(); int p = U8(), s = U8(); int n = U8(); var t = SqlType.Dec(p, s);
@@ -341,59 +287,24 @@ sealed class TdsReader
                 double d = (double)mag / Math.Pow(10, s);
                 return (t, positive ? d : -d);
             }
-            case 0x28: { int n = U8(); if (n == 0) return (SqlType.Date, null); var x = Bytes(3);
-                return (SqlType.Date, Conv.DateStr(System.DateTime.MinValue.AddDays(x[0] | x[1] << 8 | x[2] << 16))); }
-            case 0x29: case 0x2A: case 0x2B:
-            {
-                int scale = U8(); int n = U8();
-                var t = type == 0x29 ? new SqlType(TK.Time) : new SqlType(TK.DateTime2);
-                if (n == 0) return (t, null);
-                int tlen = scale <= 2 ? 3 : scale <= 4 ? 4 : 5;
-                var tb = Bytes(tlen); long units = 0; for (int i = tlen - 1; i >= 0; i--) units = units << 8 | tb[i];
-                long ticks = units * (long)Math.Pow(10, 7 - scale);
-                var date = System.DateTime.MinValue;
-                if (type != 0x29) { var x = Bytes(3); date = date.AddDays(x[0] | x[1] << 8 | x[2] << 16); }
-                if (type == 0x2B) U16();
-                var dt = date.AddTicks(ticks);
-                return (t, type == 0x29 ? dt.ToString("HH:mm:ss.fff", Conv.Inv) : Conv.DateStr(dt));
-            }
-            case 0xA7: case 0xAF: case 0xE7: case 0xEF:
+            case 0xA7: case 0xE7:
             {
                 int max = U16(); Bytes(5);
-                bool uni = type is 0xE7 or 0xEF;
-                var kind = type switch { 0xA7 => TK.VarChar, 0xAF => TK.Char, 0xE7 => TK.NVarChar, _ => TK.NChar };
-                var t = new SqlType(kind, max == 0xFFFF ? -1 : uni ? max / 2 : max);
+                bool uni = type == 0xE7;
+                var t = new SqlType(uni ? TK.NVarChar : TK.VarChar, max == 0xFFFF ? -1 : uni ? max / 2 : max);
                 byte[] data;
                 if (max == 0xFFFF) data = Plp();
                 else { int n = U16(); data = n == 0xFFFF ? null : Bytes(n); }
                 return (t, data == null ? null : uni ? Encoding.Unicode.GetString(data) : Conv.Ansi.GetString(data));
             }
-            case 0xA5: case 0xAD:
-            {
-                int max = U16(); var t = new SqlType(type == 0xAD ? TK.Binary : TK.VarBinary, max == 0xFFFF ? -1 : max);
-                if (max == 0xFFFF) return (t, Plp());
-                int n = U16(); return (t, n == 0xFFFF ? null : Bytes(n));
-            }
-            case 0x23: case 0x63: case 0x22:
-            {
-                U32(); if (type != 0x22) Bytes(5);
-                uint n = U32();
-                byte[] data = n == uint.MaxValue ? null : Bytes((int)n);
-                if (type == 0x22) return (new SqlType(TK.Image, -1), data);
-                return (new SqlType(type == 0x63 ? TK.NText : TK.Text, -1), data == null ? null : type == 0x63 ? Encoding.Unicode.GetString(data) : Conv.Ansi.GetString(data));
-            }
-            case 0xF1: { if (U8() != 0) { BVarChar(); BVarChar(); Chars(U16()); } var d = Plp(); return (SqlType.NVarCharMax, d == null ? null : Encoding.Unicode.GetString(d)); }
             default: throw new TsqlError(8009, $"The incoming tabular data stream (TDS) remote procedure call (RPC) protocol stream is incorrect. Type 0x{type:X2} is not supported.");
         }
     }
 
-    double Money(int n) => n == 4 ? (int)U32() / 10000.0 : (((long)(int)U32() << 32) | U32()) / 10000.0;
-    string DateTime(int n)
+    string DateTime()
     {
-        var d = new DateTime(1900, 1, 1);
-        if (n == 4) { int days = U16(); int mins = U16(); return Conv.DateStr(d.AddDays(days).AddMinutes(mins)); }
         int dd = (int)U32(); uint ticks = U32();
-        return Conv.DateStr(d.AddDays(dd).AddMilliseconds(Math.Round(ticks / 0.3)));
+        return Conv.DateStr(new DateTime(1900, 1, 1).AddDays(dd).AddMilliseconds(Math.Round(ticks / 0.3)));
     }
 }
 
@@ -404,8 +315,6 @@ sealed class TdsConnection
     int packetSize = 4096;
     static int nextSpid = 51;
     readonly int spid = Interlocked.Increment(ref nextSpid);
-    static readonly bool trace = Environment.GetEnvironmentVariable("SQLSTUB_TRACE") == "1";
-    void Trace(string what, byte[] data) { if (trace) Console.Error.WriteLine($"[{spid}] {what} {data.Length} bytes: {Convert.ToHexString(data.AsSpan(0, Math.Min(data.Length, 48)))}"); }
 
     public TdsConnection(TcpClient client, Engine engine) { net = client.GetStream(); this.engine = engine; client.NoDelay = true; }
 
@@ -444,7 +353,7 @@ sealed class TdsConnection
             var body = new byte[len - 8];
             if (!ReadExactly(body)) return (0, 0, null);
             ms.Write(body);
-            if ((header[1] & 1) != 0) { Trace($"in type {type} status {first}", ms.ToArray()); return (type, first, ms.ToArray()); }
+            if ((header[1] & 1) != 0) return (type, first, ms.ToArray());
         }
     }
 
@@ -457,7 +366,6 @@ sealed class TdsConnection
 
     void Send(byte[] payload)
     {
-        Trace("out", payload);
         int max = packetSize - 8, pos = 0; byte id = 1;
         var outBuf = new MemoryStream();
         do
@@ -491,7 +399,6 @@ sealed class TdsConnection
 
     byte[] Login(byte[] d)
     {
-        var r = new TdsReader(d);
         string Str(int at) { int off = d[at] | d[at + 1] << 8, len = d[at + 2] | d[at + 3] << 8; return Encoding.Unicode.GetString(d, off, len * 2); }
         int requested = (int)BinaryPrimitives.ReadUInt32LittleEndian(d.AsSpan(8));
         packetSize = Math.Clamp(requested == 0 ? 4096 : requested, 512, 32767);
@@ -517,7 +424,6 @@ sealed class TdsConnection
         var head = new byte[8];
         if (sock.Receive(head, SocketFlags.Peek) < 8 || head[0] != 6) return false;
         var packet = new byte[head[2] << 8 | head[3]];
-        Trace("attention", head);
         return ReadExactly(packet);
     }
 
@@ -529,7 +435,7 @@ sealed class TdsConnection
         session.Errors.Clear();
         try { engine.Enter(session); }
         catch (OperationCanceledException) { w.Done(TokenWriter.DONE, TokenWriter.Attn, 0, 0); return w.ToArray(); }
-        catch (TsqlError e) { w.Message(e, false, null, 1); w.Done(TokenWriter.DONE, TokenWriter.Error, 0, 0); return w.ToArray(); }
+        catch (TsqlError e) { w.Message(e, false); w.Done(TokenWriter.DONE, TokenWriter.Error, 0, 0); return w.ToArray(); }
         try
         {
             if ((status & 0x18) != 0) { engine.Reset(session, keepTransaction: (status & 0x10) != 0); w.EnvChange(18, null, null); }
@@ -544,7 +450,7 @@ sealed class TdsConnection
         }
         catch (Exception e) when (e is TsqlError or ArgumentException or IndexOutOfRangeException)
         {
-            w.Message(Engine.ToError(e is TsqlError ? e : new TsqlError(8009, "The incoming tabular data stream (TDS) protocol stream is incorrect: " + e.Message)), false, null, 1);
+            w.Message(Engine.ToError(e is TsqlError ? e : new TsqlError(8009, "The incoming tabular data stream (TDS) protocol stream is incorrect: " + e.Message)), false);
             w.Done(TokenWriter.DONE, TokenWriter.Error, 0, 0);
         }
         finally { engine.Leave(session); }
@@ -556,11 +462,7 @@ sealed class TdsConnection
         while (!r.AtEnd)
         {
             int nameLen = r.U16();
-            string name = nameLen == 0xFFFF ? r.U16() switch
-            {
-                10 => "sp_executesql", 11 => "sp_prepare", 12 => "sp_execute", 13 => "sp_prepexec", 14 => "sp_prepexecrpc",
-                15 => "sp_unprepare", var id => "sp_cursor#" + id
-            } : r.Chars(nameLen);
+            string name = nameLen == 0xFFFF ? (r.U16() is var id && id == 10 ? "sp_executesql" : "#" + id) : r.Chars(nameLen);
             r.U16();   // option flags
             var ps = new List<RpcParam>();
             while (!r.AtEnd && r.U8() is var b && b != 0x80 && b != 0xFF)
