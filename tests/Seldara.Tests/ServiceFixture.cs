@@ -24,6 +24,7 @@ namespace Seldara.Tests
     {
         public static readonly string Root = FindRoot();
         private readonly Process sqlServer, smtp, host;
+        private readonly string copy;
         public HttpClient Client { get; }
 
         public ServiceFixture()
@@ -32,7 +33,7 @@ namespace Seldara.Tests
             var scripts = Directory.GetFiles(Path.Combine(Root, "database"), "*.sql").OrderBy(f => f, StringComparer.Ordinal)
                 .Concat(Directory.GetFiles(Path.Combine(Root, "tests", "seed"), "*.sql").OrderBy(f => f, StringComparer.Ordinal));
             sqlServer = Start("dotnet", $"\"{Newest("stubs/SqlServer/bin", "SqlServer.dll")}\" {sqlPort} " + string.Join(" ", scripts.Select(s => $"\"{s}\"")));
-            WaitUntil(() => { using (var probe = new TcpClient()) { probe.Connect(IPAddress.Loopback, sqlPort); return true; } }, sqlServer);
+            WaitForPort(sqlPort, sqlServer);
 
             // The mail server stand-in; ClienteAppTests reads what it receives from this folder.
             var smtpPort = FreePort();
@@ -40,11 +41,11 @@ namespace Seldara.Tests
             if (Directory.Exists(mail))
                 Directory.Delete(mail, true);
             smtp = Start("dotnet", $"\"{Newest("stubs/Smtp/bin", "Smtp.dll")}\" {smtpPort} \"{mail}\"");
-            WaitUntil(() => { using (var probe = new TcpClient()) { probe.Connect(IPAddress.Loopback, smtpPort); return true; } }, smtp);
+            WaitForPort(smtpPort, smtp);
 
             // The host runs from a copy whose configuration points at this run's database stand-in.
             var hostDir = Path.GetDirectoryName(Newest("stubs/Host/bin", "Seldara.Host.exe"));
-            var copy = Directory.CreateTempSubdirectory("seldara-host").FullName;
+            copy = Directory.CreateTempSubdirectory("seldara-host").FullName;
             foreach (var file in Directory.GetFiles(hostDir))
                 File.Copy(file, Path.Combine(copy, Path.GetFileName(file)));
             var config = Path.Combine(copy, "Seldara.Host.exe.config");
@@ -111,6 +112,9 @@ namespace Seldara.Tests
             throw new TimeoutException(process.StartInfo.Arguments);
         }
 
+        private static void WaitForPort(int port, Process process) =>
+            WaitUntil(() => { using (var probe = new TcpClient()) { probe.Connect(IPAddress.Loopback, port); return true; } }, process);
+
         private static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -134,6 +138,8 @@ namespace Seldara.Tests
             foreach (var process in new[] { host, smtp, sqlServer })
                 if (!process.HasExited)
                     process.Kill(true);
+            host.WaitForExit();
+            Directory.Delete(copy, true);
         }
     }
 }
