@@ -268,13 +268,13 @@ GO
 -- Sales. VTADIS names ventaspodistribuidor<suffix>; the suffix is the cut as CRTES numbers them:
 -- ventaspodistribuidor1 = the sales charged in the latest cut, ventaspodistribuidor2 = in the one
 -- before. INICIO and FIN are the cut before and the cut itself.
-CREATE PROCEDURE ventaspodistribuidor1 @numdis int, @zona int
+CREATE PROCEDURE ventaspodistribuidor1 @numdis int, @zona int, @corte int = 1
 AS
 BEGIN
     SET NOCOUNT ON
     DECLARE @inicio datetime, @fin datetime
-    SELECT @fin = FECCOR FROM DIS_CORTES WHERE ZONA = @zona AND ID_CORTE = dbo.DIS_CORTE_N(@zona, @numdis, 1)
-    SELECT @inicio = FECCOR FROM DIS_CORTES WHERE ZONA = @zona AND ID_CORTE = dbo.DIS_CORTE_N(@zona, @numdis, 2)
+    SELECT @fin = FECCOR FROM DIS_CORTES WHERE ZONA = @zona AND ID_CORTE = dbo.DIS_CORTE_N(@zona, @numdis, @corte)
+    SELECT @inicio = FECCOR FROM DIS_CORTES WHERE ZONA = @zona AND ID_CORTE = dbo.DIS_CORTE_N(@zona, @numdis, @corte + 1)
     SELECT v.NUMCTE, c.NOMCTE, v.NUMVALE, v.FECHA, v.MOVIMIENTO AS Movimiento, v.IMPORTE, v.EMISORA,
            v.ALMACEN, v.CONTRAVALE, @inicio AS INICIO, @fin AS FIN
     FROM DIS_VENTAS v LEFT JOIN DIS_CLIENTES c ON c.ZONA = v.ZONA AND c.NUMCTE = v.NUMCTE
@@ -286,14 +286,7 @@ CREATE PROCEDURE ventaspodistribuidor2 @numdis int, @zona int
 AS
 BEGIN
     SET NOCOUNT ON
-    DECLARE @inicio datetime, @fin datetime
-    SELECT @fin = FECCOR FROM DIS_CORTES WHERE ZONA = @zona AND ID_CORTE = dbo.DIS_CORTE_N(@zona, @numdis, 2)
-    SELECT @inicio = FECCOR FROM DIS_CORTES WHERE ZONA = @zona AND ID_CORTE = dbo.DIS_CORTE_N(@zona, @numdis, 3)
-    SELECT v.NUMCTE, c.NOMCTE, v.NUMVALE, v.FECHA, v.MOVIMIENTO AS Movimiento, v.IMPORTE, v.EMISORA,
-           v.ALMACEN, v.CONTRAVALE, @inicio AS INICIO, @fin AS FIN
-    FROM DIS_VENTAS v LEFT JOIN DIS_CLIENTES c ON c.ZONA = v.ZONA AND c.NUMCTE = v.NUMCTE
-    WHERE v.ZONA = @zona AND v.NUMDIS = @numdis AND v.FECCOR = @fin
-    ORDER BY v.FECHA DESC
+    EXEC ventaspodistribuidor1 @numdis = @numdis, @zona = @zona, @corte = 2
 END
 GO
 -- All the sales of one client with the distributor, newest first.

@@ -189,18 +189,13 @@ BEGIN
 END
 GO
 
--- Profile of the app user with that e-mail (CLAPP_USR GET).
+-- Profile of the app user with that e-mail (CLAPP_USR GET): the same row the sign-in reads.
 CREATE PROCEDURE clappClieInfo
     @email varchar(100)
 AS
 BEGIN
     SET NOCOUNT ON
-    SELECT u.NUMCTE, u.NUM_TARJETA, u.PSWCLIE, c.NOMCLIE, c.APPCLIE, c.APMCLIE, c.DIRCLIE, c.CPCLIE,
-           u.EMAILCLIE, c.CELCLIE, c.FECNACCLIE, dbo.CLAPP_fnEdad(c.FECNACCLIE) AS EDAD, c.SEXO,
-           u.TOKEN_FB, u.ATYCCLIE, u.CUPON, u.ZONA
-    FROM CLAPP_USUARIO u
-    INNER JOIN CLAPP_CLIENTES c ON c.NUMCTE = u.NUMCTE
-    WHERE u.EMAILCLIE = @email
+    EXEC loginClapp @email = @email
 END
 GO
 
