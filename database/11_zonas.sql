@@ -203,12 +203,16 @@ CREATE TABLE distrib (
     SALDO_SUPER decimal(12,2) NOT NULL DEFAULT 0
 )
 GO
--- Digital vouchers of every zone (ZONA), with what is left of each (SALDO); ESTATUS 0 = active.
+-- Digital vouchers of every zone (ZONA): issued to a customer (NUMCTE) for MONTO, with what is
+-- left of each (SALDO); ESTATUS 0 active, 1 used up, 2 cancelled; past FECVEN an active one is expired.
 CREATE TABLE VALE_DIGITAL (
     ID int IDENTITY(1,1) PRIMARY KEY,
     NUMDIS int NOT NULL,
     ZONA int NOT NULL,
+    NUMCTE decimal(12,0) NOT NULL,
+    MONTO decimal(12,2) NOT NULL,
     SALDO decimal(12,2) NOT NULL,
+    FECHA datetime NOT NULL DEFAULT GETDATE(),
     FECVEN datetime NOT NULL,
     ESTATUS int NOT NULL DEFAULT 0
 )

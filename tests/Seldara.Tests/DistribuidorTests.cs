@@ -200,15 +200,23 @@ namespace Seldara.Tests
         }
 
         [Fact]
-        public async Task AVoucherIssuedAppearsAndOnceDeletedMovesToTheHistory()
+        public async Task AVoucherIssuedAppearsInTheBalanceAndOnceDeletedMovesToTheHistory()
         {
+            async Task<(decimal, decimal)> Saldos()
+            {
+                var cuenta = (await Get("MCDIS/200002")).Single();
+                return ((decimal)cuenta["SALDOVD"], (decimal)cuenta["SALDOFINAL"]);
+            }
+            Assert.Equal((0m, 4000m), await Saldos());
             Assert.Equal("OK", (string)await Send(HttpMethod.Post, "Voldemort", new { numdis = 2, numcte = "2101", monto = 650, zona = 2 }));
             var vale = (await Get("Voldemort?numdis=2&zona=2")).Single();
             Assert.Equal(("DORA SOTO", 650m, 650m, "VIGENTE"), ((string)vale["NOMBRE"], (decimal)vale["MONTO"], (decimal)vale["DISPONIBLE"], (string)vale["DESCESTATUS"]));
             Assert.Equal(DateTime.Today.AddDays(30), ((DateTime)vale["FECVEN"]).Date);
+            Assert.Equal((650m, 3350m), await Saldos());
 
             Assert.True((bool)await Send(HttpMethod.Delete, $"Voldemort/{vale["NUMVALE"]}", null));
             Assert.Empty(await Get("Voldemort?numdis=2&zona=2"));
+            Assert.Equal((0m, 4000m), await Saldos());
             Assert.Equal("CANCELADO", (string)(await Get("HistorialVoldemort?numdis=2&zona=2")).Single(v => (int)v["NUMVALE"] == (int)vale["NUMVALE"])["DESCESTATUS"]);
         }
 
