@@ -337,7 +337,7 @@ sealed class Emitter
             BinaryExpressionType.Add => ($"({a.s} + {c.s})", t),
             BinaryExpressionType.Subtract => ($"({a.s} - {c.s})", t),
             BinaryExpressionType.Multiply => ($"({a.s} * {c.s})", t),
-            BinaryExpressionType.Divide => ($"tdiv({a.s}, {c.s})", t),
+            BinaryExpressionType.Divide => (t?.Kind == TK.Decimal ? $"tdiv({a.s} * 1.0, {c.s})" : $"tdiv({a.s}, {c.s})", t),
             BinaryExpressionType.Modulo => ($"tmod({a.s}, {c.s})", t),
             _ => throw NotSupported(op.ToString())
         };

@@ -1,7 +1,7 @@
 // Stand-in for Microsoft SQL Server, written for this project's tests and local runs.
 // T-SQL data types, type inference helpers and value conversions. Values are kept in the form
-// SQLite stores them: long (integers, bit), double (decimal, float), string (text, dates as
-// "yyyy-MM-dd HH:mm:ss.fff") or null.
+// SQLite stores them: long (integers, bit, whole decimals), double (decimals with a scale, float),
+// string (text, dates as "yyyy-MM-dd HH:mm:ss.fff") or null.
 using System.Globalization;
 using System.Text;
 using Microsoft.SqlServer.TransactSql.ScriptDom;
@@ -41,7 +41,7 @@ sealed class SqlType
     public bool IsMax => Length < 0;
 
     /// <summary>Declared type of the SQLite column: sets the affinity only.</summary>
-    public string SqliteDecl => IsInteger || Kind == TK.Bit ? "INTEGER" : IsNumeric ? "REAL"
+    public string SqliteDecl => IsInteger || Kind == TK.Bit || Kind == TK.Decimal && Scale == 0 ? "INTEGER" : IsNumeric ? "REAL"
         : IsString ? "TEXT COLLATE TSQL" : "TEXT";
 
     public override string ToString()
@@ -193,10 +193,19 @@ static class Conv
             }
             case TK.Decimal:
             {
+                // Whole decimals (scale 0) stay long: a double holds them exactly only up to 2^53.
+                long? whole = to.Scale != 0 ? null : v is long lw ? lw
+                    : v is string ws && decimal.TryParse(ws.Trim(), NumberStyles.Float, Inv, out var m) && Math.Abs(m) < long.MaxValue
+                        ? (long)Math.Round(m, MidpointRounding.AwayFromZero) : null;
+                if (whole != null)
+                {
+                    if (to.Precision < 19 && Math.Abs((decimal)whole) >= (decimal)Math.Pow(10, to.Precision)) throw Overflow(to);
+                    return whole.Value;
+                }
                 double d = ToDouble(v, to, from);
                 d = Math.Round(d, Math.Min(to.Scale, 15), MidpointRounding.AwayFromZero);
                 if (Math.Abs(d) >= Math.Pow(10, to.Precision - to.Scale)) throw Overflow(to);
-                return d;
+                return to.Scale == 0 && Math.Abs(d) < 9e18 ? (long)d : d;
             }
             case TK.Float: return ToDouble(v, to, from);
             case TK.Char: case TK.VarChar: case TK.NVarChar:
@@ -245,7 +254,7 @@ static class Conv
                 if (from != null && from.IsDate) return FormatDate(ToDate(s), from, style);
                 return s;
             case long l:
-                if (from != null && from.Kind is TK.Decimal) return ToText((double)l, from, style);
+                if (from != null && from.Kind is TK.Decimal && from.Scale > 0) return ToText((double)l, from, style);
                 return l.ToString(Inv);
             case double d:
                 if (from != null && from.Kind == TK.Decimal) return d.ToString("F" + from.Scale, Inv);

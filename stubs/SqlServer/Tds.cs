@@ -193,7 +193,7 @@ sealed class TokenWriter
             {
                 if (v == null) { U8(0); break; }
                 decimal d;
-                try { d = Math.Round(decimal.Parse(((double)v).ToString("R", CultureInfo.InvariantCulture), NumberStyles.Float, CultureInfo.InvariantCulture), Math.Min(t.Scale, 28), MidpointRounding.AwayFromZero); }
+                try { d = v is long whole ? whole : Math.Round(decimal.Parse(((double)v).ToString("R", CultureInfo.InvariantCulture), NumberStyles.Float, CultureInfo.InvariantCulture), Math.Min(t.Scale, 28), MidpointRounding.AwayFromZero); }
                 catch (OverflowException) { throw new TsqlError(8115, "Arithmetic overflow error converting float to data type numeric."); }
                 int[] bits = decimal.GetBits(d);
                 int scale = (bits[3] >> 16) & 0xFF;
@@ -284,6 +284,7 @@ sealed class TdsReader
                 if (n == 0) return (t, null);
                 bool positive = U8() == 1;
                 var mag = new BigInteger(Bytes(n - 1), isUnsigned: true, isBigEndian: false);
+                if (s == 0 && mag <= long.MaxValue) return (t, positive ? (long)mag : -(long)mag);
                 double d = (double)mag / Math.Pow(10, s);
                 return (t, positive ? d : -d);
             }

@@ -58,7 +58,7 @@ namespace Seldara.Tests
             var token = await CustomerToken(Ana);
             var perfil = (await Json(service.Get("CLAPP_USR/" + Base64(Ana), token))).Single();
             Assert.Equal(900001m, (decimal)perfil["NUMCTE"]);
-            Assert.Equal("5000000000900001", (string)perfil["NUM_TARJETA"]);
+            Assert.Equal("9876543210987653", (string)perfil["NUM_TARJETA"]);
             Assert.Equal("ANA LAURA", (string)perfil["NOMCLIE"]);
             Assert.Equal(2, (int)perfil["ZONA"]);
             Assert.Equal(777001m, (decimal)perfil["CUPONREG"]);
@@ -85,8 +85,8 @@ namespace Seldara.Tests
         public async Task ClappNipChangesTheNipOfAMatchingCardOnly()
         {
             var token = await CustomerToken(Ana);
-            Assert.Equal("OK", (string)await Json(service.Post("CLAPP_NIP", new { num_tarjeta = 5000000000900001, num_cliente = 900001, nip = "4321" }, token)));
-            Assert.Equal("Error", (string)await Json(service.Post("CLAPP_NIP", new { num_tarjeta = 5000000000900001, num_cliente = 900002, nip = "4321" }, token)));
+            Assert.Equal("OK", (string)await Json(service.Post("CLAPP_NIP", new { num_tarjeta = 9876543210987653, num_cliente = 900001, nip = "4321" }, token)));
+            Assert.Equal("Error", (string)await Json(service.Post("CLAPP_NIP", new { num_tarjeta = 9876543210987653, num_cliente = 900002, nip = "4321" }, token)));
         }
 
         [Fact]
@@ -112,7 +112,7 @@ namespace Seldara.Tests
             // 100001 is the distributor sign-in that tests/seed/10_distribuidores.sql keeps for all test classes.
             var distribuidor = (string)(await Json(service.RequestToken(("grant_type", "password"), ("username", "100001"), ("password", "clave1"))))["access_token"];
             Assert.Equal(HttpStatusCode.Unauthorized, (await service.Get("CLAPP_USR/" + Base64(Ana), distribuidor)).StatusCode);
-            Assert.Equal(HttpStatusCode.Unauthorized, (await service.Post("CLAPP_NIP", new { num_tarjeta = 5000000000900001, num_cliente = 900001, nip = "1" }, distribuidor)).StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, (await service.Post("CLAPP_NIP", new { num_tarjeta = 9876543210987653, num_cliente = 900001, nip = "1" }, distribuidor)).StatusCode);
             Assert.Equal(HttpStatusCode.Unauthorized, (await service.Post("APIS_TOKEN", new { numcte = 900001 }, distribuidor)).StatusCode);
         }
 
@@ -172,9 +172,9 @@ namespace Seldara.Tests
         [Fact]
         public async Task ClappRegRefusesAnotherCustomersCardAnAlreadyRegisteredCardAndAnUnknownTipo()
         {
-            var ajena = await Json(service.Post("CLAPP_REG", new { tipo = 2, numcte = 900002, id = 5000000000900001, email = "otro@cliente.example", zona = 3 }));
+            var ajena = await Json(service.Post("CLAPP_REG", new { tipo = 2, numcte = 900002, id = 9876543210987653, email = "otro@cliente.example", zona = 3 }));
             Assert.Equal(1, (int)ajena["ERROR"]);
-            var registrada = await Json(service.Post("CLAPP_REG", new { tipo = 2, numcte = 900001, id = 5000000000900001, email = "otro@cliente.example", zona = 2 }));
+            var registrada = await Json(service.Post("CLAPP_REG", new { tipo = 2, numcte = 900001, id = 9876543210987653, email = "otro@cliente.example", zona = 2 }));
             Assert.Equal(2, (int)registrada["ERROR"]);
             Assert.NotEmpty((string)registrada["DESCERROR"]);
             Assert.Equal(1984, (int)(await Json(service.Post("CLAPP_REG", new { tipo = 7 })))["ERROR"]);
