@@ -11,6 +11,8 @@ using System.Web.Http;
 using System.Collections.Concurrent;
 using Seldara.Web.Vale.Repositorio;
 using Microsoft.Owin.Security;
+using System.Configuration;
+using System.Linq;
 
 namespace Seldara.Web.Api
 {
@@ -28,7 +30,7 @@ namespace Seldara.Web.Api
         {
             var OAuthServerOptions = new OAuthAuthorizationServerOptions()
             {
-                AllowInsecureHttp = true,
+                AllowInsecureHttp = Convert.ToBoolean(ConfigurationManager.AppSettings["AllowInsecureHttp"]),
                 TokenEndpointPath = new PathString("/token"),
                 AccessTokenExpireTimeSpan = TimeSpan.FromHours(12),
                 Provider = new CredentialsAuthorizationServerProvider(),
@@ -64,7 +66,8 @@ namespace Seldara.Web.Api
                 {
                     if (Convert.ToBoolean(myFormData.Get("Cliente")))
                     {
-                        if (db.loginClie(Convert.ToString(context.UserName)).Count == 0)
+                        // A customer without a stored password (one registered from the app) signs in by e-mail alone.
+                        if (db.loginClie(Convert.ToString(context.UserName)).Count(c => c.PSWCLIE == "" || c.PSWCLIE == context.Password) == 0)
                         {
                             context.SetError("invalid_grant", "El Nombre de Usuario o Contraseña es Incorrecto.");
                             return;
@@ -76,7 +79,8 @@ namespace Seldara.Web.Api
                     }
                     else
                     {
-                        if (db.login(Convert.ToInt32(context.UserName), context.Password).Count == 0)
+                        int numdis;
+                        if (!int.TryParse(context.UserName, out numdis) || db.login(numdis, context.Password).Count == 0)
                         {
                             context.SetError("invalid_grant", "El Nombre de Usuario o Contraseña es Incorrecto.");
                             return;

@@ -2,6 +2,7 @@ using Seldara.Web.Api.Models;
 using Seldara.Web.Vale.Repositorio;
 using Newtonsoft.Json;
 using System;
+using System.Net;
 using System.Net.Http;
 using System.Web.Http;
 using System.Web.Http.Cors;
@@ -10,7 +11,7 @@ using System.Web.Http.Cors;
 namespace Seldara.Web.Api.Controllers
 {
     [Authorize(Roles = "Cliente")]
-    [EnableCors(origins: "*", headers: "*", methods: "*", SupportsCredentials = true)]
+    [EnableCors(origins: "*", headers: "*", methods: "*")]
     public class APIS_TOKENController : ApiController
 
     {
@@ -21,7 +22,8 @@ namespace Seldara.Web.Api.Controllers
 
             Repo repo = new Repo();
 
-            var token = (APIS_TOKEN)repo.CLAPP_GET_TOKEN(Convert.ToDecimal(value.numcte));
+            // The caller's own customer number: a GET may carry no body.
+            var token = (APIS_TOKEN)repo.CLAPP_GET_TOKEN(repo.Clapp_Cliente(User.Identity.Name)[0].NUMCTE);
 
 
 
@@ -33,6 +35,8 @@ namespace Seldara.Web.Api.Controllers
         {
 
             Repo repo = new Repo();
+            if (repo.Clapp_Cliente(User.Identity.Name)[0].NUMCTE != Convert.ToDecimal(value.numcte))
+                return StatusCode(HttpStatusCode.Forbidden);
             var token = (APIS_TOKEN)repo.CLAPP_CREAR_TOKEN(Convert.ToDecimal(value.numcte), Convert.ToString(value.plataforma), Convert.ToString(value.longitude), Convert.ToString(value.latitude));
 
             return Ok(token);

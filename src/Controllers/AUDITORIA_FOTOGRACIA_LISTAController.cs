@@ -30,14 +30,16 @@ namespace Seldara.Web.Api.Controllers
                 List<FOTO_DETALLES> items = new List<FOTO_DETALLES>();
                 FOTO_DETALLES itemok = new FOTO_DETALLES();
                 items = JsonConvert.DeserializeObject<List<FOTO_DETALLES>>(lista);
-
+                // Each audit's photos go to a folder of their own, enc then det.
+                var carpeta = "C:\\\\inetpub\\\\wwwroot\\\\imagenesAuditoria\\\\" + enc + "\\\\" + det;
+                Directory.CreateDirectory(carpeta);
 
                 for (int i = 0; i < items.Count(); i++)
                 {
-                    var path = "C:\\\\inetpub\\\\wwwroot\\\\imagenesAuditoria\\\\6\\\\1\\\\img-" + i + ".jpg";
+                    var path = carpeta + "\\\\img-" + i + ".jpg";
                     using (MemoryStream ms = new MemoryStream(Convert.FromBase64String(items[i].FOTOBYTE)))
+                    using (System.Drawing.Image imagen = System.Drawing.Image.FromStream(ms))
                     {
-                        System.Drawing.Image imagen = System.Drawing.Image.FromStream(ms);
                         imagen.Save(path);
                     }
                 }

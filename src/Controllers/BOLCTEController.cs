@@ -35,6 +35,9 @@ namespace Seldara.Web.Api.Controllers
                     Console.WriteLine(string.Format("{0}: {1}", key, val));
                 }
             }
+            // The file parts are not used: they leave the temp folder.
+            foreach (var file in streamProvider.FileData)
+                File.Delete(file.LocalFileName);
 
             return Request.CreateResponse(HttpStatusCode.OK);
         }

@@ -6,7 +6,7 @@ using System.Web.Http.Cors;
 
 namespace Seldara.Web.Api.Controllers
 {
-    [EnableCors(origins: "*", headers: "*", methods: "*", SupportsCredentials = true)]
+    [EnableCors(origins: "*", headers: "*", methods: "*")]
     public class CLAPP_ALMACENESController : ApiController
     {
         public IHttpActionResult POST()

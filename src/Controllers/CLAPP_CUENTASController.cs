@@ -18,7 +18,7 @@ namespace Seldara.Web.Api.Controllers
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
-        [EnableCors(origins: "*", headers: "*", methods: "*", SupportsCredentials = true)]
+        [EnableCors(origins: "*", headers: "*", methods: "*")]
         [HttpPost()]
         public IHttpActionResult Post([FromBody]dynamic value)
         {
@@ -47,6 +47,10 @@ namespace Seldara.Web.Api.Controllers
                     }
                     else
                     {
+                        // Only the signed-in customer whose e-mail the account holds deletes it.
+                        CLAPP_CUENTA cuenta = repositorio.CLAPP_VALIDA_CUENTA(Convert.ToString(value.USERID));
+                        if (!User.IsInRole("Cliente") || cuenta == null || !cuenta.EMAIL.Equals(User.Identity.Name, StringComparison.OrdinalIgnoreCase))
+                            return Unauthorized();
                         cUENTA = repositorio.CLAPP_ELIMINA_CUENTA(Convert.ToString(value.USERID));
                     }
                 }

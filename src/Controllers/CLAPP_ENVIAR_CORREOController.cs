@@ -8,7 +8,7 @@ using System.Web.Http;
 
 namespace Seldara.Web.Api.Controllers
 {
-    [EnableCors(origins: "*", headers: "*", methods: "*", SupportsCredentials = true)]
+    [EnableCors(origins: "*", headers: "*", methods: "*")]
     public class CLAPP_ENVIAR_CORREOController : ApiController
     {
 

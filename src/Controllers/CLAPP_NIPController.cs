@@ -1,5 +1,6 @@
 using Seldara.Web.Api.Models;
 using Seldara.Web.Vale.Repositorio;
+using System.Net;
 using System.Net.Http;
 using System.Web.Http.Cors;
 
@@ -9,7 +10,7 @@ using System.Web.Http;
 namespace Seldara.Web.Api.Controllers
 {
     [Authorize(Roles = "Cliente")]
-    [EnableCors(origins: "*", headers: "*", methods: "*", SupportsCredentials = true)]
+    [EnableCors(origins: "*", headers: "*", methods: "*")]
     public class CLAPP_NIPController : ApiController
     {
         public IHttpActionResult Post([FromBody] dynamic value)
@@ -18,6 +19,9 @@ namespace Seldara.Web.Api.Controllers
             var num_tarjeta = (decimal)value.num_tarjeta;
             var num_cliente = (decimal)value.num_cliente;
             var nip = (string)value.nip;
+            // Only the card registered under the e-mail the caller signed in with.
+            if (!r.Clapp_Cliente(User.Identity.Name).Exists(u => u.NUMCTE == num_cliente && u.NUM_TARJETA == num_tarjeta.ToString()))
+                return StatusCode(HttpStatusCode.Forbidden);
         
             string msg = r.CLAPP_UPDATE_NIP(num_tarjeta, num_cliente, nip);
 

@@ -10,7 +10,7 @@ namespace Seldara.Web.Api.Controllers
     public class CLAPP_REGController : ApiController
     {
        
-        [EnableCors(origins: "*", headers: "*", methods: "*", SupportsCredentials = true)]
+        [EnableCors(origins: "*", headers: "*", methods: "*")]
         public IHttpActionResult Post([FromBody] dynamic value)
         {
             Repo r = new Repo();

@@ -9,7 +9,7 @@ namespace Seldara.Web.Api.Controllers
 {
     public class CLAPP_TALLASController : ApiController
     {
-        [EnableCors(origins: "*", headers: "*", methods: "*", SupportsCredentials = true)]
+        [EnableCors(origins: "*", headers: "*", methods: "*")]
         public IHttpActionResult GET(int id)
         {
             Repo repo = new Repo();

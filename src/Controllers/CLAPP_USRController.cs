@@ -3,6 +3,7 @@ using Seldara.Web.Vale.Repositorio;
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Net;
 using System.Net.Http;
 
 using System.Web.Http;
@@ -11,7 +12,7 @@ using System.Web.Http.Cors;
 namespace Seldara.Web.Api.Controllers
 {
     [Authorize(Roles = "Cliente")]
-    [EnableCors(origins: "*", headers: "*", methods: "*", SupportsCredentials = true)]
+    [EnableCors(origins: "*", headers: "*", methods: "*")]
     public class CLAPP_USRController : ApiController
     {
 
@@ -20,6 +21,9 @@ namespace Seldara.Web.Api.Controllers
             Repo repo = new Repo();
             byte[] data = System.Convert.FromBase64String(id);
             string email = System.Text.Encoding.UTF8.GetString(data);
+            // Only the caller's own profile.
+            if (!email.Equals(User.Identity.Name, StringComparison.OrdinalIgnoreCase))
+                return StatusCode(HttpStatusCode.Forbidden);
             List<CLAPP_USUARIO> clapp_cliente = repo.Clapp_Cliente(email);
             return Ok(clapp_cliente);
         }
@@ -32,6 +36,8 @@ namespace Seldara.Web.Api.Controllers
                 string token = value.fbToken;
                 byte[] data = System.Convert.FromBase64String((string)value.email);
                 string email = System.Text.Encoding.UTF8.GetString(data);
+                if (!email.Equals(User.Identity.Name, StringComparison.OrdinalIgnoreCase))
+                    throw new HttpResponseException(HttpStatusCode.Forbidden);
                 repo.CLAPP_actualizarTokenFirebase(email, token);                            
             }
         }

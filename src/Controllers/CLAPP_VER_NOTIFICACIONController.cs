@@ -9,7 +9,7 @@ using Newtonsoft.Json;
 
 namespace Seldara.Web.Api.Controllers
 {
-    [EnableCors(origins: "*", headers: "*", methods: "*", SupportsCredentials = true)]
+    [EnableCors(origins: "*", headers: "*", methods: "*")]
     public class CLAPP_VER_NOTIFICACIONController : ApiController
     {
         // POST api/<CLAPP_VER_NOTIFICACIONController>

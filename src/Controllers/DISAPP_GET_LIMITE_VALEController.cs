@@ -7,7 +7,7 @@ using System.Web.Http.Cors;
 
 namespace Seldara.Web.Api.Controllers
 {
-    [EnableCors(origins: "*", headers: "*", methods: "*", SupportsCredentials = true)]
+    [EnableCors(origins: "*", headers: "*", methods: "*")]
 	public class DISAPP_GET_LIMITE_VALEController : ApiController
 	{
 

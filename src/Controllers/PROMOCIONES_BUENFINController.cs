@@ -6,7 +6,7 @@ using System.Web.Http.Cors;
 
 namespace Seldara.Web.Api.Controllers
 {
-    [EnableCors("*", "*", "*", SupportsCredentials = true)]
+    [EnableCors("*", "*", "*")]
     public class PROMOCIONES_BUENFINController : ApiController
     {
 

@@ -6,7 +6,7 @@ using Seldara.Web.Api.Models;
 
 namespace Seldara.Web.Api.Controllers
 {
-    [EnableCors(origins: "*", headers: "*", methods: "*", SupportsCredentials = true)]
+    [EnableCors(origins: "*", headers: "*", methods: "*")]
     public class PROMOCIONES_BUENFIN_PROMOController : ApiController
     {
         public IHttpActionResult Post([FromBody]dynamic value)

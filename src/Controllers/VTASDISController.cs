@@ -10,7 +10,7 @@ using System.Web.Http.Description;
 namespace Seldara.Web.Api.Controllers
 {
     [Authorize]    
-    [EnableCors(origins: "*", headers: "*", methods: "*", SupportsCredentials = true)]
+    [EnableCors(origins: "*", headers: "*", methods: "*")]
 
     public class VTASDISController : ApiController
     {

@@ -23,6 +23,7 @@ namespace Seldara.Web.Api.Controllers
         }
 
 
+        [Authorize]
         [HttpDelete]
         public IHttpActionResult Delete(int id)
         {
@@ -31,6 +32,7 @@ namespace Seldara.Web.Api.Controllers
             return Ok(repo.EliminaVoldemort(id));
         }
 
+        [Authorize]
         [HttpPost]
         public string Post([FromBody] dynamic value)
         {

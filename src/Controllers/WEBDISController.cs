@@ -1,6 +1,7 @@
 using Seldara.Web.Api.Models;
 using Seldara.Web.Vale.Repositorio;
 using System;
+using System.Net;
 using System.Net.Http;
 using System.Web.Http;
 using System.Web.Http.Cors;
@@ -9,7 +10,7 @@ using System.Web.Http.Description;
 namespace Seldara.Web.Api.Controllers
 {
     [Authorize]
-    [EnableCors(origins: "*", headers: "*", methods: "*", SupportsCredentials = true)]
+    [EnableCors(origins: "*", headers: "*", methods: "*")]
     public class WEBDISController : ApiController
     {
         [ResponseType(typeof(WEBDIS))]
@@ -23,6 +24,9 @@ namespace Seldara.Web.Api.Controllers
         public void Post([FromBody] dynamic value)
         {
             Repo repo = new Repo();
+            // Only the signed-in distributor's own account.
+            if (Convert.ToString(value.numdis) != User.Identity.Name)
+                throw new HttpResponseException(HttpStatusCode.Forbidden);
 
             if (value.tipo == 1)
             {

@@ -144,8 +144,8 @@ namespace Seldara.Web.Api.Datos
         public void AsignarParametro(string nombre, string valor, ParameterDirection direction)
         {
 
-            // The VarChar size of 20 sets the buffer used for an output value.
-            SqlParameter a = new SqlParameter(nombre, SqlDbType.VarChar, 20);
+            // The VarChar size of 20 sets the buffer used for an output value; a longer value keeps its length.
+            SqlParameter a = new SqlParameter(nombre, SqlDbType.VarChar, Math.Max(20, valor == null ? 0 : valor.Length));
             a.Value = valor;
             a.Direction = direction;
             Comando.Parameters.Add(a);
@@ -339,7 +339,10 @@ namespace Seldara.Web.Api.Datos
         public void CancelarTransaccion()
         {
             if (Transaccion != null)
+            {
                 Transaccion.Rollback();
+                Transaccion = null;
+            }
         }
 
         /// <summary>

@@ -18,6 +18,5 @@ namespace System.Web.Http.Cors
         public string Origins { get; private set; }
         public string Headers { get; private set; }
         public string Methods { get; private set; }
-        public bool SupportsCredentials { get; set; }
     }
 }

@@ -106,7 +106,9 @@ namespace Microsoft.Owin.Security.OAuth
 
         internal async Task Invoke(OwinContext context, Func<Task> next)
         {
-            if (context.Request.Method != "POST" || !string.Equals(context.Request.Path, options.TokenEndpointPath.Value, StringComparison.OrdinalIgnoreCase))
+            // Over plain HTTP the endpoint answers only when AllowInsecureHttp is set.
+            if (context.Request.Method != "POST" || !string.Equals(context.Request.Path, options.TokenEndpointPath.Value, StringComparison.OrdinalIgnoreCase)
+                || (!options.AllowInsecureHttp && context.Request.Uri.Scheme != Uri.UriSchemeHttps))
             {
                 await next();
                 return;

@@ -348,16 +348,21 @@ namespace Seldara.Tests
         }
 
         [Fact]
-        public async Task AuditoriaFotograciaListaWritesEveryPhotoAsAJpegFile()
+        public async Task AuditoriaFotograciaListaWritesEveryPhotoAsAJpegFileInTheAuditsFolder()
         {
-            var files = new[] { 0, 1 }.Select(i => Path.Combine(Directory.GetCurrentDirectory(), $@"C:\\inetpub\\wwwroot\\imagenesAuditoria\\6\\1\\img-{i}.jpg")).ToList();
+            // Each audit's folder (enc, then det); a second audit's upload leaves the first one's photos.
+            string Folder(int enc) => Path.Combine(Directory.GetCurrentDirectory(), $@"C:\\inetpub\\wwwroot\\imagenesAuditoria\\{enc}\\1");
+            var files = new[] { 0, 1 }.Select(i => $@"{Folder(1)}\\img-{i}.jpg").Append($@"{Folder(2)}\\img-0.jpg").ToList();
             files.ForEach(File.Delete);
 
             var lista = new[] { new { FOTOBYTE = Jpeg }, new { FOTOBYTE = Jpeg } };
             var answer = await Call("AUDITORIA_FOTOGRACIA_LISTA", new { lista, det = 1, enc = 1, usuario = 9001, ident = 1 });
             Assert.Equal("2", (string)answer["FOTOBYTE"]);
+            Assert.Equal("1", (string)(await Call("AUDITORIA_FOTOGRACIA_LISTA", new { lista = lista.Take(1), det = 1, enc = 2, usuario = 9001, ident = 1 }))["FOTOBYTE"]);
             Assert.All(files, f => Assert.Equal(new byte[] { 0xFF, 0xD8 }, File.ReadAllBytes(f).Take(2)));
             files.ForEach(File.Delete);
+            Directory.Delete(Folder(1));
+            Directory.Delete(Folder(2));
         }
     }
 }

@@ -29,15 +29,16 @@ namespace Seldara.Tests
             this.service = service;
         }
 
-        private Task<HttpResponseMessage> SignIn(string email) =>
-            service.RequestToken(("grant_type", "password"), ("username", email), ("password", "-"), ("Cliente", "true"));
+        private Task<HttpResponseMessage> SignIn(string email, string password = "-") =>
+            service.RequestToken(("grant_type", "password"), ("username", email), ("password", password), ("Cliente", "true"));
 
-        private async Task<string> CustomerToken(string email) => (string)(await Json(SignIn(email)))["access_token"];
+        /// <summary>Luisa has a stored password (tests/seed/20_clientes_app.sql); the others sign in by e-mail alone.</summary>
+        private async Task<string> CustomerToken(string email) => (string)(await Json(SignIn(email, email == Luisa ? "clave-luisa" : "-")))["access_token"];
 
         private static string Base64(string text) => Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
 
-        private Task<JToken> Cuenta(int tipo, string userid, object codigo = null, string email = null, int valido = 0) =>
-            Json(service.Post("CLAPP_CUENTAS", new { tipo, USERID = userid, CODIGO = codigo ?? 0, EMAIL = email, NOMBRE = "PRUEBA", VALIDO = valido }));
+        private Task<JToken> Cuenta(int tipo, string userid, object codigo = null, string email = null, int valido = 0, string token = null) =>
+            Json(service.Post("CLAPP_CUENTAS", new { tipo, USERID = userid, CODIGO = codigo ?? 0, EMAIL = email, NOMBRE = "PRUEBA", VALIDO = valido }, token));
 
         /// <summary>The decoded body of the mail the stand-in received for that address, or null.</summary>
         private static string MailBodyTo(string email)
@@ -65,10 +66,15 @@ namespace Seldara.Tests
             var hoy = DateTime.Today;
             Assert.Equal(hoy.Year - 1990 - (hoy < new DateTime(hoy.Year, 5, 20) ? 1 : 0), (int)perfil["EDAD"]);
 
-            var refused = await SignIn("nadie@cliente.example");
-            Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
-            Assert.Equal("invalid_grant", (string)JObject.Parse(await refused.Content.ReadAsStringAsync())["error"]);
+            foreach (var refused in new[] { await SignIn("nadie@cliente.example"), await SignIn(Luisa, "otra") })
+            {
+                Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+                Assert.Equal("invalid_grant", (string)JObject.Parse(await refused.Content.ReadAsStringAsync())["error"]);
+            }
             Assert.Equal(HttpStatusCode.Unauthorized, (await service.Get("CLAPP_USR/" + Base64(Ana))).StatusCode);
+            // Nor does a customer read or change another's profile.
+            Assert.Equal(HttpStatusCode.Forbidden, (await service.Get("CLAPP_USR/" + Base64(Luisa), token)).StatusCode);
+            Assert.Equal(HttpStatusCode.Forbidden, (await service.Post("CLAPP_USR", new { tipo = 4, email = Base64(Luisa), fbToken = "ajeno" }, token)).StatusCode);
         }
 
         [Fact]
@@ -86,7 +92,7 @@ namespace Seldara.Tests
         {
             var token = await CustomerToken(Ana);
             Assert.Equal("OK", (string)await Json(service.Post("CLAPP_NIP", new { num_tarjeta = 9876543210987653, num_cliente = 900001, nip = "4321" }, token)));
-            Assert.Equal("Error", (string)await Json(service.Post("CLAPP_NIP", new { num_tarjeta = 9876543210987653, num_cliente = 900002, nip = "4321" }, token)));
+            Assert.Equal(HttpStatusCode.Forbidden, (await service.Post("CLAPP_NIP", new { num_tarjeta = 5000000000900003, num_cliente = 900003, nip = "4321" }, token)).StatusCode);
         }
 
         [Fact]
@@ -100,6 +106,8 @@ namespace Seldara.Tests
             Assert.Equal("24.02", (string)creado["LATITUDE"]);
             Assert.InRange(TimeSpan.Parse((string)creado["TIEMPO_RESTANTE"]), TimeSpan.FromMinutes(9), TimeSpan.FromMinutes(10));
             Assert.Equal((string)creado["TOKEN"], (string)(await Json(service.Send(HttpMethod.Get, "APIS_TOKEN", new { numcte = 900003 }, token)))["TOKEN"]);
+            Assert.Equal((string)creado["TOKEN"], (string)(await Json(service.Get("APIS_TOKEN", token)))["TOKEN"]);
+            Assert.Equal(HttpStatusCode.Forbidden, (await service.Post("APIS_TOKEN", new { numcte = 900001, plataforma = "android", longitude = "", latitude = "" }, token)).StatusCode);
 
             var otro = await Json(service.Post("APIS_TOKEN", new { numcte = 900003, plataforma = "ios", longitude = "", latitude = "" }, token));
             Assert.NotEqual((string)creado["TOKEN"], (string)otro["TOKEN"]);
@@ -120,7 +128,7 @@ namespace Seldara.Tests
         public async Task ClappCuentasMailsTheCodeThatVerifiesTheAccountThenDeletesIt()
         {
             var userid = "uid-" + Guid.NewGuid().ToString("N");
-            var email = userid + "@cliente.example";
+            var email = Ana;
             var creada = await Cuenta(3, userid, email: email);
             Assert.Equal("Correo Enviado", (string)creada["mensaje"]);
             Assert.False((bool)creada["VERIFICADO"]);
@@ -133,7 +141,9 @@ namespace Seldara.Tests
             Assert.True((bool)leida["VERIFICADO"] && (bool)leida["ACTIVO"]);
             Assert.Equal(email, (string)leida["EMAIL"]);
 
-            Assert.False((bool)(await Cuenta(4, userid))["ACTIVO"]);
+            // Only the customer signed in with the account's e-mail deletes it.
+            Assert.Equal(HttpStatusCode.Unauthorized, (await service.Post("CLAPP_CUENTAS", new { tipo = 4, USERID = userid })).StatusCode);
+            Assert.False((bool)(await Cuenta(4, userid, token: await CustomerToken(Ana)))["ACTIVO"]);
             Assert.Equal(JTokenType.Null, (await Cuenta(1, userid)).Type);
         }
 

@@ -52,6 +52,7 @@ namespace Seldara.Tests
             var answer = JObject.Parse(await response.Content.ReadAsStringAsync());
             Assert.Equal("invalid_grant", (string)answer["error"]);
             Assert.Equal("El Nombre de Usuario o Contraseña es Incorrecto.", (string)answer["error_description"]);
+            Assert.Equal("invalid_grant", (string)(await SignIn("maria", "clave1"))["error"]);
         }
 
         [Fact]
@@ -75,7 +76,7 @@ namespace Seldara.Tests
         [Fact]
         public async Task WebdisPostUpdatesTheProfileTheTermsAndTheFirebaseToken()
         {
-            var token = await Token();
+            var token = (string)(await SignIn("100003", "clave3"))["access_token"];
             var posts = new object[]
             {
                 new { tipo = 1, numdis = 100003, teldis = "6670001111", celdis = "6670002222", emaildis = "laura@correo.example" },
@@ -96,7 +97,9 @@ namespace Seldara.Tests
         [Fact]
         public async Task WebdisPostChangesThePasswordSignInChecks()
         {
-            var token = await Token();
+            // Another distributor's token changes nothing.
+            Assert.Equal(HttpStatusCode.Forbidden, (await service.Post("WEBDIS", new { tipo = 2, numdis = 100006, newcondis = "ajena" }, await Token())).StatusCode);
+            var token = (string)(await SignIn("100006", "clave6"))["access_token"];
             Assert.Equal(HttpStatusCode.NoContent, (await service.Post("WEBDIS", new { tipo = 2, numdis = 100006, newcondis = "nueva6" }, token)).StatusCode);
 
             Assert.Equal("nueva6", (string)(await Json(service.Get("WEBDIS/100006", token))).Single()["CONDIS"]);

@@ -208,10 +208,13 @@ namespace Seldara.Tests
                 return ((decimal)cuenta["SALDOVD"], (decimal)cuenta["SALDOFINAL"]);
             }
             Assert.Equal((0m, 4000m), await Saldos());
+            Assert.Equal(HttpStatusCode.Unauthorized, (await service.Post("Voldemort", new { numdis = 2, numcte = "2101", monto = 650, zona = 2 })).StatusCode);
             Assert.Equal("OK", (string)await Send(HttpMethod.Post, "Voldemort", new { numdis = 2, numcte = "2101", monto = 650, zona = 2 }));
             var vale = (await Get("Voldemort?numdis=2&zona=2")).Single();
             Assert.Equal(("DORA SOTO", 650m, 650m, "VIGENTE"), ((string)vale["NOMBRE"], (decimal)vale["MONTO"], (decimal)vale["DISPONIBLE"], (string)vale["DESCESTATUS"]));
             Assert.Equal(DateTime.Today.AddDays(30), ((DateTime)vale["FECVEN"]).Date);
+            Assert.Equal((650m, 3350m), await Saldos());
+            Assert.Equal(HttpStatusCode.Unauthorized, (await service.Send(HttpMethod.Delete, $"Voldemort/{vale["NUMVALE"]}", null, null)).StatusCode);
             Assert.Equal((650m, 3350m), await Saldos());
 
             Assert.True((bool)await Send(HttpMethod.Delete, $"Voldemort/{vale["NUMVALE"]}", null));
