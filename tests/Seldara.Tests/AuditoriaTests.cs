@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -135,6 +136,7 @@ namespace Seldara.Tests
             Assert.Equal("BUENO", (string)rating["CALIFICACION"]);
             Assert.Equal(2, (int)rating["ID_GRUPO"]);
             Assert.Equal(3.5m, (decimal)rating["VALOR"]);
+            Assert.Equal(HttpStatusCode.InternalServerError, (await service.Post("DATOS_CALIFICACION_AUDITORIA", new { })).StatusCode);
         }
 
         [Fact]
@@ -154,6 +156,7 @@ namespace Seldara.Tests
             Assert.Equal(new[] { "101 CENTRO" }, Rows(datos["almacenes"], "NUMALM", "SUCURSAL"));
             // BODEGA is off the audit and X in a retired group; this read keeps the retired rating MALO.
             Assert.Equal(new[] { "CAJAS: 3 BUENO, 4 MALO", "PISOS: 1 SI, 2 NO" }, RubrosWithRatings(datos));
+            Assert.Equal(HttpStatusCode.InternalServerError, (await service.Post("DATOS_RUBROS_ALMACENES_AUDITORIA", new { })).StatusCode);
         }
 
         [Fact]
