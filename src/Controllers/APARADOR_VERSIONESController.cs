@@ -8,8 +8,7 @@ using System.Web.Http;
 namespace Seldara.Web.Api.Controllers
 {
     /// <summary>
-    /// Lists the app versions. On error the exception text is returned with status 200, so clients
-    /// have to tell a string apart from a list.
+    /// Lists the app versions. An error answers 500.
     /// </summary>
     public class APARADOR_VERSIONESController : ApiController
     {
@@ -25,7 +24,7 @@ namespace Seldara.Web.Api.Controllers
             }
             catch (Exception ex)
             {
-                return Ok(ex.ToString());
+                return InternalServerError(ex);
             }
         }
     }
