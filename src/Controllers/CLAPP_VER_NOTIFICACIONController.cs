@@ -1,5 +1,6 @@
 using Seldara.Web.Api.Models;
 using Seldara.Web.Vale.Repositorio;
+using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Net.Http;
@@ -36,9 +37,9 @@ namespace Seldara.Web.Api.Controllers
                 }
 
             }
-            catch
+            catch (Exception ex)
             {
-                return null;
+                return InternalServerError(ex);
             }
         }
 

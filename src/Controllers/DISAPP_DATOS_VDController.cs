@@ -1,5 +1,6 @@
 using Seldara.Web.Api.Models;
 using Seldara.Web.Vale.Repositorio;
+using System;
 using System.Collections.Generic;
 using System.Web.Http;
 
@@ -18,9 +19,9 @@ namespace Seldara.Web.Api.Controllers
                 List<DISAPP_DATOS_VD> result = repo.DISAPP_OBTENER_DATOS_VD(numcte, numdis);
                 return Ok(result);
             }
-            catch
+            catch (Exception ex)
             {
-                return null;
+                return InternalServerError(ex);
             }
         }
 
