@@ -27,7 +27,7 @@ namespace Seldara.Web.Api.Controllers
             }
             catch ( Exception e)
             {
-                return Ok(e.ToString());
+                return InternalServerError(e);
                 
             }
 

@@ -26,7 +26,7 @@ namespace Seldara.Web.Api.Controllers
             
             catch (Exception e)
             {
-                return Ok(e);
+                return InternalServerError(e);
             }
 
 

@@ -30,7 +30,7 @@ namespace Seldara.Web.Api.Controllers
             catch (Exception ex)
             {
 
-                return Ok(ex.ToString());
+                return InternalServerError(ex);
             }
 
         }
