@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Seldara.Web.Api.Models;
 using Seldara.Web.Vale.Repositorio;
@@ -22,9 +23,9 @@ namespace Seldara.Web.Api.Controllers
                 
                 return Ok(Datos);
             }
-            catch
+            catch (Exception ex)
             {
-                return null;
+                return InternalServerError(ex);
             }
 
         }

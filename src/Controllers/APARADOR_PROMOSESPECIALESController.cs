@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Seldara.Web.Api.Models;
 using Seldara.Web.Vale.Repositorio;
@@ -20,9 +21,9 @@ namespace Seldara.Web.Api.Controllers
                 List<APARADOR_PROMOESPECIAL> Datos = repo.APARADOR_GET_PROMOESPECIAL(ESTILO, ALMACEN);
                 return Ok(Datos);
             }
-            catch
+            catch (Exception ex)
             {
-                return null;
+                return InternalServerError(ex);
             }
         }
     }

@@ -1,5 +1,6 @@
 using Seldara.Web.Vale.Repositorio;
 using Newtonsoft.Json;
+using System;
 using System.Net.Http;
 using System.Web.Http;
 
@@ -17,9 +18,9 @@ namespace Seldara.Web.Api.Controllers
                 var usuarios = repo.APPARADOR_LOGIN(usuario, clave);
                 return Ok(usuarios);
             }
-            catch
+            catch (Exception ex)
             {
-                return null;
+                return InternalServerError(ex);
             }
 
         }

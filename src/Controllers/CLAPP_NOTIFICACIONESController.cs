@@ -1,5 +1,6 @@
 using Seldara.Web.Api.Models;
 using Seldara.Web.Vale.Repositorio;
+using System;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Web.Http.Cors;
@@ -25,9 +26,9 @@ namespace Seldara.Web.Api.Controllers
 
                 return Ok(a);
             }
-            catch
+            catch (Exception ex)
             {
-                return null;
+                return InternalServerError(ex);
             }
 
         }

@@ -1,5 +1,6 @@
 using Seldara.Web.Api.Models;
 using Seldara.Web.Vale.Repositorio;
+using System;
 using System.Collections.Generic;
 using System.Web.Http;
 
@@ -16,9 +17,9 @@ namespace Seldara.Web.Api.Controllers
                 List<DISABOMIN> result = repo.getAbonoMinimo(numDis);
                 return Ok(result);
             }
-            catch
+            catch (Exception ex)
             {
-                return null;
+                return InternalServerError(ex);
             }
         }
 

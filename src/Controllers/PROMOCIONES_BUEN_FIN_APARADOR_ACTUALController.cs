@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Web.Http;
 using System.Web.Http.Cors;
@@ -19,9 +20,9 @@ namespace Seldara.Web.Api.Controllers
                 List<BUEN_FIN_APARADOR_ACTUAL> resultado = repo.BUEN_FIN_APARADOR_ACTUAL(numalm, estilom);
                 return Ok(resultado);
             }
-            catch
+            catch (Exception ex)
             {
-                return null;
+                return InternalServerError(ex);
             }
         }
     }
