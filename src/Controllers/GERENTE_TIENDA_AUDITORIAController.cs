@@ -1,3 +1,4 @@
+using System;
 using System.Net.Http;
 using System.Web.Http;
 using Seldara.Web.Api.Models;
@@ -19,9 +20,9 @@ namespace Seldara.Web.Api.Controllers
                 return Ok(resultado);
 
             }
-            catch
+            catch (Exception ex)
             {
-                return null;
+                return InternalServerError(ex);
             }
             
         }

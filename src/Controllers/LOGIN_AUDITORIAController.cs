@@ -1,5 +1,6 @@
 using Seldara.Web.Api.Models;
 using Seldara.Web.Vale.Repositorio;
+using System;
 using System.Net.Http;
 using System.Web.Http;
 
@@ -29,9 +30,9 @@ namespace Seldara.Web.Api.Controllers
 
 
             }
-            catch
+            catch (Exception ex)
             {
-                return null;
+                return InternalServerError(ex);
             }
 
 

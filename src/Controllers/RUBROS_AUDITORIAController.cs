@@ -21,7 +21,7 @@ namespace Seldara.Web.Api.Controllers
             try
             {
                 // A missing body or a value that cannot convert to int throws here, and the catch
-                // below turns it into the error string.
+                // below answers it with 500.
                 int Id = value.auditoria;
                 Repo r = new Repo();
                 List<RUBROS_AUDITORIAS> lista = r.RUBROS_AUDITORIA(Id);
@@ -29,8 +29,7 @@ namespace Seldara.Web.Api.Controllers
             }
             catch (Exception es)
             {
-                // Error text is returned with status 200, like a success.
-                return Ok(es.Message + " error controller");
+                return InternalServerError(es);
             }
         }
     }

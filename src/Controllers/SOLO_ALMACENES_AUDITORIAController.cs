@@ -20,9 +20,9 @@ namespace Seldara.Web.Api.Controllers
 
                 return Ok(solo_almacenes);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                return null;
+                return InternalServerError(ex);
             }
 
         }

@@ -20,9 +20,9 @@ namespace Seldara.Web.Api.Controllers
 
                 return Ok(solo_rubros);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                return null;
+                return InternalServerError(ex);
             }
 
         }
