@@ -323,6 +323,11 @@ namespace Seldara.Tests
             var detalles = first["RUBROSDETALELS"];
             Assert.Equal(new[] { 1, 2 }, detalles.Select(d => (int)d["ID_RUBRO"]));
             Assert.True((int)detalles[1]["ID_AUDITORIA_DETALLE"] > (int)detalles[0]["ID_AUDITORIA_DETALLE"] && (int)detalles[0]["ID_AUDITORIA_DETALLE"] > 0);
+
+            // A rubro without rating (id 0) is skipped and the rest of the audit is still stored.
+            var skipped = await Call("PRUEBA_LISTA", new { lista = new[] { Detalle(1, 0, "0", null), Detalle(2, 3, "3.5", null) } });
+            Assert.True((int)skipped["ID_AUDITORIA_ENC"] > (int)second["ID_AUDITORIA_ENC"]);
+            Assert.Equal(new[] { 2 }, skipped["RUBROSDETALELS"].Select(d => (int)d["ID_RUBRO"]));
         }
 
         [Fact]

@@ -429,7 +429,6 @@ namespace Seldara.Web.Vale.Repositorio
                             }
                             else
                             {
-                                bd.CancelarTransaccion();
                                 continue;
                             }
                         }
