@@ -266,6 +266,7 @@ namespace Seldara.Tests
 
             var taken = new { ID_GRUPO_CALIFICACION = 4, GRUPO = "SI/NO", DESCRIPCION = "Despues", ID_USUARIO = 9001 };
             Assert.Equal("Grupo existente", (string)await Call("EDITAR_GRUPO_AUDITORIA", new { lista = taken }));
+            Assert.Equal("Grupo existente", (string)await Call("EDITAR_GRUPO_AUDITORIA", new { lista = new { ID_GRUPO_CALIFICACION = 4, GRUPO = "SI/NO", DESCRIPCION = "Otra", ID_USUARIO = 9001 } }));
             Assert.Contains("4 GRUPO EDITADO Despues", await Groups());
         }
 

@@ -100,10 +100,11 @@ namespace Seldara.Web.Vale.Repositorio
                     }
                 } else
                 {
-                    string strQuery3 = "SELECT ID_GRUPO_CALIFICACION FROM AUDITORIA.DBO.GRUPOS_CAT_CALIFICACIONES WHERE ID_GRUPO_CALIFICACION = @ID_GRUPO_CALIFICACION AND DESCRIPCION = @DESCRIPCION";
+                    string strQuery3 = "SELECT ID_GRUPO_CALIFICACION FROM AUDITORIA.DBO.GRUPOS_CAT_CALIFICACIONES WHERE ID_GRUPO_CALIFICACION = @ID_GRUPO_CALIFICACION AND (DESCRIPCION = @DESCRIPCION OR GRUPO <> @GRUPO)";
                     objConn.CrearComando(strQuery3, tipoComando.query); // Creating the command and type of command.
                     objConn.AsignarParametro("@ID_GRUPO_CALIFICACION", gec.ID_GRUPO_CALIFICACION);
                     objConn.AsignarParametro("@DESCRIPCION", gec.DESCRIPCION);
+                    objConn.AsignarParametro("@GRUPO", gec.GRUPO);
                     if (objConn.EjecutarEscalar() == 0)
                     {
                         string strQuery4 = "UPDATE AUDITORIA.DBO.GRUPOS_CAT_CALIFICACIONES SET DESCRIPCION = @DESCRIPCION, " +
