@@ -186,6 +186,7 @@ namespace Seldara.Web.Vale.Repositorio
             try
             {
                 bd.Conectar();
+                bd.ComenzarTransaccion();
 
                 string update_rbn = "Update AUDITORIA.DBO.RUBROS set RUBRO = @RUBRO, USUARIO_MODIFICA = @USUARIO_MODIFICA, FECHA_MODIFICA = GETDATE() WHERE ID_RUBRO = @ID_RUBRO ";
 
@@ -221,6 +222,7 @@ namespace Seldara.Web.Vale.Repositorio
 
                                 if (bd.EjecutarComando() == 0)
                                 {
+                                    bd.CancelarTransaccion();
                                     return "Error insert nueva calificacion";
                                 }
 
@@ -239,6 +241,7 @@ namespace Seldara.Web.Vale.Repositorio
 
                                 if (bd.EjecutarComando() == 0)
                                 {
+                                    bd.CancelarTransaccion();
                                     return "Error update calificacion";
                                 }
                             }//update, calificacion ya existente
@@ -246,6 +249,7 @@ namespace Seldara.Web.Vale.Repositorio
                     }
 
 
+                    bd.ConfirmarTransaccion();
                     return "OK";
                 }
             }
