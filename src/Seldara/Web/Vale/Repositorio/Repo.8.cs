@@ -634,6 +634,7 @@ namespace Seldara.Web.Vale.Repositorio
             try
             {
                 bd.Conectar();
+                bd.ComenzarTransaccion();
                 foreach(int IdRubro in er.ID_RUBROS)
                 {
                     string queryDelRu = "UPDATE AUDITORIA.DBO.AUDITORIAS_RUBROS SET ESTATUS = @ESTATUS, FECHA_MODIFICA = GETDATE(), USUARIO_MODIFICA = @USUARIO_MODIFICA WHERE ID_RUBRO = @ID_RUBRO";
@@ -646,10 +647,12 @@ namespace Seldara.Web.Vale.Repositorio
                     
                     if(bd.EjecutarComando() == 0)
                     {
+                        bd.CancelarTransaccion();
                         return "Error delete";
                     }
                     
                 }
+                bd.ConfirmarTransaccion();
                 return "OK";
             }
             catch(Exception e)
