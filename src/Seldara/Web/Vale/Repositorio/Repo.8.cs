@@ -534,6 +534,12 @@ namespace Seldara.Web.Vale.Repositorio
                             return "Error update auditoria rubros";
                         }
 
+                        if (rubro.CALIFIS == null)
+                        {
+                            bd.CancelarTransaccion();
+                            return "Calificaciones null";
+                        }
+
                         for(int index2 = 0; index2 < rubro.CALIFIS.Count(); index2++)
                         {
                             INSERT_UPDATE_AUDITORIA.CALS calif = rubro.CALIFIS[index2];
