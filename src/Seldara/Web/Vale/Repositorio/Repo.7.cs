@@ -470,6 +470,7 @@ namespace Seldara.Web.Vale.Repositorio
             try
             {
                 bd.Conectar();
+                bd.ComenzarTransaccion();
 
                 if (audet != null && rubdet != null)
                 {
@@ -518,6 +519,7 @@ namespace Seldara.Web.Vale.Repositorio
 
                         var existe = File.Exists(sPathWindows);
 
+                        bd.ConfirmarTransaccion();
                         res3 = "OK";
                     }
                     else
