@@ -513,8 +513,9 @@ namespace Seldara.Web.Vale.Repositorio
 
 
                         using (MemoryStream ms = new MemoryStream(bytes))
+                        using (System.Drawing.Image img = System.Drawing.Image.FromStream(ms))
                         {
-                            System.Drawing.Image.FromStream(ms).Save(sPathWindows);
+                            img.Save(sPathWindows);
                         }
 
                         var existe = File.Exists(sPathWindows);
