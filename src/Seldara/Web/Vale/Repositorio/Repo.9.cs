@@ -183,7 +183,7 @@ namespace Seldara.Web.Vale.Repositorio
             try
             {
                 objConn.Conectar(); // Database is opened.
-                string strQueryexiste = "SELECT ID_CAT_CALIFICACION FROM AUDITORIA.DBO.CAT_CALIFICACION WHERE CALIFICACION = @CALIFICACION AND ID_GRUPO_CALIFICACION = @ID_GRUPO_CALIFICACION";
+                string strQueryexiste = "SELECT ID_CAT_CALIFICACION FROM AUDITORIA.DBO.CAT_CALIFICACION WHERE CALIFICACION = @CALIFICACION AND ID_GRUPO_CALIFICACION = @ID_GRUPO_CALIFICACION AND ESTATUS = 1";
                 objConn.CrearComando(strQueryexiste, tipoComando.query); // Creating the command and type of command.
                 objConn.AsignarParametro("@CALIFICACION", nc.CALIFICACION);
                 objConn.AsignarParametro("@ID_GRUPO_CALIFICACION", nc.ID_GRUPO);
