@@ -74,7 +74,7 @@ namespace Seldara.Web.Vale.Repositorio
                 objConn.Conectar(); // Database is opened.
                 objConn.ComenzarTransaccion();
 
-                string strQuery = "SELECT ID_GRUPO_CALIFICACION FROM AUDITORIA.DBO.GRUPOS_CAT_CALIFICACIONES WHERE GRUPO = @GRUPO";
+                string strQuery = "SELECT ID_GRUPO_CALIFICACION FROM AUDITORIA.DBO.GRUPOS_CAT_CALIFICACIONES WHERE GRUPO = @GRUPO AND ESTATUS = 1";
                 objConn.CrearComando(strQuery, tipoComando.query); // Creating the command and type of command.
                 objConn.AsignarParametro("@GRUPO", gec.GRUPO);
 
