@@ -424,8 +424,7 @@ namespace Seldara.Web.Vale.Repositorio
         }
 
         /// <summary>
-        /// IMPORTE is read as a single-precision float, so the total can lose precision against a
-        /// decimal column in the database. Null means the query failed.
+        /// Null means the query failed.
         /// </summary>
         public List<TOTAL_COMPRAS_POR_CORTAR> getTotalComprasPorCortar(int numdis)
         {
@@ -437,7 +436,7 @@ namespace Seldara.Web.Vale.Repositorio
                 baseDatos.AsignarParametro("@NUMDIS", numdis);
                 return baseDatos.EjecutarConsultaTabla().AsEnumerable().Select(item => new TOTAL_COMPRAS_POR_CORTAR
                 {
-                    IMPORTE = item["IMPORTE"] == DBNull.Value ? 0 : Convert.ToSingle(item["IMPORTE"])
+                    IMPORTE = item["IMPORTE"] == DBNull.Value ? 0 : Convert.ToDecimal(item["IMPORTE"])
                 }).ToList();
             }
             catch (Exception exDislog)
