@@ -394,8 +394,8 @@ namespace Seldara.Web.Vale.Repositorio
                 _conexion.AsignarParametro("@ID_CORTE", ID_CORTE);
                 _conexion.AsignarParametro("@ZONA", ZONA);
 
-                // Both a false result and any exception yield "NO". Only a true scalar yields
-                // "OK". The result is always a one-element list.
+                // A false result yields "NO" and only a true scalar yields "OK"; an exception
+                // reaches the caller. The result is a one-element list.
                 if (_conexion.EjecutarEscalarBooleano())
                 {
                     response.response = "OK";
@@ -414,8 +414,7 @@ namespace Seldara.Web.Vale.Repositorio
             }
             catch (Exception ex)
             {
-                response.response = "NO";
-                return new List<RESPONSE>() { response };
+                throw;
             }
             finally
             {
@@ -441,8 +440,7 @@ namespace Seldara.Web.Vale.Repositorio
                 _conexion.AsignarParametro("@PLATAFORMA", plataforma);
                 _conexion.AsignarParametro("@VERSION", version);
                 _conexion.AsignarParametro("@COMPILACION", compilacion);
-                // A version mismatch and a failed query both answer "NO", so clients treat a
-                // database error as a mismatch.
+                // A version mismatch answers "NO"; a failed query reaches the caller.
                 if (_conexion.EjecutarEscalarBooleano())
                 {
                     response.response = "OK";
@@ -459,8 +457,7 @@ namespace Seldara.Web.Vale.Repositorio
             }
             catch (Exception ex)
             {
-                response.response = "NO";
-                return new List<RESPONSE>() { response };
+                throw;
             }
             finally
             {
