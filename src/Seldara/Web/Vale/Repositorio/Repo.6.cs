@@ -258,7 +258,7 @@ namespace Seldara.Web.Vale.Repositorio
             }
             catch (Exception ex)
             {
-                return null;
+                throw;
             }
             finally
             {

@@ -99,7 +99,7 @@ namespace Seldara.Web.Vale.Repositorio
                 }
                 catch (Exception)
                 {
-                    return null;
+                    throw;
                 }
                 finally
                 {
