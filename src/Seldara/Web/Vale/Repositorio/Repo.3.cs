@@ -199,9 +199,8 @@ namespace Seldara.Web.Vale.Repositorio
         }
 
         /// <summary>
-        /// Returns null both when the card has no row and when any step throws, so callers cannot
-        /// tell a missing card from a failure. SingleOrDefault throws if the procedure returns more
-        /// than one row, and that exception is caught and also becomes null.
+        /// Returns null when the card has no row; a failed step, or SingleOrDefault on more than
+        /// one row, throws to the caller.
         /// </summary>
         public CLAPP_SALDOS Clapp_Saldos(decimal id)
         {
@@ -231,13 +230,12 @@ namespace Seldara.Web.Vale.Repositorio
                     NIP = (item["NIP"] == DBNull.Value) ? String.Empty : Convert.ToString(item["NIP"])
                 });
 
-                // More than one row for the card throws inside SingleOrDefault and is turned into
-                // null by the catch below; zero rows also give null.
+                // More than one row for the card throws inside SingleOrDefault; zero rows give null.
                 return Lists.SingleOrDefault();
             }
             catch (Exception ex)
             {
-                return null;
+                throw;
             }
             finally
             {
