@@ -38,7 +38,7 @@ namespace Seldara.Web.Vale.Repositorio
             }
             catch (Exception e)
             {
-                return null;
+                throw;
             }
             finally
             {
@@ -283,7 +283,7 @@ namespace Seldara.Web.Vale.Repositorio
             }
             catch (Exception e)
             {
-                return null;
+                throw;
             }
             finally
             {
@@ -318,9 +318,7 @@ namespace Seldara.Web.Vale.Repositorio
             }
             catch (Exception e)
             {
-                List<CALIFICACION_POR_RUBROS_AUDITORIA> ERROR = new List<CALIFICACION_POR_RUBROS_AUDITORIA>();
-                ERROR.Add(new CALIFICACION_POR_RUBROS_AUDITORIA { GRUPO = e.ToString() });
-                return ERROR;
+                throw;
             }
             finally
             {
@@ -569,7 +567,7 @@ namespace Seldara.Web.Vale.Repositorio
             }
             catch (Exception)
             {
-                return null;
+                throw;
             }
             finally
             {
@@ -626,9 +624,7 @@ namespace Seldara.Web.Vale.Repositorio
             }
             catch (Exception e)
             {
-                List<REPORTES_CAT_AUDITORIA> ERROR = new List<REPORTES_CAT_AUDITORIA>();
-                ERROR.Add(new REPORTES_CAT_AUDITORIA { DESCRIPCION = ("ERROR " + e.ToString()) });
-                return ERROR;
+                throw;
             }
             finally
             {
