@@ -38,7 +38,7 @@ namespace Seldara.Web.Vale.Repositorio
             }
             catch (Exception e)
             {
-                return null;
+                throw;
             }
             finally
             {
@@ -186,6 +186,7 @@ namespace Seldara.Web.Vale.Repositorio
             try
             {
                 bd.Conectar();
+                bd.ComenzarTransaccion();
 
                 string update_rbn = "Update AUDITORIA.DBO.RUBROS set RUBRO = @RUBRO, USUARIO_MODIFICA = @USUARIO_MODIFICA, FECHA_MODIFICA = GETDATE() WHERE ID_RUBRO = @ID_RUBRO ";
 
@@ -221,6 +222,7 @@ namespace Seldara.Web.Vale.Repositorio
 
                                 if (bd.EjecutarComando() == 0)
                                 {
+                                    bd.CancelarTransaccion();
                                     return "Error insert nueva calificacion";
                                 }
 
@@ -239,6 +241,7 @@ namespace Seldara.Web.Vale.Repositorio
 
                                 if (bd.EjecutarComando() == 0)
                                 {
+                                    bd.CancelarTransaccion();
                                     return "Error update calificacion";
                                 }
                             }//update, calificacion ya existente
@@ -246,6 +249,7 @@ namespace Seldara.Web.Vale.Repositorio
                     }
 
 
+                    bd.ConfirmarTransaccion();
                     return "OK";
                 }
             }
@@ -279,7 +283,7 @@ namespace Seldara.Web.Vale.Repositorio
             }
             catch (Exception e)
             {
-                return null;
+                throw;
             }
             finally
             {
@@ -314,9 +318,7 @@ namespace Seldara.Web.Vale.Repositorio
             }
             catch (Exception e)
             {
-                List<CALIFICACION_POR_RUBROS_AUDITORIA> ERROR = new List<CALIFICACION_POR_RUBROS_AUDITORIA>();
-                ERROR.Add(new CALIFICACION_POR_RUBROS_AUDITORIA { GRUPO = e.ToString() });
-                return ERROR;
+                throw;
             }
             finally
             {
@@ -429,7 +431,6 @@ namespace Seldara.Web.Vale.Repositorio
                             }
                             else
                             {
-                                bd.CancelarTransaccion();
                                 continue;
                             }
                         }
@@ -467,6 +468,7 @@ namespace Seldara.Web.Vale.Repositorio
             try
             {
                 bd.Conectar();
+                bd.ComenzarTransaccion();
 
                 if (audet != null && rubdet != null)
                 {
@@ -509,12 +511,14 @@ namespace Seldara.Web.Vale.Repositorio
 
 
                         using (MemoryStream ms = new MemoryStream(bytes))
+                        using (System.Drawing.Image img = System.Drawing.Image.FromStream(ms))
                         {
-                            System.Drawing.Image.FromStream(ms).Save(sPathWindows);
+                            img.Save(sPathWindows);
                         }
 
                         var existe = File.Exists(sPathWindows);
 
+                        bd.ConfirmarTransaccion();
                         res3 = "OK";
                     }
                     else
@@ -563,7 +567,7 @@ namespace Seldara.Web.Vale.Repositorio
             }
             catch (Exception)
             {
-                return null;
+                throw;
             }
             finally
             {
@@ -620,9 +624,7 @@ namespace Seldara.Web.Vale.Repositorio
             }
             catch (Exception e)
             {
-                List<REPORTES_CAT_AUDITORIA> ERROR = new List<REPORTES_CAT_AUDITORIA>();
-                ERROR.Add(new REPORTES_CAT_AUDITORIA { DESCRIPCION = ("ERROR " + e.ToString()) });
-                return ERROR;
+                throw;
             }
             finally
             {

@@ -534,6 +534,12 @@ namespace Seldara.Web.Vale.Repositorio
                             return "Error update auditoria rubros";
                         }
 
+                        if (rubro.CALIFIS == null)
+                        {
+                            bd.CancelarTransaccion();
+                            return "Calificaciones null";
+                        }
+
                         for(int index2 = 0; index2 < rubro.CALIFIS.Count(); index2++)
                         {
                             INSERT_UPDATE_AUDITORIA.CALS calif = rubro.CALIFIS[index2];
@@ -634,6 +640,7 @@ namespace Seldara.Web.Vale.Repositorio
             try
             {
                 bd.Conectar();
+                bd.ComenzarTransaccion();
                 foreach(int IdRubro in er.ID_RUBROS)
                 {
                     string queryDelRu = "UPDATE AUDITORIA.DBO.AUDITORIAS_RUBROS SET ESTATUS = @ESTATUS, FECHA_MODIFICA = GETDATE(), USUARIO_MODIFICA = @USUARIO_MODIFICA WHERE ID_RUBRO = @ID_RUBRO";
@@ -646,10 +653,12 @@ namespace Seldara.Web.Vale.Repositorio
                     
                     if(bd.EjecutarComando() == 0)
                     {
+                        bd.CancelarTransaccion();
                         return "Error delete";
                     }
                     
                 }
+                bd.ConfirmarTransaccion();
                 return "OK";
             }
             catch(Exception e)

@@ -74,7 +74,7 @@ namespace Seldara.Web.Vale.Repositorio
                 objConn.Conectar(); // Database is opened.
                 objConn.ComenzarTransaccion();
 
-                string strQuery = "SELECT ID_GRUPO_CALIFICACION FROM AUDITORIA.DBO.GRUPOS_CAT_CALIFICACIONES WHERE GRUPO = @GRUPO";
+                string strQuery = "SELECT ID_GRUPO_CALIFICACION FROM AUDITORIA.DBO.GRUPOS_CAT_CALIFICACIONES WHERE GRUPO = @GRUPO AND ESTATUS = 1";
                 objConn.CrearComando(strQuery, tipoComando.query); // Creating the command and type of command.
                 objConn.AsignarParametro("@GRUPO", gec.GRUPO);
 
@@ -100,10 +100,11 @@ namespace Seldara.Web.Vale.Repositorio
                     }
                 } else
                 {
-                    string strQuery3 = "SELECT ID_GRUPO_CALIFICACION FROM AUDITORIA.DBO.GRUPOS_CAT_CALIFICACIONES WHERE ID_GRUPO_CALIFICACION = @ID_GRUPO_CALIFICACION AND DESCRIPCION = @DESCRIPCION";
+                    string strQuery3 = "SELECT ID_GRUPO_CALIFICACION FROM AUDITORIA.DBO.GRUPOS_CAT_CALIFICACIONES WHERE ID_GRUPO_CALIFICACION = @ID_GRUPO_CALIFICACION AND (DESCRIPCION = @DESCRIPCION OR GRUPO <> @GRUPO)";
                     objConn.CrearComando(strQuery3, tipoComando.query); // Creating the command and type of command.
                     objConn.AsignarParametro("@ID_GRUPO_CALIFICACION", gec.ID_GRUPO_CALIFICACION);
                     objConn.AsignarParametro("@DESCRIPCION", gec.DESCRIPCION);
+                    objConn.AsignarParametro("@GRUPO", gec.GRUPO);
                     if (objConn.EjecutarEscalar() == 0)
                     {
                         string strQuery4 = "UPDATE AUDITORIA.DBO.GRUPOS_CAT_CALIFICACIONES SET DESCRIPCION = @DESCRIPCION, " +
@@ -182,7 +183,7 @@ namespace Seldara.Web.Vale.Repositorio
             try
             {
                 objConn.Conectar(); // Database is opened.
-                string strQueryexiste = "SELECT ID_CAT_CALIFICACION FROM AUDITORIA.DBO.CAT_CALIFICACION WHERE CALIFICACION = @CALIFICACION AND ID_GRUPO_CALIFICACION = @ID_GRUPO_CALIFICACION";
+                string strQueryexiste = "SELECT ID_CAT_CALIFICACION FROM AUDITORIA.DBO.CAT_CALIFICACION WHERE CALIFICACION = @CALIFICACION AND ID_GRUPO_CALIFICACION = @ID_GRUPO_CALIFICACION AND ESTATUS = 1";
                 objConn.CrearComando(strQueryexiste, tipoComando.query); // Creating the command and type of command.
                 objConn.AsignarParametro("@CALIFICACION", nc.CALIFICACION);
                 objConn.AsignarParametro("@ID_GRUPO_CALIFICACION", nc.ID_GRUPO);
