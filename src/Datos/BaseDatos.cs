@@ -135,20 +135,20 @@ namespace Seldara.Web.Api.Datos
         public void AsignarParametro(string nombre, int valor, ParameterDirection direction)
         {
 
-            SqlParameter a = new SqlParameter(nombre, SqlDbType.Int, 2);
-            a.Value = valor;
-            a.Direction = direction;
-            Comando.Parameters.Add(a);
+            SqlParameter parametro = new SqlParameter(nombre, SqlDbType.Int, 2);
+            parametro.Value = valor;
+            parametro.Direction = direction;
+            Comando.Parameters.Add(parametro);
         }
 
         public void AsignarParametro(string nombre, string valor, ParameterDirection direction)
         {
 
             // The VarChar size of 20 sets the buffer used for an output value; a longer value keeps its length.
-            SqlParameter a = new SqlParameter(nombre, SqlDbType.VarChar, Math.Max(20, valor == null ? 0 : valor.Length));
-            a.Value = valor;
-            a.Direction = direction;
-            Comando.Parameters.Add(a);
+            SqlParameter parametro = new SqlParameter(nombre, SqlDbType.VarChar, Math.Max(20, valor == null ? 0 : valor.Length));
+            parametro.Value = valor;
+            parametro.Direction = direction;
+            Comando.Parameters.Add(parametro);
         }
 
         /// <summary>
@@ -200,9 +200,9 @@ namespace Seldara.Web.Api.Datos
             Comando.Parameters.AddWithValue(nombre, valor);
         }
 
-        public void AsignarParametroFecha(string nombre, SqlDateTime a)
+        public void AsignarParametroFecha(string nombre, SqlDateTime valor)
         {
-            Comando.Parameters.AddWithValue(nombre, a);
+            Comando.Parameters.AddWithValue(nombre, valor);
         }
 
         public void AsignarParametro(string nombre, object valor)
@@ -224,14 +224,14 @@ namespace Seldara.Web.Api.Datos
         /// </summary>
         public bool EjecutarEscalarBooleano()
         {
-            bool IdGenerado = false;
+            bool resultado = false;
             
             try
             {
                 var valor = Comando.ExecuteScalar();
                 if (valor != null)
                 {
-                    bool.TryParse(valor.ToString(), out IdGenerado);
+                    bool.TryParse(valor.ToString(), out resultado);
                 }
             }
             catch (InvalidCastException ex)
@@ -239,7 +239,7 @@ namespace Seldara.Web.Api.Datos
                 throw new Exception("Error al ejecutar un bool.", ex);
             }
 
-            return IdGenerado;
+            return resultado;
         }
         /// <summary>
         /// Non-bool results go through Convert.ToInt32, and a DBNull result surfaces as the wrapped
@@ -248,7 +248,7 @@ namespace Seldara.Web.Api.Datos
         /// </summary>
         public int EjecutarEscalar()
         {
-            int IdGenerado = 0;
+            int resultado = 0;
             
             try
             {
@@ -264,7 +264,7 @@ namespace Seldara.Web.Api.Datos
                     else
                         {
                         
-                        Int32.TryParse(valor.ToString(), out IdGenerado);
+                        Int32.TryParse(valor.ToString(), out resultado);
                     }
                 }
             }
@@ -273,21 +273,21 @@ namespace Seldara.Web.Api.Datos
                 throw new Exception("Error al ejecutar un escalar.", ex);
             }
 
-            return IdGenerado;
+            return resultado;
         }
         /// <summary>
         /// A null result gives an empty string. A DBNull result also prints as an empty string.
         /// </summary>
         public string EjecutarEscalarCadena()
         {
-            string IdGenerado = string.Empty;
+            string resultado = string.Empty;
 
             try
             {
                 var valor = Comando.ExecuteScalar();
                 if (valor != null)
                 {
-                    IdGenerado = valor.ToString();
+                    resultado = valor.ToString();
                 }
             }
             catch (InvalidCastException ex)
@@ -295,7 +295,7 @@ namespace Seldara.Web.Api.Datos
                 throw new Exception("Error al ejecutar un escalar.", ex);
             }
 
-            return IdGenerado;
+            return resultado;
         }
 
         public int EjecutarComando()
