@@ -28,7 +28,7 @@ namespace Seldara.Web.Vale.Repositorio
             List<MCDIS> distri = new List<MCDIS>();
             // This relies on that leading digit to pick the zone. A negative numdis yields "-",
             // and no case matches it.
-            string Reemplazo = Convert.ToString(numdis).Substring(0, 1);
+            string digitoZona = Convert.ToString(numdis).Substring(0, 1);
             string query = "";
             try
             {
@@ -36,7 +36,7 @@ namespace Seldara.Web.Vale.Repositorio
                 // Each zone reads distributor data from its own credit database and its own
                 // distrib table. Zone 1 reads the distrib table locally, and the other zones read
                 // it through a linked server. Only leading digits 1, 2, 3 and 5 have a query.
-                switch (Reemplazo)
+                switch (digitoZona)
                 {
                     case "1":
                         // Available credit is the limit minus both balances. For example, 10000 -
@@ -151,25 +151,24 @@ namespace Seldara.Web.Vale.Repositorio
         {
             BaseDatos BD = new BaseDatos();
             List<DISABOMIN> distri = new List<DISABOMIN>();
-            string Reemplazo = Convert.ToString(numdis).Substring(0, 1);
             // Convert.ToInt32 throws here when the first character is not a digit, for example on
             // a negative number.
-            int zonas = Convert.ToInt32(Convert.ToString(numdis).Substring(0, 1));
-            Int64 neonum = 0;
-            // For a leading digit other than 1, 2, 3 or 5, neonum stays 0 and is sent as is.
-            switch (zonas)
+            int zona = Convert.ToInt32(Convert.ToString(numdis).Substring(0, 1));
+            Int64 numeroLocal = 0;
+            // For a leading digit other than 1, 2, 3 or 5, numeroLocal stays 0 and is sent as is.
+            switch (zona)
             {
                 case 1:
-                    neonum = numdis - 100000;
+                    numeroLocal = numdis - 100000;
                     break;
                 case 2:
-                    neonum = numdis - 200000;
+                    numeroLocal = numdis - 200000;
                     break;
                 case 3:
-                    neonum = numdis - 300000;
+                    numeroLocal = numdis - 300000;
                     break;
                 case 5:
-                    neonum = numdis - 500000;
+                    numeroLocal = numdis - 500000;
                     break;
             }
 
@@ -178,8 +177,8 @@ namespace Seldara.Web.Vale.Repositorio
                 BD.Conectar();
 
                 BD.CrearComando("DISAPP_GETABONOMINIMO", tipoComando.storedProcedure);
-                BD.AsignarParametro("@NUMDIS", neonum);
-                BD.AsignarParametro("@ZONA", zonas);
+                BD.AsignarParametro("@NUMDIS", numeroLocal);
+                BD.AsignarParametro("@ZONA", zona);
                 // Unlike micuenta, a missing FECCOR stays null here.
                 distri = BD.EjecutarConsultaTabla().AsEnumerable().Select(item => new DISABOMIN
                 {
@@ -190,7 +189,7 @@ namespace Seldara.Web.Vale.Repositorio
                     CARCTE = item["CARCTE"] == DBNull.Value ? 0 : Convert.ToDecimal(item["CARCTE"]),
                     SALVENCIDO = item["SALVENCIDO"] == DBNull.Value ? 0 : Convert.ToDecimal(item["SALVENCIDO"]),
                 }).ToList();
-                // The log gets the full numdis, not neonum.
+                // The log gets the full numdis, not numeroLocal.
                 if (distri.Count > 0)
                 {
 
@@ -392,7 +391,7 @@ namespace Seldara.Web.Vale.Repositorio
 
         /// <summary>
         /// numdis packs the six-digit distributor code followed by a suffix. For example, 1001232
-        /// gives conv 100123, zone 1, local 123 and mod 2. Fewer than seven digits make the
+        /// gives codigoDistribuidor 100123, zone 1, local 123 and mod 2. Fewer than seven digits make the
         /// substring or conversion below throw.
         /// </summary>
         public List<VTASDIS> VTADIS(Int32 numdis)
@@ -405,36 +404,36 @@ namespace Seldara.Web.Vale.Repositorio
             {
                 BD.Conectar();
                 string nums = numdis.ToString();
-                int zona = 0;
-                int conv = Convert.ToInt32(nums.Substring(0, 6));
-                var zon = Convert.ToInt32(nums.Substring(0, 1));
+                int numeroLocal = 0;
+                int codigoDistribuidor = Convert.ToInt32(nums.Substring(0, 6));
+                var zona = Convert.ToInt32(nums.Substring(0, 1));
                 // mod is parsed as an integer, so leading zeros in the suffix are dropped before
                 // it is used in the procedure name.
                 int mod = Convert.ToInt32(nums.Substring(6));
 
-                // The name zona actually holds the local distributor number. For a leading digit
+                // numeroLocal is the local distributor number. For a leading digit
                 // other than 1, 2, 3 or 5, it stays 0.
-                switch (zon)
+                switch (zona)
                 {
                     case 1:
-                        zona = conv - 100000;
+                        numeroLocal = codigoDistribuidor - 100000;
                         break;
                     case 2:
-                        zona = conv - 200000;
+                        numeroLocal = codigoDistribuidor - 200000;
                         break;
                     case 3:
-                        zona = conv - 300000;
+                        numeroLocal = codigoDistribuidor - 300000;
                         break;
                     case 5:
-                        zona = conv - 500000;
+                        numeroLocal = codigoDistribuidor - 500000;
                         break;
                 }
 
                 // The suffix picks which stored procedure variant is called. For example, mod 2
                 // calls ventaspodistribuidor2.
                 BD.CrearComando("seldaraweb.dbo.ventaspodistribuidor" + mod, tipoComando.storedProcedure);
-                BD.AsignarParametro("@numdis", zona);
-                    BD.AsignarParametro("@zona", zon);
+                BD.AsignarParametro("@numdis", numeroLocal);
+                    BD.AsignarParametro("@zona", zona);
                 distri = BD.EjecutarConsultaTabla().AsEnumerable().Select(item => new VTASDIS
                 {
                     NUMCTE = item["NUMCTE"] == DBNull.Value ? 0 : Convert.ToDecimal(item["NUMCTE"]),
@@ -456,7 +455,7 @@ namespace Seldara.Web.Vale.Repositorio
 
                     BD.CrearComando("applog", tipoComando.storedProcedure);
                     // The log gets the six-digit code without the suffix.
-                    BD.AsignarParametro("@numdis", conv);
+                    BD.AsignarParametro("@numdis", codigoDistribuidor);
                     BD.AsignarParametro("@Evento", "ENTRADA A COMPRAS");
                     BD.EjecutarComando();
 
@@ -477,7 +476,7 @@ namespace Seldara.Web.Vale.Repositorio
 
         /// <summary>
         /// param is the six-digit distributor code followed by the client number. For example,
-        /// "2051230042" gives parms 205123, parm2 2, otra 5123 and NUMCTE 42. At least seven
+        /// "2051230042" gives codigoDistribuidor 205123, zona 2, numeroLocal 5123 and NUMCTE 42. At least seven
         /// characters are needed, or the parsing throws.
         /// </summary>
         public List<DETCLIDIS> DetalleCliente(string param)
@@ -489,16 +488,16 @@ namespace Seldara.Web.Vale.Repositorio
             try
             {
                 BD.Conectar();
-                int parms = Convert.ToInt32(param.Substring(0, 6));
-                decimal parm1 = Convert.ToDecimal(param.Substring(6));
-                int parm2 = Convert.ToInt32(param.Substring(0, 1));
+                int codigoDistribuidor = Convert.ToInt32(param.Substring(0, 6));
+                decimal numeroCliente = Convert.ToDecimal(param.Substring(6));
+                int zona = Convert.ToInt32(param.Substring(0, 1));
                 // Unlike the switches above, this subtraction works for any leading digit.
-                int zona = 100000 * parm2;
-                int otra = parms - zona;
+                int inicioZona = 100000 * zona;
+                int numeroLocal = codigoDistribuidor - inicioZona;
                 BD.CrearComando("seldaraweb.dbo.detallecliente", tipoComando.storedProcedure);
-                BD.AsignarParametro("@NUMDIS", otra);
-                BD.AsignarParametro("@NUMCTE", parm1);
-                BD.AsignarParametro("@zona", parm2);
+                BD.AsignarParametro("@NUMDIS", numeroLocal);
+                BD.AsignarParametro("@NUMCTE", numeroCliente);
+                BD.AsignarParametro("@zona", zona);
                 distri = BD.EjecutarConsultaTabla().AsEnumerable().Select(item => new DETCLIDIS
                 {
                     NUMCTE = item["NUMCTE"] == DBNull.Value ? 0 : Convert.ToDecimal(item["NUMCTE"]),
@@ -516,12 +515,12 @@ namespace Seldara.Web.Vale.Repositorio
 
 
 
-                // The log gets the six-digit code with its zone digit, not otra.
+                // The log gets the six-digit code with its zone digit, not numeroLocal.
                 if (distri.Count > 0)
                 {
 
                     BD.CrearComando("applog", tipoComando.storedProcedure);
-                    BD.AsignarParametro("@numdis", parms);
+                    BD.AsignarParametro("@numdis", codigoDistribuidor);
                     BD.AsignarParametro("@Evento", "ENTRADA A DETALLE CLIENTE");
                     BD.EjecutarComando();
 
@@ -554,17 +553,17 @@ namespace Seldara.Web.Vale.Repositorio
             try
             {
                 BD.Conectar();
-                int parms = Convert.ToInt32(param.Substring(0, 6));
-                decimal parm1 = Convert.ToDecimal(param.Substring(6));
-                int parm2 = Convert.ToInt32(param.Substring(0, 1));
-                int zona = 100000 * parm2;
-                int otra = parms - zona;
+                int codigoDistribuidor = Convert.ToInt32(param.Substring(0, 6));
+                decimal numeroCliente = Convert.ToDecimal(param.Substring(6));
+                int zona = Convert.ToInt32(param.Substring(0, 1));
+                int inicioZona = 100000 * zona;
+                int numeroLocal = codigoDistribuidor - inicioZona;
                 // This result has no SALCTE or ABOMIN columns, so those properties keep their
                 // defaults.
                 BD.CrearComando("seldaraweb.dbo.detalleclienteVal", tipoComando.storedProcedure);
-                BD.AsignarParametro("@NUMDIS", otra);
-                BD.AsignarParametro("@NUMCTE", parm1);
-                BD.AsignarParametro("@zona", parm2);
+                BD.AsignarParametro("@NUMDIS", numeroLocal);
+                BD.AsignarParametro("@NUMCTE", numeroCliente);
+                BD.AsignarParametro("@zona", zona);
                 distri = BD.EjecutarConsultaTabla().AsEnumerable().Select(item => new DETCLIDIS
                 {
                     NUMCTE = item["NUMCTE"] == DBNull.Value ? 0 : Convert.ToDecimal(item["NUMCTE"]),
@@ -586,7 +585,7 @@ namespace Seldara.Web.Vale.Repositorio
                 {
 
                     BD.CrearComando("applog", tipoComando.storedProcedure);
-                    BD.AsignarParametro("@numdis", parms);
+                    BD.AsignarParametro("@numdis", codigoDistribuidor);
                     BD.AsignarParametro("@Evento", "ENTRADA A DETALLE CLIENTE VALE DIGITAL");
                     BD.EjecutarComando();
 
