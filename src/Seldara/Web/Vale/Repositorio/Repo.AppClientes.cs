@@ -100,7 +100,6 @@ namespace Seldara.Web.Vale.Repositorio
         public List<CLAPP_USUARIO> loginClie(string email)
         {
             BaseDatos bd = new BaseDatos();
-            List<CLAPP_USUARIO> Login = new List<CLAPP_USUARIO>();
             try
             {
                 bd.Conectar();
@@ -152,7 +151,6 @@ namespace Seldara.Web.Vale.Repositorio
         public List<CLAPP_USUARIO> Clapp_Cliente(string email)
         {
             BaseDatos bd = new BaseDatos();
-            List<CLAPP_USUARIO> Login = new List<CLAPP_USUARIO>();
             try
             {
                 bd.Conectar();
@@ -205,7 +203,6 @@ namespace Seldara.Web.Vale.Repositorio
         public CLAPP_SALDOS Clapp_Saldos(decimal id)
         {
             BaseDatos bd = new BaseDatos();
-            CLAPP_SALDOS Saldos = new CLAPP_SALDOS();
             try
             {
                 bd.Conectar();
@@ -249,7 +246,6 @@ namespace Seldara.Web.Vale.Repositorio
         public List<Voldemort> Clapp_Vales(decimal id)
         {
             BaseDatos bd = new BaseDatos();
-            List<Voldemort> Vales = new List<Voldemort>();
             try
             {
                 bd.Conectar();
@@ -293,7 +289,6 @@ namespace Seldara.Web.Vale.Repositorio
         public List<CLAPP_COMPRAS> Clapp_Compras(decimal id)
         {
             BaseDatos bd = new BaseDatos();
-            List<CLAPP_COMPRAS> Compras = new List<CLAPP_COMPRAS>();
             try
             {
                 bd.Conectar();
@@ -347,7 +342,6 @@ namespace Seldara.Web.Vale.Repositorio
         public List<CLAPP_COMPRAS_D_PAGOS> Clapp_Compras_d_pagos(decimal id)
         {
             BaseDatos bd = new BaseDatos();
-            List<CLAPP_COMPRAS_D_PAGOS> Compras = new List<CLAPP_COMPRAS_D_PAGOS>();
             try
             {
                 bd.Conectar();
@@ -383,7 +377,6 @@ namespace Seldara.Web.Vale.Repositorio
         public List<Notificacion> get_Notificaciones_usuario(decimal numcte)
         {
             BaseDatos bd = new BaseDatos();
-            List<Notificacion> ListaNotificaciones = new List<Notificacion>() { };
             try
             {
                 bd.Conectar();
@@ -421,7 +414,6 @@ namespace Seldara.Web.Vale.Repositorio
         public void UpdateNotificacionesVistas(decimal numcte)
         {
             BaseDatos bd = new BaseDatos();
-            List<Notificacion> ListaNotificaciones = new List<Notificacion>() { };
             try
             {
                 bd.Conectar();
@@ -431,7 +423,7 @@ namespace Seldara.Web.Vale.Repositorio
                 bd.AsignarParametro("@numcte", (SqlDecimal)numcte);
 
                 // The scalar result is ignored.
-                int result = bd.EjecutarEscalar();
+                bd.EjecutarEscalar();
                 return;
             }
             catch (Exception)
@@ -449,7 +441,6 @@ namespace Seldara.Web.Vale.Repositorio
         public int VerficiarNotificacionesNoVistas(decimal numcte)
         {
             BaseDatos bd = new BaseDatos();
-            List<Notificacion> ListaNotificaciones = new List<Notificacion>() { };
             try
             {
                 bd.Conectar();
@@ -460,9 +451,7 @@ namespace Seldara.Web.Vale.Repositorio
 
                 // The value is whatever EjecutarEscalar returns as an int from the procedure's
                 // first column of the first row.
-                int Lists = bd.EjecutarEscalar();
-
-                return Lists;
+                return bd.EjecutarEscalar();
             }
             catch (Exception)
             {
@@ -482,7 +471,6 @@ namespace Seldara.Web.Vale.Repositorio
         public CLAPP_USUARIO Clapp_CARDNAME(decimal id)
         {
             BaseDatos bd = new BaseDatos();
-            CLAPP_USUARIO Reg = new CLAPP_USUARIO();
             try
             {
                 bd.Conectar();
@@ -523,7 +511,6 @@ namespace Seldara.Web.Vale.Repositorio
         public CLAPP_USUARIO Clapp_REG(decimal numcte, decimal id, String email,int zona)
         {
             BaseDatos bd = new BaseDatos();
-            CLAPP_USUARIO Reg = new CLAPP_USUARIO();
             try
             {
                 bd.Conectar();
@@ -588,7 +575,6 @@ namespace Seldara.Web.Vale.Repositorio
         public List<CLAPP_CAMP> Clapp_Campos(string id)
         {
             BaseDatos bd = new BaseDatos();
-            List<CLAPP_CAMP> Campos = new List<CLAPP_CAMP>();
             try
             {
                 bd.Conectar();
