@@ -28,9 +28,9 @@ namespace Seldara.Web.Vale.Repositorio
 
                 bd.AsignarParametro("@numdis", numdis);
 
-                var reader = bd.EjecutarConsultaTabla();
+                var tabla = bd.EjecutarConsultaTabla();
 
-                var Lista = reader
+                var Lista = tabla
                 .AsEnumerable()
                 .Select(item => new NTFLST
                 {
@@ -68,9 +68,9 @@ namespace Seldara.Web.Vale.Repositorio
 
                 bd.AsignarParametro("@numdis", numdis);
 
-                var reader = bd.EjecutarConsultaTabla();
+                var tabla = bd.EjecutarConsultaTabla();
 
-                var Lista = reader
+                var Lista = tabla
                 .AsEnumerable()
                 .Select(item => new DIF
                 {
@@ -108,9 +108,9 @@ namespace Seldara.Web.Vale.Repositorio
 
                 bd.AsignarParametro("@email", email);
 
-                var reader = bd.EjecutarConsultaTabla();
+                var tabla = bd.EjecutarConsultaTabla();
 
-                var Lists = reader
+                var Lists = tabla
                 .AsEnumerable()
                 .Select(item => new CLAPP_USUARIO
                 {
@@ -159,9 +159,9 @@ namespace Seldara.Web.Vale.Repositorio
 
                 bd.AsignarParametro("@email", email);
 
-                var reader = bd.EjecutarConsultaTabla();
+                var tabla = bd.EjecutarConsultaTabla();
 
-                var Lists = reader
+                var Lists = tabla
                 .AsEnumerable()
                 .Select(item => new CLAPP_USUARIO
                 {
@@ -213,9 +213,9 @@ namespace Seldara.Web.Vale.Repositorio
                 // rather than whatever type AsignarParametro would infer for a CLR decimal.
                 bd.AsignarParametro("@num_tarjeta", (SqlDecimal)id);
 
-                var reader = bd.EjecutarConsultaTabla();
+                var tabla = bd.EjecutarConsultaTabla();
 
-                var Lists = reader
+                var Lists = tabla
                 .AsEnumerable()
                 .Select(item => new CLAPP_SALDOS
                 {
@@ -254,9 +254,9 @@ namespace Seldara.Web.Vale.Repositorio
 
                 bd.AsignarParametro("@numcte", (SqlDecimal)id);
 
-                var reader = bd.EjecutarConsultaTabla();
+                var tabla = bd.EjecutarConsultaTabla();
 
-                var Lists = reader
+                var Lists = tabla
                 .AsEnumerable()
                 .Select(item => new Voldemort
                 {
@@ -299,9 +299,9 @@ namespace Seldara.Web.Vale.Repositorio
                 // Fixed at 1; the customer's ZONA is not consulted.
                 bd.AsignarParametro("@zona", 1);
 
-                var reader = bd.EjecutarConsultaTabla();
+                var tabla = bd.EjecutarConsultaTabla();
 
-                var Lists = reader
+                var Lists = tabla
                 .AsEnumerable()
                 .Select(item => new CLAPP_COMPRAS
                 {
@@ -350,9 +350,9 @@ namespace Seldara.Web.Vale.Repositorio
 
                 bd.AsignarParametro("@num_cte", (SqlDecimal)id);
 
-                var reader = bd.EjecutarConsultaTabla();
+                var tabla = bd.EjecutarConsultaTabla();
 
-                var Lists = reader
+                var Lists = tabla
                 .AsEnumerable()
                 .Select(item => new CLAPP_COMPRAS_D_PAGOS
                 {
@@ -385,9 +385,9 @@ namespace Seldara.Web.Vale.Repositorio
 
                 bd.AsignarParametro("@numcte", (SqlDecimal)numcte);
 
-                var reader = bd.EjecutarConsultaTabla();
+                var tabla = bd.EjecutarConsultaTabla();
 
-                var Lists = reader
+                var Lists = tabla
                 .AsEnumerable()
                 .Select(item => new Notificacion
                 {
@@ -479,9 +479,9 @@ namespace Seldara.Web.Vale.Repositorio
 
                 bd.AsignarParametro("@num_tarjeta", (SqlDecimal)id);
 
-                var reader = bd.EjecutarConsultaTabla();
+                var tabla = bd.EjecutarConsultaTabla();
 
-                var Lists = reader
+                var Lists = tabla
                 .AsEnumerable()
                 .Select(item => new CLAPP_USUARIO
                 {
@@ -522,9 +522,9 @@ namespace Seldara.Web.Vale.Repositorio
                 bd.AsignarParametro("@email", email);
                 bd.AsignarParametro("@zona", zona);
 
-                var reader = bd.EjecutarConsultaTabla();
+                var tabla = bd.EjecutarConsultaTabla();
 
-                var Lists = reader
+                var Lists = tabla
                 .AsEnumerable()
                 .Select(item => new CLAPP_USUARIO
                 {
@@ -583,9 +583,9 @@ namespace Seldara.Web.Vale.Repositorio
 
                 bd.AsignarParametro("@campo", id);
 
-                var reader = bd.EjecutarConsultaTabla();
+                var tabla = bd.EjecutarConsultaTabla();
 
-                var Lists = reader
+                var Lists = tabla
                 .AsEnumerable()
                 .Select(item => new CLAPP_CAMP
                 {
