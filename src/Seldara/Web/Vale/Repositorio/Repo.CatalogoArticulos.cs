@@ -34,7 +34,7 @@ namespace Seldara.Web.Vale.Repositorio
 
                 // FirstOrDefault keeps only the first row. A null Eliminado defaults to "S", so an
                 // article with no value counts as deleted, not active.
-                CLAPP_ART obj = BD.EjecutarConsultaTabla().AsEnumerable().Select(item => new CLAPP_ART()
+                CLAPP_ART articulo = BD.EjecutarConsultaTabla().AsEnumerable().Select(item => new CLAPP_ART()
                 {
                     Base = item["Base"] == DBNull.Value ? 0 : Convert.ToDecimal(item["Base"]),
                     Color = item["Color"] == DBNull.Value ? 0 : Convert.ToInt32(item["Color"]),
@@ -65,7 +65,7 @@ namespace Seldara.Web.Vale.Repositorio
                 // Builds the photos from a second EjecutarConsultaTabla call. Each row must carry
                 // Imagen, Ruta and Num_Foto, or the missing column throws and the method returns
                 // null.
-                List<CLAPP_ART_FOTO> FO = BD.EjecutarConsultaTabla().AsEnumerable().Select(item => new CLAPP_ART_FOTO()
+                List<CLAPP_ART_FOTO> fotos = BD.EjecutarConsultaTabla().AsEnumerable().Select(item => new CLAPP_ART_FOTO()
                 {
                     Imagen = item["Imagen"] == DBNull.Value ? string.Empty : Convert.ToString(item["Imagen"]),
                     Ruta = item["Ruta"] == DBNull.Value ? string.Empty : Convert.ToString(item["Ruta"]),
@@ -73,11 +73,11 @@ namespace Seldara.Web.Vale.Repositorio
                     RootUrl = item["RootUrl"] == DBNull.Value ? string.Empty : Convert.ToString(item["RootUrl"]).Trim(),
                 }).ToList();
 
-                // When no article row came back, obj is null, so this throws
+                // When no article row came back, articulo is null, so this throws
                 // NullReferenceException and the caller gets null, not an article with empty
                 // photos.
-                obj.Fotos = FO;
-                return obj;
+                articulo.Fotos = fotos;
+                return articulo;
             }
             catch (Exception e)
             {
@@ -231,7 +231,6 @@ namespace Seldara.Web.Vale.Repositorio
         {
 
             BaseDatos BD = new BaseDatos();
-            List<CLAPP_EXIST> lstNumpredArticulo = new List<CLAPP_EXIST>();
             try
             {
                 BD.Conectar();
@@ -268,7 +267,6 @@ namespace Seldara.Web.Vale.Repositorio
         {
 
             BaseDatos BD = new BaseDatos();
-            List<CLAPP_TALLAS> lstbase = new List<CLAPP_TALLAS>();
             try
             {
                 BD.Conectar();
@@ -302,7 +300,6 @@ namespace Seldara.Web.Vale.Repositorio
 
             BaseDatos BD = new BaseDatos();
 
-            CLAPP_CONFIG lstNumpredArticulo = new CLAPP_CONFIG();
             try
             {
                 BD.Conectar();
@@ -335,7 +332,6 @@ namespace Seldara.Web.Vale.Repositorio
         {
 
             BaseDatos BD = new BaseDatos();
-            CLAPP_CUPON lstNumpredArticulo = new CLAPP_CUPON();
             try
             {
                 BD.Conectar();
@@ -371,7 +367,6 @@ namespace Seldara.Web.Vale.Repositorio
         public List<BUEN_FIN_ARTICULO> BUEN_FIN_ARTICULO(int NUMALM, long ESTILO_SELDARA)//Model para BUEN_FIN_ARTICULO
         {
             BaseDatos BD = new BaseDatos();
-            List<BUEN_FIN_ARTICULO> listaArticulo = new List<BUEN_FIN_ARTICULO>();
             try
             {
                 BD.Conectar();
@@ -416,7 +411,6 @@ namespace Seldara.Web.Vale.Repositorio
         public List<BUEN_FIN_PROMOCIONES> BUEN_FIN_PROMOCIONES(int NUMALM, long ESTILO_SELDARA)//Model para BUEN_FIN_PROMOCIONES
         {
             BaseDatos BD = new BaseDatos();
-            List<BUEN_FIN_PROMOCIONES> listaArticulo = new List<BUEN_FIN_PROMOCIONES>();
             try
             {
                 BD.Conectar();
