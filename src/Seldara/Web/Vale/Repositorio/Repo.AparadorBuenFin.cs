@@ -13,14 +13,11 @@ namespace Seldara.Web.Vale.Repositorio
         #region EBS
         /// <summary>
         /// This returns one entry per row from BUEN_FIN_PROMO_ACTUAL. It returns null if the
-        /// connection, the command or any column conversion fails. The unused response list has no
-        /// effect on the result.
+        /// connection, the command or any column conversion fails.
         /// </summary>
         public List<PROMOCION_ACTUAL> BUEN_FIN_PROMO_ACTUAL(int NUMALM, long ESTILO_SELDARA)
         {
             BaseDatos _conexion = new BaseDatos();
-
-            List<PROMOCION_ACTUAL> response = new List<PROMOCION_ACTUAL>();
 
             try
             {
@@ -56,8 +53,6 @@ namespace Seldara.Web.Vale.Repositorio
         public List<BUEN_FIN_CHECA_APARADOR> BUEN_FIN_CHECA_APARADOR(int NUMALM, long ESTILO_SELDARA)
         {
             BaseDatos _conexion = new BaseDatos();
-
-            List<BUEN_FIN_CHECA_APARADOR> response = new List<BUEN_FIN_CHECA_APARADOR>();
 
             try
             {
@@ -325,33 +320,33 @@ namespace Seldara.Web.Vale.Repositorio
                 int idwebcompleto = Convert.ToInt32(param);
                 // The first digit is the zone. For example, "2012345" gives zone 2.
                 int zona = Convert.ToInt32(param.Substring(0, 1));
-                int webresult = 0;
+                int numeroLocal = 0;
                 // The first six digits are the distributor's web prefix, so the parameter must be
                 // at least six characters long or Substring throws. For example, "2012345" gives
                 // 201234.
-                int web = Convert.ToInt32(param.Substring(0, 6));
+                int codigoDistribuidor = Convert.ToInt32(param.Substring(0, 6));
 
                 // Subtracting zone × 100000 leaves the distributor number. For example, 201234 −
                 // 200000 = 1234. Zone 4 and any zone outside 1, 2, 3 and 5 fall through with
-                // webresult still 0, so @NUMDIS is sent as 0.
+                // numeroLocal still 0, so @NUMDIS is sent as 0.
                 switch (zona) //obtenr id dis.
                 {
                     case 1:
-                        webresult = web - 100000;
+                        numeroLocal = codigoDistribuidor - 100000;
                         break;
                     case 2:
-                        webresult = web - 200000;
+                        numeroLocal = codigoDistribuidor - 200000;
                         break;
                     case 3:
-                        webresult = web - 300000;
+                        numeroLocal = codigoDistribuidor - 300000;
                         break;
                     case 5:
-                        webresult = web - 500000;
+                        numeroLocal = codigoDistribuidor - 500000;
                         break;
                 }
 
                 _conexion.CrearComando("DISAPP_REGISTRA_CARGO_RELACION", tipoComando.storedProcedure);
-                _conexion.AsignarParametro("@NUMDIS", webresult);
+                _conexion.AsignarParametro("@NUMDIS", numeroLocal);
                 // The full identifier goes as @WEBDIS, while the derived number goes as @NUMDIS.
                 _conexion.AsignarParametro("@WEBDIS", idwebcompleto);
                 _conexion.AsignarParametro("@ZONA", zona);
@@ -483,8 +478,8 @@ namespace Seldara.Web.Vale.Repositorio
                 // malformed parameter is caught below and reported as "NO".
                 int idwebcompleto = Convert.ToInt32(param);
                 int zona = Convert.ToInt32(param.Substring(0, 1));
-                int webresult = 0;
-                int web = Convert.ToInt32(param.Substring(0, 6));
+                int numeroLocal = 0;
+                int codigoDistribuidor = Convert.ToInt32(param.Substring(0, 6));
 
                 // Zone × 100000 is removed from the six-digit prefix. For example, "3000567" gives
                 // prefix 300056 and distributor 56. Zones other than 1, 2, 3 and 5 leave the
@@ -492,16 +487,16 @@ namespace Seldara.Web.Vale.Repositorio
                 switch (zona) //obtenr id dis.
                 {
                     case 1:
-                        webresult = web - 100000;
+                        numeroLocal = codigoDistribuidor - 100000;
                         break;
                     case 2:
-                        webresult = web - 200000;
+                        numeroLocal = codigoDistribuidor - 200000;
                         break;
                     case 3:
-                        webresult = web - 300000;
+                        numeroLocal = codigoDistribuidor - 300000;
                         break;
                     case 5:
-                        webresult = web - 500000;
+                        numeroLocal = codigoDistribuidor - 500000;
                         break;
                 }
 
@@ -512,7 +507,7 @@ namespace Seldara.Web.Vale.Repositorio
                 _conexion.CrearComando("DISAPP_FECHA_CORTE", tipoComando.storedProcedure);
                 _conexion.AsignarParametro("@ID_CORTE", ID_CORTE);
                 _conexion.AsignarParametro("@ZONA", zona);
-                _conexion.AsignarParametro("@NUMDIS", webresult);
+                _conexion.AsignarParametro("@NUMDIS", numeroLocal);
 
                 response.response = _conexion.EjecutarEscalarCadena();
 
