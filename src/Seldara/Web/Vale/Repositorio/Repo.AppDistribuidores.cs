@@ -93,7 +93,7 @@ namespace Seldara.Web.Vale.Repositorio
                     RUTA_BANNER = item["RUTA_BANNER"] == DBNull.Value ? string.Empty : Convert.ToString(item["RUTA_BANNER"])
                 }).ToList();
             }
-            catch (Exception exDislog)
+            catch (Exception ex)
             {
                 // Any failure, including a missing column, yields null rather than an empty list,
                 // so callers must tell null ("could not load") apart from an empty list ("no
@@ -375,7 +375,7 @@ namespace Seldara.Web.Vale.Repositorio
                     DISPONIBLE = item["SALDO"] == DBNull.Value ? 0 : Convert.ToDecimal(item["SALDO"]),
                 }).ToList();
             }
-            catch (Exception exDislog)
+            catch (Exception ex)
             {
                 return null; 
             }
@@ -413,7 +413,7 @@ namespace Seldara.Web.Vale.Repositorio
                     DISPONIBLE = item["SALDO"] == DBNull.Value ? 0 : Convert.ToDecimal(item["SALDO"]),
                 }).ToList();
             }
-            catch (Exception exDislog)
+            catch (Exception ex)
             {
                 return null;
             }
@@ -439,7 +439,7 @@ namespace Seldara.Web.Vale.Repositorio
                     IMPORTE = item["IMPORTE"] == DBNull.Value ? 0 : Convert.ToDecimal(item["IMPORTE"])
                 }).ToList();
             }
-            catch (Exception exDislog)
+            catch (Exception ex)
             {
                 return null;
             }
@@ -463,7 +463,7 @@ namespace Seldara.Web.Vale.Repositorio
                 baseDatos.EjecutarConsulta();
                 return true;
             }
-            catch (Exception exDislog)
+            catch (Exception ex)
             {
                 return false;
             }
@@ -492,9 +492,9 @@ namespace Seldara.Web.Vale.Repositorio
                 baseDatos.AsignarParametro("@ZONA", zona);
                 return baseDatos.EjecutarEscalarCadena();
             }
-            catch (Exception exDislog)
+            catch (Exception ex)
             {
-                return exDislog.Message;
+                return ex.Message;
             }
             finally
             {
