@@ -433,7 +433,7 @@ namespace Seldara.Web.Vale.Repositorio
                 // calls ventaspodistribuidor2.
                 BD.CrearComando("seldaraweb.dbo.ventaspodistribuidor" + mod, tipoComando.storedProcedure);
                 BD.AsignarParametro("@numdis", numeroLocal);
-                    BD.AsignarParametro("@zona", zona);
+                BD.AsignarParametro("@zona", zona);
                 distri = BD.EjecutarConsultaTabla().AsEnumerable().Select(item => new VTASDIS
                 {
                     NUMCTE = item["NUMCTE"] == DBNull.Value ? 0 : Convert.ToDecimal(item["NUMCTE"]),
