@@ -94,8 +94,8 @@ namespace Seldara.Web.Api
 
                 var identity = new ClaimsIdentity(context.Options.AuthenticationType);
                 
-                identity.AddClaim(new Claim("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name", context.UserName));
-                identity.AddClaim(new Claim("http://schemas.microsoft.com/ws/2008/06/identity/claims/role", tipo));
+                identity.AddClaim(new Claim(ClaimTypes.Name, context.UserName));
+                identity.AddClaim(new Claim(ClaimTypes.Role, tipo));
                 context.Validated(identity);
             }
         }
