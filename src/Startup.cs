@@ -67,7 +67,7 @@ namespace Seldara.Web.Api
                     if (Convert.ToBoolean(myFormData.Get("Cliente")))
                     {
                         // A customer without a stored password (one registered from the app) signs in by e-mail alone.
-                        if (db.loginClie(Convert.ToString(context.UserName)).Count(c => c.PSWCLIE == "" || c.PSWCLIE == context.Password) == 0)
+                        if (db.loginClie(context.UserName).Count(c => c.PSWCLIE == "" || c.PSWCLIE == context.Password) == 0)
                         {
                             context.SetError("invalid_grant", "El Nombre de Usuario o Contraseña es Incorrecto.");
                             return;
