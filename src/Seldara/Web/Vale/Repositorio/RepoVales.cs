@@ -13,7 +13,6 @@ namespace Seldara.Web.Vale.Repositorio
          public List<VTASDIS> vtascliente(string param)
         {
             BaseDatos _bd = new BaseDatos();
-            List<VTASDIS> parData = new List<VTASDIS>();
             try
             {
                 _bd.Conectar();
@@ -78,7 +77,6 @@ namespace Seldara.Web.Vale.Repositorio
             public List<TABCOR> tabulador()
             {
                 BaseDatos bd = new BaseDatos();
-                List<TABCOR> items = new List<TABCOR>();
                 try
                 {
                     string sql = "select * from  Credito.dbo.TabuladorFacComDist";
@@ -112,7 +110,6 @@ namespace Seldara.Web.Vale.Repositorio
             public List<CRTES> cortes()
             {
                 BaseDatos _bd = new BaseDatos();
-                List<CRTES> cortes1 =new List<CRTES>();                
                 try
                 {
                     string query = "";
@@ -165,7 +162,6 @@ namespace Seldara.Web.Vale.Repositorio
                 public List<DETCOR> detallecorte(string param)
             {
                 BaseDatos _bd = new BaseDatos();
-                List<DETCOR> parData = new List<DETCOR>();
                 try
                 {
                     _bd.Conectar();
@@ -232,7 +228,6 @@ namespace Seldara.Web.Vale.Repositorio
                 public List<DETPAG> detallepagos(string param)
             {
                 BaseDatos _bd = new BaseDatos();
-                List<DETPAG> parData = new List<DETPAG>();
                 try
                 {
                     _bd.Conectar();
@@ -281,7 +276,6 @@ namespace Seldara.Web.Vale.Repositorio
 public List<CXCDIST> comprasxcortardis(string param)
 {
     BaseDatos _bd = new BaseDatos();
-    List<CXCDIST> parData = new List<CXCDIST>();
     try
     {
         _bd.Conectar();
@@ -345,7 +339,6 @@ public List<CXCDIST> comprasxcortardis(string param)
         public List<DETTAC> detalletacks(string param)
 {
     BaseDatos _bd = new BaseDatos();
-    List<DETTAC> parData = new List<DETTAC>();
     try
     {
         _bd.Conectar();
