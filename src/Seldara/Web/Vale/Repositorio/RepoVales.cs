@@ -42,13 +42,13 @@ namespace Seldara.Web.Vale.Repositorio
                 var dt = _bd.EjecutarConsultaTabla();
                 var numeros = dt.AsEnumerable().Select(item => new VTASDIS()
                 {
-                    NUMCTE = item["NUMCTE"] == DBNull.Value ? (decimal)0 : Convert.ToDecimal(item["NUMCTE"]),
+                    NUMCTE = item["NUMCTE"] == DBNull.Value ? 0 : Convert.ToDecimal(item["NUMCTE"]),
                     NOMCTE = item["NOMCTE"] == DBNull.Value ? "" : Convert.ToString(item["NOMCTE"]),
                     NUMVALE = item["NUMVALE"] == DBNull.Value ? 0 : Convert.ToInt32(item["NUMVALE"]),
                     EMISORA = item["EMISORA"] == DBNull.Value ? "" : Convert.ToString(item["EMISORA"]),
                     FECHAVTA = item["FECHA"] != DBNull.Value ? Convert.ToDateTime(item["FECHA"]) : new DateTime(),
                     MOVIMIENTO = item["Movimiento"] == DBNull.Value ? "" : Convert.ToString(item["Movimiento"]),
-                    IMPORTE = item["IMPORTE"] == DBNull.Value ? (decimal)0 : Convert.ToDecimal(item["IMPORTE"]),
+                    IMPORTE = item["IMPORTE"] == DBNull.Value ? 0 : Convert.ToDecimal(item["IMPORTE"]),
                     ALMACEN = item["ALMACEN"] == DBNull.Value ? "" : Convert.ToString(item["ALMACEN"]),
                     CONTRAVALE = item["CONTRAVALE"] == DBNull.Value ? "" : Convert.ToString(item["CONTRAVALE"])
                 }).ToList();
@@ -86,12 +86,12 @@ namespace Seldara.Web.Vale.Repositorio
                     var numeros = tx.AsEnumerable().Select(item => new TABCOR()
                     {
                         id = item["id"] == DBNull.Value ? 0 : Convert.ToInt32(item["id"]),
-                        rangoFinal = item["rangoFinal"] == DBNull.Value ? (decimal)0 : Convert.ToDecimal(item["rangoFinal"]),
-                        rangoInicial = item["rangoInicial"] == DBNull.Value ? (decimal)0 : Convert.ToDecimal(item["rangoInicial"]),
-                        diasTolerancia = item["diasTolerancia"] == DBNull.Value ? 0 : (int)Convert.ToInt32(item["diasTolerancia"]),
-                        factor = item["factor"] == DBNull.Value ? (decimal)0 : (decimal)Convert.ToDecimal(item["factor"]),
-                        AplicaCargos = item["AplicaCargos"] == DBNull.Value ? false : (bool)Convert.ToBoolean(item["AplicaCargos"]),
-                        dia = item["dia"] == DBNull.Value ? 0 : (int)Convert.ToInt32(item["dia"]),
+                        rangoFinal = item["rangoFinal"] == DBNull.Value ? 0 : Convert.ToDecimal(item["rangoFinal"]),
+                        rangoInicial = item["rangoInicial"] == DBNull.Value ? 0 : Convert.ToDecimal(item["rangoInicial"]),
+                        diasTolerancia = item["diasTolerancia"] == DBNull.Value ? 0 : Convert.ToInt32(item["diasTolerancia"]),
+                        factor = item["factor"] == DBNull.Value ? 0 : Convert.ToDecimal(item["factor"]),
+                        AplicaCargos = item["AplicaCargos"] == DBNull.Value ? false : Convert.ToBoolean(item["AplicaCargos"]),
+                        dia = item["dia"] == DBNull.Value ? 0 : Convert.ToInt32(item["dia"]),
                     }).ToList();
                     return numeros;
                 }
@@ -191,15 +191,15 @@ namespace Seldara.Web.Vale.Repositorio
                     var dt = _bd.EjecutarConsultaTabla();
                     var numeros = dt.AsEnumerable().Select(item => new DETCOR()
                     {
-                        AMDIS = item["AMDIS"] == DBNull.Value ? (decimal)0 : Convert.ToDecimal(item["AMDIS"]),
-                        NUMCTE = item["NUMCTE"] == DBNull.Value ? (decimal)0 : Convert.ToDecimal(item["NUMCTE"]),
+                        AMDIS = item["AMDIS"] == DBNull.Value ? 0 : Convert.ToDecimal(item["AMDIS"]),
+                        NUMCTE = item["NUMCTE"] == DBNull.Value ? 0 : Convert.ToDecimal(item["NUMCTE"]),
                         NOMCTE = item["NOMCTE"] == DBNull.Value ? "" : Convert.ToString(item["NOMCTE"]),
-                        AMCTE = item["AMCTE"] == DBNull.Value ? (decimal)0 : Convert.ToDecimal(item["AMCTE"]),
-                        SALCTE = item["SALCTE"] == DBNull.Value ? (decimal)0 : Convert.ToDecimal(item["SALCTE"]),
+                        AMCTE = item["AMCTE"] == DBNull.Value ? 0 : Convert.ToDecimal(item["AMCTE"]),
+                        SALCTE = item["SALCTE"] == DBNull.Value ? 0 : Convert.ToDecimal(item["SALCTE"]),
                         FECHACORTE = item["FECHACORTE"] != DBNull.Value ? Convert.ToDateTime(item["FECHACORTE"]) : new DateTime(),
-                        NSCTE = item["NSCTE"] == DBNull.Value ? (decimal)0 : Convert.ToDecimal(item["NSCTE"]),
-                        NCOCTE = item["NCOCTE"] == DBNull.Value ? (decimal)0 : Convert.ToDecimal(item["NCOCTE"]),
-                        TACKS = item["TACKSACUM"] == DBNull.Value ? (decimal)0 : Convert.ToDecimal(item["TACKSACUM"]),
+                        NSCTE = item["NSCTE"] == DBNull.Value ? 0 : Convert.ToDecimal(item["NSCTE"]),
+                        NCOCTE = item["NCOCTE"] == DBNull.Value ? 0 : Convert.ToDecimal(item["NCOCTE"]),
+                        TACKS = item["TACKSACUM"] == DBNull.Value ? 0 : Convert.ToDecimal(item["TACKSACUM"]),
                         FPDIS = item["FPDIS"] != DBNull.Value ? Convert.ToDateTime(item["FPDIS"]) : new DateTime(),
                     }).ToList();
                     if (numeros.Count > 0)
@@ -304,9 +304,9 @@ public List<CXCDIST> comprasxcortardis(string param)
         var dt = _bd.EjecutarConsultaTabla();
         var numeros = dt.AsEnumerable().Select(item => new CXCDIST()
         {
-            NUMVALE = item["NUMVALE"] == DBNull.Value ? 0 : (int)Convert.ToInt32(item["NUMVALE"]),
+            NUMVALE = item["NUMVALE"] == DBNull.Value ? 0 : Convert.ToInt32(item["NUMVALE"]),
             NOMCTE = item["NOMCTE"] == DBNull.Value ? "" : Convert.ToString(item["NOMCTE"]),
-            IMPVTA = item["IMPVTA"] == DBNull.Value ? 0 : (decimal)Convert.ToDecimal(item["IMPVTA"]),
+            IMPVTA = item["IMPVTA"] == DBNull.Value ? 0 : Convert.ToDecimal(item["IMPVTA"]),
             FECCOR = item["FECCOR"] != DBNull.Value ? Convert.ToDateTime(item["FECCOR"]) : new DateTime(),
             FECVTA = item["FECVTA"] != DBNull.Value ? Convert.ToDateTime(item["FECVTA"]) : new DateTime(),
             ALMACEN = item["ALMACEN"] == DBNull.Value ? "" : Convert.ToString(item["ALMACEN"]),
@@ -366,9 +366,9 @@ public List<CXCDIST> comprasxcortardis(string param)
         var dt = _bd.EjecutarConsultaTabla();
         var numeros = dt.AsEnumerable().Select(item => new DETTAC()
         {
-            TACKS = item["TACKS"] == DBNull.Value ? (decimal)0 : Convert.ToDecimal(item["TACKS"]),
+            TACKS = item["TACKS"] == DBNull.Value ? 0 : Convert.ToDecimal(item["TACKS"]),
             FECMOV = item["FECMOV"] != DBNull.Value ? Convert.ToDateTime(item["FECMOV"]) : new DateTime(),
-            MONTOMOV = item["MONTOMOV"] == DBNull.Value ? (decimal)0 : Convert.ToDecimal(item["MONTOMOV"]),
+            MONTOMOV = item["MONTOMOV"] == DBNull.Value ? 0 : Convert.ToDecimal(item["MONTOMOV"]),
             CLASE = item["CLASE"] == DBNull.Value ? "" : Convert.ToString(item["CLASE"]),
             CLASDESCP = item["DESCRIPCION"] == DBNull.Value ? "" : Convert.ToString(item["DESCRIPCION"])
         }).ToList();
@@ -409,7 +409,7 @@ public List<CXCDIST> comprasxcortardis(string param)
         {
             ARTID = item["ARTICULO"] == DBNull.Value ? 0 : Convert.ToInt32(item["ARTICULO"]),
             ARTDESC = item["DESCRIPCION"] == DBNull.Value ? "" : Convert.ToString(item["DESCRIPCION"]),
-            ARTMON = item["MONTO"] == DBNull.Value ? (decimal)0 : Convert.ToDecimal(item["MONTO"]),
+            ARTMON = item["MONTO"] == DBNull.Value ? 0 : Convert.ToDecimal(item["MONTO"]),
             ARTPIC = item["FOTO"] == DBNull.Value ? "" : Convert.ToString(item["FOTO"]),
             ARTCLAS = item["CLASIF_ART"] == DBNull.Value ? 0 : Convert.ToInt32(item["CLASIF_ART"]),
         }).ToList();
@@ -441,7 +441,7 @@ public List<CXCDIST> comprasxcortardis(string param)
         {
             ARTID = item["ARTICULO"] == DBNull.Value ? 0 : Convert.ToInt32(item["ARTICULO"]),
             ARTDESC = item["DESCRIPCION"] == DBNull.Value ? "" : Convert.ToString(item["DESCRIPCION"]),
-            ARTMON = item["MONTO"] == DBNull.Value ? (decimal)0 : Convert.ToDecimal(item["MONTO"]),
+            ARTMON = item["MONTO"] == DBNull.Value ? 0 : Convert.ToDecimal(item["MONTO"]),
             ARTPIC = item["FOTO"] == DBNull.Value ? "" : Convert.ToString(item["FOTO"]),
         }).ToList();
         return numeros;
