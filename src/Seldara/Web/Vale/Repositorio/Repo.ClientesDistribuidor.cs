@@ -275,8 +275,8 @@ namespace Seldara.Web.Vale.Repositorio
             DISAPP_DATOS_CLIENTE DATOS_CLIENTE = new DISAPP_DATOS_CLIENTE();
 
             int iZona = Convert.ToInt32(distrib.ToString().Substring(0, 1));
-            int cincomillones = 100000 * iZona;
-            int n_dis = distrib - cincomillones;
+            int baseZona = 100000 * iZona;
+            int n_dis = distrib - baseZona;
 
             try
             {
