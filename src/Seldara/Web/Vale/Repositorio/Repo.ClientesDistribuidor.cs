@@ -295,7 +295,7 @@ namespace Seldara.Web.Vale.Repositorio
                                  TELCTE = (item["TELCTE"] == DBNull.Value ? "" : Convert.ToString(item["TELCTE"])),
                                  SALCTE = (item["SALCTE"] == DBNull.Value ? 0 : Convert.ToDecimal(item["SALCTE"])),
                                  ABOMIN = (item["ABOMIN"] == DBNull.Value ? 0 : Convert.ToDecimal(item["ABOMIN"])),
-                                 NUMCARD = Convert.ToInt64(item["NUM_TARJETA"] == DBNull.Value ? (long)0 : Convert.ToInt64(item["NUM_TARJETA"])),
+                                 NUMCARD = (item["NUM_TARJETA"] == DBNull.Value ? 0 : Convert.ToInt64(item["NUM_TARJETA"])),
                                  STATUS = (item["STATUS"] == DBNull.Value ? 0 : Convert.ToInt32(item["STATUS"])),
                                  CIUCTE = (item["nombreciu"] == DBNull.Value ? "" : Convert.ToString(item["nombreciu"])),
                                  COLCTE = (item["NOMBRECOL"] == DBNull.Value ? "" : Convert.ToString(item["NOMBRECOL"])),
@@ -395,12 +395,12 @@ namespace Seldara.Web.Vale.Repositorio
                 USUARIOS result = (from DataRow item in bd.EjecutarConsultaTabla().AsEnumerable()
                                    select new USUARIOS()
                                    {
-                                       USUARIO = item["USUARIO"] == DBNull.Value ? (int)0 : Convert.ToInt32(item["USUARIO"].ToString()),
-                                       CLAVE = item["CLAVE"] == DBNull.Value ? string.Empty : Convert.ToString(item["CLAVE"].ToString()),
+                                       USUARIO = item["USUARIO"] == DBNull.Value ? 0 : Convert.ToInt32(item["USUARIO"].ToString()),
+                                       CLAVE = item["CLAVE"] == DBNull.Value ? string.Empty : item["CLAVE"].ToString(),
                                        NOMBRE = item["NOMBRE"] == DBNull.Value ? string.Empty : item["NOMBRE"].ToString(),
                                        PUESTO = item["PUESTO"] == DBNull.Value ? string.Empty : item["PUESTO"].ToString(),
                                        DEPTO = item["DEPTO"] == DBNull.Value ? string.Empty : item["DEPTO"].ToString(),
-                                       ZONA = item["ZONA"] == DBNull.Value ? (int)0 : Convert.ToInt32(item["ZONA"].ToString())
+                                       ZONA = item["ZONA"] == DBNull.Value ? 0 : Convert.ToInt32(item["ZONA"].ToString())
                                    }).FirstOrDefault();
 
                 bd.CrearComando(query2, tipoComando.query);
@@ -409,9 +409,9 @@ namespace Seldara.Web.Vale.Repositorio
                 List<PERMISOS_USUARIOS> result2 = (from DataRow item in bd.EjecutarConsultaTabla().AsEnumerable()
                                                    select new PERMISOS_USUARIOS()
                                                    {
-                                                       ID_MODULO = item["ID_MODULO"] == DBNull.Value ? (int)0 : Convert.ToInt32(item["ID_MODULO"].ToString()),
-                                                       ID_PERMISO = item["ID_PERMISO"] == DBNull.Value ? (int)0 : Convert.ToInt32(item["ID_PERMISO"].ToString()),
-                                                       ESTATUS = item["ESTATUS"] == DBNull.Value ? (int)0 : Convert.ToInt32(item["ESTATUS"].ToString())
+                                                       ID_MODULO = item["ID_MODULO"] == DBNull.Value ? 0 : Convert.ToInt32(item["ID_MODULO"].ToString()),
+                                                       ID_PERMISO = item["ID_PERMISO"] == DBNull.Value ? 0 : Convert.ToInt32(item["ID_PERMISO"].ToString()),
+                                                       ESTATUS = item["ESTATUS"] == DBNull.Value ? 0 : Convert.ToInt32(item["ESTATUS"].ToString())
                                                    }).ToList();
                 result.PERMISOS = result2;
                 return result;
