@@ -150,15 +150,15 @@ namespace Seldara.Web.Vale.Repositorio
                     {
                         bd.CrearComando(QueryS, tipoComando.query);
                         bd.AsignarParametro("@NUMCTE", NUMCTE);
-                        List<DETCLIDIS> lan = (from DataRow item in bd.EjecutarConsultaTabla().AsEnumerable()
+                        List<DETCLIDIS> distribuidores = (from DataRow item in bd.EjecutarConsultaTabla().AsEnumerable()
                                                select new DETCLIDIS()
                                                {
                                                    NumeroDistribs = (item["NUMDIS"] == DBNull.Value ? 0 : Convert.ToInt32(item["NUMDIS"]))
                                                }).ToList();
 
-                        if (lan.Count() > 0)
+                        if (distribuidores.Count() > 0)
                         {
-                            dTO.CLZCLIEN.NumeroDistribs = lan.Select(x => x.NumeroDistribs).Distinct().Count();
+                            dTO.CLZCLIEN.NumeroDistribs = distribuidores.Select(x => x.NumeroDistribs).Distinct().Count();
                         }
                         else
                         {
@@ -314,7 +314,7 @@ namespace Seldara.Web.Vale.Repositorio
                     bd.AsignarParametro("@NUMDIS", n_dis);
                     bd.AsignarParametro("@NUMCTE", numcte);
                     bd.AsignarParametro("@zona", iZona);
-                    var d = (from DataRow item in bd.EjecutarConsultaTabla().AsEnumerable()
+                    var compras = (from DataRow item in bd.EjecutarConsultaTabla().AsEnumerable()
                              select new VTASDIS()
                              {
                                  NUMCTE = (item["NUMCTE"] == DBNull.Value ? 0 : Convert.ToDecimal(item["NUMCTE"])),
@@ -328,7 +328,7 @@ namespace Seldara.Web.Vale.Repositorio
                                  CONTRAVALE = (item["CONTRAVALE"] == DBNull.Value ? "" : Convert.ToString(item["CONTRAVALE"]))
                              }).ToList();
 
-                    if (d.Count > 0)
+                    if (compras.Count > 0)
                     {
                         bd.CrearComando("applog", tipoComando.storedProcedure);
                         bd.AsignarParametro("@numdis", distrib);
@@ -336,7 +336,7 @@ namespace Seldara.Web.Vale.Repositorio
                         bd.EjecutarComando();
 
                     }
-                    DATOS_CLIENTE.LISTA_COMPRAS = d ?? new List<VTASDIS>();
+                    DATOS_CLIENTE.LISTA_COMPRAS = compras ?? new List<VTASDIS>();
                     DATOS_CLIENTE.ERROR = false;
                     DISAPP_DATOS_CLIENTE.Add(DATOS_CLIENTE);
                     return DISAPP_DATOS_CLIENTE;
