@@ -19,8 +19,8 @@ namespace Seldara.Web.Vale.Repositorio
             try
             {
                 string query = "";
-                string QueryS = "";
-                string QueryTSas = "";
+                string queryDistribuidores = "";
+                string querySaldos = "";
                 switch (iZona)
                 {
                     case 1:
@@ -30,7 +30,7 @@ namespace Seldara.Web.Vale.Repositorio
                                        @"  WHERE C.NUMCTE = @NUMCTE";
 
 
-                        QueryS = @" DECLARE @FECCOR DATETIME " + Environment.NewLine +
+                        queryDistribuidores = @" DECLARE @FECCOR DATETIME " + Environment.NewLine +
                                            @" SELECT @FECCOR = MAX(CLZFECCOR) " + Environment.NewLine +
                                            @" FROM CREDITO.DBO.CLZD1FOR WITH(NOLOCK) " + Environment.NewLine +
                                            @" WHERE NUMFOR = 1 AND CLZCOREJE = 's' " + Environment.NewLine +
@@ -41,7 +41,7 @@ namespace Seldara.Web.Vale.Repositorio
 
 
 
-                        QueryTSas = @" SELECT ( D.LIMCRE - (DS.SALDO + DS.SALDO_SUPER)) AS DISPONIBLE, " + Environment.NewLine +
+                        querySaldos = @" SELECT ( D.LIMCRE - (DS.SALDO + DS.SALDO_SUPER)) AS DISPONIBLE, " + Environment.NewLine +
                                             @"  ( " + Environment.NewLine +
                                             @"      SELECT SUM(SALDO) " + Environment.NewLine +
                                             @"     FROM SUPER.DBO.VALE_DIGITAL WITH(NOLOCK) " + Environment.NewLine +
@@ -59,7 +59,7 @@ namespace Seldara.Web.Vale.Repositorio
                                         @" FROM CREDITODGO.DBO.CLZCLIENDGO C WITH(NOLOCK) " + Environment.NewLine +
                                         @" WHERE C.NUMCTE = @NUMCTE";
 
-                        QueryS = @" DECLARE @FECCOR DATETIME " + Environment.NewLine +
+                        queryDistribuidores = @" DECLARE @FECCOR DATETIME " + Environment.NewLine +
                                             @" SELECT @FECCOR = MAX(CLZFECCOR) " + Environment.NewLine +
                                             @" FROM CREDITODGO.DBO.CLZD1FOR WITH(NOLOCK) " + Environment.NewLine +
                                             @" WHERE NUMFOR = 1 AND CLZCOREJE = 's' " + Environment.NewLine +
@@ -71,7 +71,7 @@ namespace Seldara.Web.Vale.Repositorio
 
 
 
-                        QueryTSas = @" DECLARE @SALDOS DECIMAL(22,2) " + Environment.NewLine +
+                        querySaldos = @" DECLARE @SALDOS DECIMAL(22,2) " + Environment.NewLine +
                                        @" EXEC @SALDOS = SERVCREDITODGO.SUPER_DGO.DBO.fnc_SaldoDis @NUM_DIS ,2 " + Environment.NewLine +
                                        @" SELECT @SALDOS AS DISPONIBLE, " + Environment.NewLine +
                                        @" (  " + Environment.NewLine +
@@ -89,7 +89,7 @@ namespace Seldara.Web.Vale.Repositorio
                         query = @" SELECT (LTRIM(RTRIM(C.NOMCTE))+' '+LTRIM(RTRIM(C.APPCTE)) +' '+ LTRIM(RTRIM(C.APMCTE))) AS NOMCTE,C.NUM_TARJETA " + Environment.NewLine +
                                        @" FROM CREDITOSAL.DBO.CLZCLIENSAL C WITH(NOLOCK) " + Environment.NewLine +
                                        @" WHERE C.NUMCTE = @NUMCTE";
-                        QueryS = @" DECLARE @FECCOR DATETIME " + Environment.NewLine +
+                        queryDistribuidores = @" DECLARE @FECCOR DATETIME " + Environment.NewLine +
                                            @" SELECT @FECCOR = MAX(CLZFECCOR) " + Environment.NewLine +
                                            @" FROM CREDITOSAL.DBO.CLZD1FOR WITH(NOLOCK) " + Environment.NewLine +
                                            @" WHERE NUMFOR = 1 AND CLZCOREJE = 's' " + Environment.NewLine +
@@ -98,7 +98,7 @@ namespace Seldara.Web.Vale.Repositorio
                                            @" FROM CREDITOSAL.DBO.DETCORCR WITH(NOLOCK) " + Environment.NewLine +
                                            @" WHERE NUMCTE = @NUMCTE AND FECCOR = @FECCOR";
 
-                        QueryTSas = @" DECLARE @SALDOS DECIMAL(22,2) " + Environment.NewLine +
+                        querySaldos = @" DECLARE @SALDOS DECIMAL(22,2) " + Environment.NewLine +
                                         @" EXEC @SALDOS = SERVCREDITOSAL.SUPER_SALTILLO.DBO.fnc_SaldoDis  @NUM_DIS ,3 " + Environment.NewLine +
                                         @" SELECT @SALDOS AS DISPONIBLE, " + Environment.NewLine +
                                         @" (  " + Environment.NewLine +
@@ -113,7 +113,7 @@ namespace Seldara.Web.Vale.Repositorio
                         query = @" SELECT (LTRIM(RTRIM(C.NOMCTE))+' '+LTRIM(RTRIM(C.APPCTE)) +' '+ LTRIM(RTRIM(C.APMCTE))) AS NOMCTE,C.NUM_TARJETA " + Environment.NewLine +
                                         @" FROM CREDITOCHI.DBO.CLZCLIENCHI C WITH(NOLOCK) " + Environment.NewLine +
                                         @" WHERE C.NUMCTE = @NUMCTE";
-                        QueryS = @" DECLARE @FECCOR DATETIME " + Environment.NewLine +
+                        queryDistribuidores = @" DECLARE @FECCOR DATETIME " + Environment.NewLine +
                                             @" SELECT @FECCOR = MAX(CLZFECCOR) " + Environment.NewLine +
                                             @" FROM CREDITOCHI.DBO.CLZD1FOR WITH(NOLOCK) " + Environment.NewLine +
                                             @" WHERE NUMFOR = 1 AND CLZCOREJE = 's' " + Environment.NewLine +
@@ -121,7 +121,7 @@ namespace Seldara.Web.Vale.Repositorio
                                             @" SELECT NUMDIS " + Environment.NewLine +
                                             @" FROM CREDITOCHI.DBO.DETCORCR WITH(NOLOCK) " + Environment.NewLine +
                                             @" WHERE NUMCTE = @NUMCTE AND FECCOR = @FECCOR";
-                        QueryTSas = @" DECLARE @SALDOS DECIMAL(22,2) " + Environment.NewLine +
+                        querySaldos = @" DECLARE @SALDOS DECIMAL(22,2) " + Environment.NewLine +
                                             @" EXEC @SALDOS = SERVCREDITOCHI.SUPER_CHIHUAHUA.DBO.fnc_SaldoDis @NUM_DIS ,5 " + Environment.NewLine +
                                             @" SELECT @SALDOS AS DISPONIBLE, " + Environment.NewLine +
                                             @" (  " + Environment.NewLine +
@@ -148,7 +148,7 @@ namespace Seldara.Web.Vale.Repositorio
                 {
                     if (dTO.CLZCLIEN.NOMCTE != string.Empty && dTO.CLZCLIEN.NUMCARD > 0)
                     {
-                        bd.CrearComando(QueryS, tipoComando.query);
+                        bd.CrearComando(queryDistribuidores, tipoComando.query);
                         bd.AsignarParametro("@NUMCTE", NUMCTE);
                         List<DETCLIDIS> distribuidores = (from DataRow item in bd.EjecutarConsultaTabla().AsEnumerable()
                                                select new DETCLIDIS()
@@ -165,7 +165,7 @@ namespace Seldara.Web.Vale.Repositorio
                             dTO.CLZCLIEN.NumeroDistribs = 0;
                         }
 
-                        bd.CrearComando(QueryTSas, tipoComando.query);
+                        bd.CrearComando(querySaldos, tipoComando.query);
                         bd.AsignarParametro("@NUM_DIS", n_dis);
                         dTO.DISTRIB = (from DataRow item in bd.EjecutarConsultaTabla().AsEnumerable()
                                        select new MCDIS()
