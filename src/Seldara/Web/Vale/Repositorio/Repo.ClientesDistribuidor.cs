@@ -11,7 +11,7 @@ namespace Seldara.Web.Vale.Repositorio
     {
         public List<DISAPP_DATOS_VD> DISAPP_OBTENER_DATOS_VD(decimal NUMCTE, int NUMDIS)
         {
-            List<DISAPP_DATOS_VD> dD = new List<DISAPP_DATOS_VD>();
+            List<DISAPP_DATOS_VD> resultado = new List<DISAPP_DATOS_VD>();
             DISAPP_DATOS_VD dTO = new DISAPP_DATOS_VD();
             int iZona = Convert.ToInt32(NUMDIS.ToString().Substring(0, 1));
             int n_dis = 0;
@@ -177,12 +177,12 @@ namespace Seldara.Web.Vale.Repositorio
                         if (dTO.DISTRIB != null)
                         {
                             dTO.ERROR = 0;
-                            dD = new List<DISAPP_DATOS_VD> { dTO };
+                            resultado = new List<DISAPP_DATOS_VD> { dTO };
                         }
                         else
                         {
                             DISAPP_DATOS_VD vD = new DISAPP_DATOS_VD { ERROR = 4, MENSAJE_ERROR = "No se encontró información de la cuenta." };
-                            dD = new List<DISAPP_DATOS_VD> { vD };
+                            resultado = new List<DISAPP_DATOS_VD> { vD };
                         }
 
 
@@ -191,25 +191,25 @@ namespace Seldara.Web.Vale.Repositorio
                     else
                     {
                         DISAPP_DATOS_VD vD = new DISAPP_DATOS_VD { ERROR = 3, MENSAJE_ERROR = "No tiene tarjeta asociada." };
-                        dD = new List<DISAPP_DATOS_VD> { vD };
+                        resultado = new List<DISAPP_DATOS_VD> { vD };
                     }
                 }
                 else
                 {
                     DISAPP_DATOS_VD vD = new DISAPP_DATOS_VD { ERROR = 2, MENSAJE_ERROR = "No se encontró el cliente." };
-                    dD = new List<DISAPP_DATOS_VD> { vD };
+                    resultado = new List<DISAPP_DATOS_VD> { vD };
                 }
             }
             catch (Exception)
             {
                 DISAPP_DATOS_VD dISAPP_DATOS_VD = new DISAPP_DATOS_VD { ERROR = 1, MENSAJE_ERROR = "Ocurrió un error, intanta nuevamente." };
-                dD = new List<DISAPP_DATOS_VD> { dISAPP_DATOS_VD };
+                resultado = new List<DISAPP_DATOS_VD> { dISAPP_DATOS_VD };
             }
             finally
             {
                 bd.Desconectar();
             }
-            return dD;
+            return resultado;
         }
 
         public List<TABCOR> tabuladorPorZona(int NUMDIS)
