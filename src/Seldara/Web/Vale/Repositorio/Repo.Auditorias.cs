@@ -370,15 +370,15 @@ namespace Seldara.Web.Vale.Repositorio
                 bd.AsignarParametro("@ESTATUS", 1);
                 bd.AsignarParametro("@USUARIO_GERENTE", USUARIO_GERENTE);
 
-                int res2 = bd.EjecutarEscalar();
-                ENCABEZADO.ID_AUDITORIA_ENC = res2;
+                int idAuditoriaEnc = bd.EjecutarEscalar();
+                ENCABEZADO.ID_AUDITORIA_ENC = idAuditoriaEnc;
 
-                if (res2 > 0)
+                if (idAuditoriaEnc > 0)
                 {
                     for (int i = 0; i < audet.Count; i++)
                     {
                         var item = audet[i];
-                        int res3 = 0;
+                        int idAuditoriaDetalle = 0;
                         string COMENTARIO = item.COMENTARIO;
                         if (item.COMENTARIO == null)
                         {
@@ -403,7 +403,7 @@ namespace Seldara.Web.Vale.Repositorio
 
                                 bd.CrearComando(insertIntoDetalles, tipoComando.query);
 
-                                bd.AsignarParametro("@ID_AUDITORIA_ENC", res2);
+                                bd.AsignarParametro("@ID_AUDITORIA_ENC", idAuditoriaEnc);
                                 bd.AsignarParametro("@ID_RUBRO", item.ID_RUBRO);
                                 bd.AsignarParametro("@ID_AUDITORIA", item.ID_AUDITORIA);
                                 bd.AsignarParametro("@NUMALM", item.NUMALM);
@@ -413,15 +413,15 @@ namespace Seldara.Web.Vale.Repositorio
                                 bd.AsignarParametro("@USUARIO_ALTA", item.USUARIO_ALTA);
                                 bd.AsignarParametro("@ESTATUS", 1);
 
-                                res3 = bd.EjecutarEscalar();
+                                idAuditoriaDetalle = bd.EjecutarEscalar();
 
                                 ENCABEZADO.RUBROSDETALELS.Add(new RUBRO_DETALLE
                                 {
                                     ID_RUBRO = item.ID_RUBRO,
-                                    ID_AUDITORIA_DETALLE = res3
+                                    ID_AUDITORIA_DETALLE = idAuditoriaDetalle
                                 });
 
-                                if (res3 == 0)
+                                if (idAuditoriaDetalle == 0)
                                 {
                                     bd.CancelarTransaccion();
                                     return null;
