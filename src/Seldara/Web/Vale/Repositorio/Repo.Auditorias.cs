@@ -461,10 +461,10 @@ namespace Seldara.Web.Vale.Repositorio
             }
         }
 
-        public string insertFotografias(FOTO_DETALLES audet, int res2, RUBRO_DETALLE rubdet, int USUARIO_ALTA, int identificador)
+        public string insertFotografias(FOTO_DETALLES audet, int idAuditoriaEnc, RUBRO_DETALLE rubdet, int USUARIO_ALTA, int identificador)
         {
             BaseDatos bd = new BaseDatos();
-            string res3 = "";
+            string resultado = "";
             try
             {
                 bd.Conectar();
@@ -472,7 +472,7 @@ namespace Seldara.Web.Vale.Repositorio
 
                 if (audet != null && rubdet != null)
                 {
-                    string path = @"C:\\imagenesAuditoria\\" + res2 + "" + @"";
+                    string path = @"C:\\imagenesAuditoria\\" + idAuditoriaEnc + "" + @"";
 
                     if (!Directory.Exists(path))
                     {
@@ -489,15 +489,15 @@ namespace Seldara.Web.Vale.Repositorio
 
                     var image = audet;
 
-                    string imageName = "img" + "-" + res2 + "-" + image.ID_RUBRO + "-" + identificador + ".jpg";
+                    string imageName = "img" + "-" + idAuditoriaEnc + "-" + image.ID_RUBRO + "-" + identificador + ".jpg";
 
                     //CREAMOS EL COMANDO PARA INSERT INTO
-                    string insertEstadoCta = "insert into AUDITORIA.DBO.AUDITORIAS_DETALLES_FOTOS(ID_AUDITORIA_ENC, ID_AUDITORIA_DETALLE, FOTO, FECHA_ALTA,USUARIO_ALTA,ESTATUS) " +
+                    string insertFoto = "insert into AUDITORIA.DBO.AUDITORIAS_DETALLES_FOTOS(ID_AUDITORIA_ENC, ID_AUDITORIA_DETALLE, FOTO, FECHA_ALTA,USUARIO_ALTA,ESTATUS) " +
                                              "VALUES (@ID_AUDITORIA_ENC, @ID_AUDITORIA_DETALLE, @FOTO, GETDATE(), @USUARIO_ALTA, @ESTATUS) ";
 
-                    bd.CrearComando(insertEstadoCta, tipoComando.query);
+                    bd.CrearComando(insertFoto, tipoComando.query);
 
-                    bd.AsignarParametro("@ID_AUDITORIA_ENC", res2);
+                    bd.AsignarParametro("@ID_AUDITORIA_ENC", idAuditoriaEnc);
                     bd.AsignarParametro("@ID_AUDITORIA_DETALLE", rubdet.ID_AUDITORIA_DETALLE);
                     bd.AsignarParametro("@FOTO", imageName);
                     bd.AsignarParametro("@USUARIO_ALTA", USUARIO_ALTA);
@@ -507,7 +507,7 @@ namespace Seldara.Web.Vale.Repositorio
                     {
                         byte[] bytes = Convert.FromBase64String(image.FOTOBYTE);
 
-                        string sPathWindows = pathSubDirectorio + "\\" + "img" + "-" + res2 + "-" + image.ID_RUBRO + "-" + identificador + ".jpg";
+                        string sPathWindows = pathSubDirectorio + "\\" + "img" + "-" + idAuditoriaEnc + "-" + image.ID_RUBRO + "-" + identificador + ".jpg";
 
 
                         using (MemoryStream ms = new MemoryStream(bytes))
@@ -519,24 +519,24 @@ namespace Seldara.Web.Vale.Repositorio
                         var existe = File.Exists(sPathWindows);
 
                         bd.ConfirmarTransaccion();
-                        res3 = "OK";
+                        resultado = "OK";
                     }
                     else
                     {
-                        res3 = "Error";
+                        resultado = "Error";
                     }
                 }
             }
             catch (Exception e)
             {
                 bd.Desconectar();
-                res3 = e.ToString();
+                resultado = e.ToString();
             }
             finally
             {
                 bd.Desconectar();
             }
-            return res3;
+            return resultado;
         }
 
         public USUARIOS gerenteTiendaAuditoria(int USUARIO)
