@@ -472,14 +472,14 @@ namespace Seldara.Web.Vale.Repositorio
 
                 if (audet != null && rubdet != null)
                 {
-                    string path = @"C:\\imagenesAuditoria\\" + idAuditoriaEnc + "" + @"";
+                    string path = @"C:\\imagenesAuditoria\\" + idAuditoriaEnc;
 
                     if (!Directory.Exists(path))
                     {
                         Directory.CreateDirectory(path);
                     }
 
-                    string pathSubDirectorio = (path + "\\" + audet.ID_RUBRO) + "" + @"";
+                    string pathSubDirectorio = path + "\\" + audet.ID_RUBRO;
 
 
                     if (!Directory.Exists(pathSubDirectorio))
@@ -487,9 +487,7 @@ namespace Seldara.Web.Vale.Repositorio
                         Directory.CreateDirectory(pathSubDirectorio);
                     }
 
-                    var image = audet;
-
-                    string imageName = "img" + "-" + idAuditoriaEnc + "-" + image.ID_RUBRO + "-" + identificador + ".jpg";
+                    string imageName = "img" + "-" + idAuditoriaEnc + "-" + audet.ID_RUBRO + "-" + identificador + ".jpg";
 
                     //CREAMOS EL COMANDO PARA INSERT INTO
                     string insertFoto = "insert into AUDITORIA.DBO.AUDITORIAS_DETALLES_FOTOS(ID_AUDITORIA_ENC, ID_AUDITORIA_DETALLE, FOTO, FECHA_ALTA,USUARIO_ALTA,ESTATUS) " +
@@ -505,9 +503,9 @@ namespace Seldara.Web.Vale.Repositorio
 
                     if (bd.EjecutarComando() == 1) //SI SE INSERTA
                     {
-                        byte[] bytes = Convert.FromBase64String(image.FOTOBYTE);
+                        byte[] bytes = Convert.FromBase64String(audet.FOTOBYTE);
 
-                        string sPathWindows = pathSubDirectorio + "\\" + "img" + "-" + idAuditoriaEnc + "-" + image.ID_RUBRO + "-" + identificador + ".jpg";
+                        string sPathWindows = pathSubDirectorio + "\\" + "img" + "-" + idAuditoriaEnc + "-" + audet.ID_RUBRO + "-" + identificador + ".jpg";
 
 
                         using (MemoryStream ms = new MemoryStream(bytes))
@@ -515,8 +513,6 @@ namespace Seldara.Web.Vale.Repositorio
                         {
                             img.Save(sPathWindows);
                         }
-
-                        var existe = File.Exists(sPathWindows);
 
                         bd.ConfirmarTransaccion();
                         resultado = "OK";
