@@ -541,13 +541,13 @@ namespace Seldara.Web.Vale.Repositorio
 
             try
             {
-                var auditoria1 = "select USUARIO, CLAVE, NOMBRE, PUESTO, DEPTO, ZONA " +
+                var select = "select USUARIO, CLAVE, NOMBRE, PUESTO, DEPTO, ZONA " +
                                 "FROM AUDITORIA.DBO.USUARIOS " +
                                 "WHERE USUARIO = " + USUARIO + "" +
                                 "";
 
                 bd.Conectar();
-                bd.CrearComando(auditoria1, tipoComando.query);
+                bd.CrearComando(select, tipoComando.query);
 
                 return bd.EjecutarConsultaTabla().AsEnumerable()
                     .Select(item => new USUARIOS
