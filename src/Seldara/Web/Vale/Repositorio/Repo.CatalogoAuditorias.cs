@@ -49,9 +49,9 @@ namespace Seldara.Web.Vale.Repositorio
                 bd.AsignarParametro("@USUARIO_ALTA", idUsuarioAlta);
                 bd.AsignarParametro("@AUDITORIA", nameAud);
                 bd.AsignarParametro("@ESTATUS", 1);
-                int idAoud = bd.EjecutarEscalar();
+                int idAuditoria = bd.EjecutarEscalar();
                 
-                if(idAoud == 0)
+                if(idAuditoria == 0)
                 {
                     bd.CancelarTransaccion();
                     return "Error al insertar y seleccionar auditoria";
@@ -77,7 +77,7 @@ namespace Seldara.Web.Vale.Repositorio
                              + "@ESTATUS);";
                         
                         bd.CrearComando(queryIntAlmAud, tipoComando.query);
-                        bd.AsignarParametro("@ID_AUDITORIA", idAoud);
+                        bd.AsignarParametro("@ID_AUDITORIA", idAuditoria);
                         bd.AsignarParametro("@NUMALM", almacen.NUMALM);
                         bd.AsignarParametro("@USUARIO_ALTA", idUsuarioAlta);
                         bd.AsignarParametro("@ESTATUS", 1);
@@ -138,7 +138,7 @@ namespace Seldara.Web.Vale.Repositorio
 
                         bd.CrearComando(queryIntAudRub, tipoComando.query);
                                                 
-                        bd.AsignarParametro("@ID_AUDITORIA",idAoud);
+                        bd.AsignarParametro("@ID_AUDITORIA",idAuditoria);
                         bd.AsignarParametro("@ID_RUBRO", IdRubro);
                         bd.AsignarParametro("@USUARIO_ALTA", idUsuarioAlta);
                         bd.AsignarParametro("@ESTATUS", 1);
