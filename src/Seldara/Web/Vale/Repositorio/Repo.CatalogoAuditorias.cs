@@ -470,9 +470,9 @@ namespace Seldara.Web.Vale.Repositorio
 
                             if(bd.EjecutarComando() > 0) {
 
-                                for(int index4 = 0; index4 < rubro.CALIFIS.Count(); index4 ++)
+                                for(int indexCali = 0; indexCali < rubro.CALIFIS.Count(); indexCali++)
                                 {
-                                    int IdCatCali = rubro.CALIFIS[index4].ID_CAT_CALIFICACION;
+                                    int IdCatCali = rubro.CALIFIS[indexCali].ID_CAT_CALIFICACION;
                                     if(IdCatCali != 0)
                                     {
                                         //crear registro en RUBROS_CALIFICACIONES
@@ -540,9 +540,9 @@ namespace Seldara.Web.Vale.Repositorio
                             return "Calificaciones null";
                         }
 
-                        for(int index2 = 0; index2 < rubro.CALIFIS.Count(); index2++)
+                        for(int indexCali = 0; indexCali < rubro.CALIFIS.Count(); indexCali++)
                         {
-                            INSERT_UPDATE_AUDITORIA.CALS calif = rubro.CALIFIS[index2];
+                            INSERT_UPDATE_AUDITORIA.CALS calif = rubro.CALIFIS[indexCali];
 
                             if(calif.NUEVO == true)
                             {
