@@ -133,8 +133,7 @@ namespace Seldara.Web.Vale.Repositorio
             }
             catch (Exception ex)
             {
-                string resp = ex.ToString();
-                return resp;
+                return ex.ToString();
             }
             finally
             {
@@ -168,8 +167,7 @@ namespace Seldara.Web.Vale.Repositorio
             }
             catch (Exception ex)
             {
-                string resp = ex.ToString();
-                return resp;
+                return ex.ToString();
             }
             finally
             {
@@ -215,8 +213,7 @@ namespace Seldara.Web.Vale.Repositorio
             }
             catch (Exception ex)
             {
-                string resp = ex.ToString();
-                return resp;
+                return ex.ToString();
             }
             finally
             {
@@ -282,8 +279,7 @@ namespace Seldara.Web.Vale.Repositorio
             }
             catch (Exception ex)
             {
-                string resp = ex.ToString();
-                return resp;
+                return ex.ToString();
             }
             finally
             {
@@ -315,8 +311,7 @@ namespace Seldara.Web.Vale.Repositorio
             }
             catch (Exception ex)
             {
-                string resp = ex.ToString();
-                return resp;
+                return ex.ToString();
             }
             finally
             {
