@@ -40,7 +40,7 @@ namespace Seldara.Web.Vale.Repositorio
                 _bd.AsignarParametro("@NUMCTE", numcte);
                 _bd.AsignarParametro("@zona", zona);
                 var dt = _bd.EjecutarConsultaTabla();
-                var numeros = dt.AsEnumerable().Select(item => new VTASDIS()
+                var compras = dt.AsEnumerable().Select(item => new VTASDIS()
                 {
                     NUMCTE = item["NUMCTE"] == DBNull.Value ? 0 : Convert.ToDecimal(item["NUMCTE"]),
                     NOMCTE = item["NOMCTE"] == DBNull.Value ? "" : Convert.ToString(item["NOMCTE"]),
@@ -52,14 +52,14 @@ namespace Seldara.Web.Vale.Repositorio
                     ALMACEN = item["ALMACEN"] == DBNull.Value ? "" : Convert.ToString(item["ALMACEN"]),
                     CONTRAVALE = item["CONTRAVALE"] == DBNull.Value ? "" : Convert.ToString(item["CONTRAVALE"])
                 }).ToList();
-                if (numeros.Count > 0)
+                if (compras.Count > 0)
                 {
                     _bd.CrearComando("applog", tipoComando.storedProcedure);
                     _bd.AsignarParametro("@numdis", numdis);
                     _bd.AsignarParametro("@Evento", "ENTRADA A COMPRAS CLIENTE");
                     _bd.EjecutarComando();
                 }
-                return numeros;
+                return compras;
             }
             catch (Exception)
             {
@@ -83,7 +83,7 @@ namespace Seldara.Web.Vale.Repositorio
                     bd.Conectar();
                     bd.CrearComando(sql, tipoComando.query);
                     var tx = bd.EjecutarConsultaTabla();
-                    var numeros = tx.AsEnumerable().Select(item => new TABCOR()
+                    var tabuladores = tx.AsEnumerable().Select(item => new TABCOR()
                     {
                         id = item["id"] == DBNull.Value ? 0 : Convert.ToInt32(item["id"]),
                         rangoFinal = item["rangoFinal"] == DBNull.Value ? 0 : Convert.ToDecimal(item["rangoFinal"]),
@@ -93,7 +93,7 @@ namespace Seldara.Web.Vale.Repositorio
                         AplicaCargos = item["AplicaCargos"] == DBNull.Value ? false : Convert.ToBoolean(item["AplicaCargos"]),
                         dia = item["dia"] == DBNull.Value ? 0 : Convert.ToInt32(item["dia"]),
                     }).ToList();
-                    return numeros;
+                    return tabuladores;
                 }
                 catch (Exception)
                 {
@@ -137,13 +137,13 @@ namespace Seldara.Web.Vale.Repositorio
                     #region Consulta de cortes
                     _bd.CrearComando(query, tipoComando.query);
                     var tx = _bd.EjecutarConsultaTabla();
-                    var numeros = tx.AsEnumerable().Select(item => new CRTES()
+                    var ultimosCortes = tx.AsEnumerable().Select(item => new CRTES()
                     {
                         FECHACORTE = item["CLZFECCOR"] != DBNull.Value ? Convert.ToDateTime(item["CLZFECCOR"]) : new DateTime(),
                         IDCORTE = item["IDCOR"] == DBNull.Value ? 0 : Convert.ToInt32(item["IDCOR"])
                     }).ToList();
                     #endregion
-                    return numeros;
+                    return ultimosCortes;
                 }
                 catch (Exception)
                 {
@@ -189,7 +189,7 @@ namespace Seldara.Web.Vale.Repositorio
                     _bd.AsignarParametro("@idcorte", idcorte);
                     _bd.AsignarParametro("@zona", zona);
                     var dt = _bd.EjecutarConsultaTabla();
-                    var numeros = dt.AsEnumerable().Select(item => new DETCOR()
+                    var detalles = dt.AsEnumerable().Select(item => new DETCOR()
                     {
                         AMDIS = item["AMDIS"] == DBNull.Value ? 0 : Convert.ToDecimal(item["AMDIS"]),
                         NUMCTE = item["NUMCTE"] == DBNull.Value ? 0 : Convert.ToDecimal(item["NUMCTE"]),
@@ -202,14 +202,14 @@ namespace Seldara.Web.Vale.Repositorio
                         TACKS = item["TACKSACUM"] == DBNull.Value ? 0 : Convert.ToDecimal(item["TACKSACUM"]),
                         FPDIS = item["FPDIS"] != DBNull.Value ? Convert.ToDateTime(item["FPDIS"]) : new DateTime(),
                     }).ToList();
-                    if (numeros.Count > 0)
+                    if (detalles.Count > 0)
                     {
                         _bd.CrearComando("applog", tipoComando.storedProcedure);
                         _bd.AsignarParametro("@numdis", numdis);
                         _bd.AsignarParametro("@Evento", "ENTRADA A CORTE");
                         _bd.EjecutarComando();
                     }
-                    return numeros;
+                    return detalles;
                 }
                 catch (Exception)
                 {
@@ -255,12 +255,12 @@ namespace Seldara.Web.Vale.Repositorio
                     _bd.AsignarParametro("@idcorte", idcorte);
                     _bd.AsignarParametro("@zona", zona);
                     var dt = _bd.EjecutarConsultaTabla();
-                    var numeros = dt.AsEnumerable().Select(item => new DETPAG()
+                    var pagos = dt.AsEnumerable().Select(item => new DETPAG()
                     {
                         PAGOFECHA = item["PAGOFECHA"] != DBNull.Value ? Convert.ToDateTime(item["PAGOFECHA"]) : new DateTime(),
                         PAGOMONTO = item["PAGOMONTO"] == DBNull.Value ? 0 : Convert.ToDecimal(item["PAGOMONTO"])
                     }).ToList();
-                    return numeros;
+                    return pagos;
                 }
                 catch (Exception)
                 {
@@ -302,7 +302,7 @@ public List<CXCDIST> comprasxcortardis(string param)
         _bd.AsignarParametro("@numdis", numdis1);
         _bd.AsignarParametro("@zona", zona);
         var dt = _bd.EjecutarConsultaTabla();
-        var numeros = dt.AsEnumerable().Select(item => new CXCDIST()
+        var compras = dt.AsEnumerable().Select(item => new CXCDIST()
         {
             NUMVALE = item["NUMVALE"] == DBNull.Value ? 0 : Convert.ToInt32(item["NUMVALE"]),
             NOMCTE = item["NOMCTE"] == DBNull.Value ? "" : Convert.ToString(item["NOMCTE"]),
@@ -312,14 +312,14 @@ public List<CXCDIST> comprasxcortardis(string param)
             ALMACEN = item["ALMACEN"] == DBNull.Value ? "" : Convert.ToString(item["ALMACEN"]),
             NUMALM = item["NUMALM"] == DBNull.Value ? 0 : Convert.ToInt32(item["NUMALM"])
         }).ToList();
-        if (numeros.Count > 0)
+        if (compras.Count > 0)
         {
             _bd.CrearComando("applog", tipoComando.storedProcedure);
             _bd.AsignarParametro("@numdis", numdis);
             _bd.AsignarParametro("@Evento", "ENTRADA A COMPRAS POR CORTAR");
             _bd.EjecutarComando();
         }
-        return numeros;
+        return compras;
     }
     catch (Exception)
     {
@@ -364,7 +364,7 @@ public List<CXCDIST> comprasxcortardis(string param)
         _bd.AsignarParametro("@numdis", numdis1);
         _bd.AsignarParametro("@zona", zona);
         var dt = _bd.EjecutarConsultaTabla();
-        var numeros = dt.AsEnumerable().Select(item => new DETTAC()
+        var tacks = dt.AsEnumerable().Select(item => new DETTAC()
         {
             TACKS = item["TACKS"] == DBNull.Value ? 0 : Convert.ToDecimal(item["TACKS"]),
             FECMOV = item["FECMOV"] != DBNull.Value ? Convert.ToDateTime(item["FECMOV"]) : new DateTime(),
@@ -372,14 +372,14 @@ public List<CXCDIST> comprasxcortardis(string param)
             CLASE = item["CLASE"] == DBNull.Value ? "" : Convert.ToString(item["CLASE"]),
             CLASDESCP = item["DESCRIPCION"] == DBNull.Value ? "" : Convert.ToString(item["DESCRIPCION"])
         }).ToList();
-        if (numeros.Count >= 0)
+        if (tacks.Count >= 0)
         {
             _bd.CrearComando("applog", tipoComando.storedProcedure);
             _bd.AsignarParametro("@numdis", numdis);
             _bd.AsignarParametro("@Evento", "ENTRADA A VALE COMPENSA");
             _bd.EjecutarComando();
         }
-        return numeros;
+        return tacks;
     }
     catch (Exception)
     {
@@ -405,7 +405,7 @@ public List<CXCDIST> comprasxcortardis(string param)
         _bd.Conectar();
         _bd.CrearComando("articulosvalec", tipoComando.storedProcedure);
         var dt = _bd.EjecutarConsultaTabla();
-        var numeros = dt.AsEnumerable().Select(item => new ARTSVAL()
+        var articulosDisponibles = dt.AsEnumerable().Select(item => new ARTSVAL()
         {
             ARTID = item["ARTICULO"] == DBNull.Value ? 0 : Convert.ToInt32(item["ARTICULO"]),
             ARTDESC = item["DESCRIPCION"] == DBNull.Value ? "" : Convert.ToString(item["DESCRIPCION"]),
@@ -413,7 +413,7 @@ public List<CXCDIST> comprasxcortardis(string param)
             ARTPIC = item["FOTO"] == DBNull.Value ? "" : Convert.ToString(item["FOTO"]),
             ARTCLAS = item["CLASIF_ART"] == DBNull.Value ? 0 : Convert.ToInt32(item["CLASIF_ART"]),
         }).ToList();
-        return numeros;
+        return articulosDisponibles;
     }
     catch (Exception)
     {
@@ -437,14 +437,14 @@ public List<CXCDIST> comprasxcortardis(string param)
         _bd.CrearComando("articulovalecdetalle", tipoComando.storedProcedure);
         _bd.AsignarParametro("@articulo", id);
         var dt = _bd.EjecutarConsultaTabla();
-        var numeros = dt.AsEnumerable().Select(item => new ARTVAL()
+        var detalleArticulo = dt.AsEnumerable().Select(item => new ARTVAL()
         {
             ARTID = item["ARTICULO"] == DBNull.Value ? 0 : Convert.ToInt32(item["ARTICULO"]),
             ARTDESC = item["DESCRIPCION"] == DBNull.Value ? "" : Convert.ToString(item["DESCRIPCION"]),
             ARTMON = item["MONTO"] == DBNull.Value ? 0 : Convert.ToDecimal(item["MONTO"]),
             ARTPIC = item["FOTO"] == DBNull.Value ? "" : Convert.ToString(item["FOTO"]),
         }).ToList();
-        return numeros;
+        return detalleArticulo;
     }
     catch (Exception)
     {
@@ -469,7 +469,7 @@ public List<CXCDIST> comprasxcortardis(string param)
         _bd.CrearComando("webdisinfo", tipoComando.storedProcedure);
         _bd.AsignarParametro("@numdis", id);
         var dt = _bd.EjecutarConsultaTabla();
-        var numeros = dt.AsEnumerable().Select(item => new WEBDIS()
+        var datosDistribuidor = dt.AsEnumerable().Select(item => new WEBDIS()
         {
             NUMDIS = item["NUMDIS"] == DBNull.Value ? 0 : Convert.ToInt32(item["NUMDIS"]),
             CONDIS = item["CONDIS"] == DBNull.Value ? "" : Convert.ToString(item["CONDIS"]),
@@ -484,7 +484,7 @@ public List<CXCDIST> comprasxcortardis(string param)
             BONIF = item["BONIF"] == DBNull.Value ? "" : Convert.ToString(item["BONIF"]),
             USRDIS = item["USRDIS"] == DBNull.Value ? 0 : Convert.ToInt32(item["USRDIS"]),
         }).ToList();
-        return numeros;
+        return datosDistribuidor;
     }
     catch (Exception)
     {
