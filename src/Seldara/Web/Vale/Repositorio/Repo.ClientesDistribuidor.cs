@@ -381,7 +381,7 @@ namespace Seldara.Web.Vale.Repositorio
                     "FROM AUDITORIA.DBO.USUARIOS " +
                     "WHERE USUARIO = @USUARIO AND CLAVE= @CLAVE";
 
-                string query2 = @"select " +
+                string queryPermisos = @"select " +
                     "ID_PERMISO, " +
                     "ID_MODULO, " +
                     "P.ESTATUS " +
@@ -403,17 +403,17 @@ namespace Seldara.Web.Vale.Repositorio
                                        ZONA = item["ZONA"] == DBNull.Value ? 0 : Convert.ToInt32(item["ZONA"].ToString())
                                    }).FirstOrDefault();
 
-                bd.CrearComando(query2, tipoComando.query);
+                bd.CrearComando(queryPermisos, tipoComando.query);
                 bd.AsignarParametro("@USUARIO", USUARIO);
                 bd.AsignarParametro("@CLAVE", CLAVE);
-                List<PERMISOS_USUARIOS> result2 = (from DataRow item in bd.EjecutarConsultaTabla().AsEnumerable()
+                List<PERMISOS_USUARIOS> permisos = (from DataRow item in bd.EjecutarConsultaTabla().AsEnumerable()
                                                    select new PERMISOS_USUARIOS()
                                                    {
                                                        ID_MODULO = item["ID_MODULO"] == DBNull.Value ? 0 : Convert.ToInt32(item["ID_MODULO"].ToString()),
                                                        ID_PERMISO = item["ID_PERMISO"] == DBNull.Value ? 0 : Convert.ToInt32(item["ID_PERMISO"].ToString()),
                                                        ESTATUS = item["ESTATUS"] == DBNull.Value ? 0 : Convert.ToInt32(item["ESTATUS"].ToString())
                                                    }).ToList();
-                result.PERMISOS = result2;
+                result.PERMISOS = permisos;
                 return result;
             }
             catch (Exception ex)
