@@ -16,27 +16,27 @@ namespace Seldara.Web.Vale.Repositorio
             try
             {
                 _bd.Conectar();
-                int numdis1 = 0;
+                int numdisLocal = 0;
                 int numdis = Convert.ToInt32(param.Substring(0, 6));
                 decimal numcte = Convert.ToDecimal(param.Substring(6));
                 int zona = Convert.ToInt32(param.Substring(0, 1));
                 switch (zona)
                 {
                     case 1:
-                        numdis1 = numdis - 100000;
+                        numdisLocal = numdis - 100000;
                         break;
                     case 2:
-                        numdis1 = numdis - 200000;
+                        numdisLocal = numdis - 200000;
                         break;
                     case 3:
-                        numdis1 = numdis - 300000;
+                        numdisLocal = numdis - 300000;
                         break;
                     case 5:
-                        numdis1 = numdis - 500000;
+                        numdisLocal = numdis - 500000;
                         break;
                 }
                 _bd.CrearComando("ventasporclientedistribuidor", tipoComando.storedProcedure);
-                _bd.AsignarParametro("@NUMDIS", numdis1);
+                _bd.AsignarParametro("@NUMDIS", numdisLocal);
                 _bd.AsignarParametro("@NUMCTE", numcte);
                 _bd.AsignarParametro("@zona", zona);
                 var dt = _bd.EjecutarConsultaTabla();
@@ -166,26 +166,26 @@ namespace Seldara.Web.Vale.Repositorio
                 {
                     _bd.Conectar();
                     int zona = Convert.ToInt32(param.Substring(0, 1));
-                    int numdis1 = 0;
+                    int numdisLocal = 0;
                     int numdis = Convert.ToInt32(param.Substring(0, 6));
                     int idcorte = Convert.ToInt32(param.Substring(6));
                     switch (zona)
                     {
                         case 1:
-                            numdis1 = numdis - 100000;
+                            numdisLocal = numdis - 100000;
                             break;
                         case 2:
-                            numdis1 = numdis - 200000;
+                            numdisLocal = numdis - 200000;
                             break;
                         case 3:
-                            numdis1 = numdis - 300000;
+                            numdisLocal = numdis - 300000;
                             break;
                         case 5:
-                            numdis1 = numdis - 500000;
+                            numdisLocal = numdis - 500000;
                             break;
                     }
                     _bd.CrearComando("cortespordistribuidor", tipoComando.storedProcedure);
-                    _bd.AsignarParametro("@numdis", numdis1);
+                    _bd.AsignarParametro("@numdis", numdisLocal);
                     _bd.AsignarParametro("@idcorte", idcorte);
                     _bd.AsignarParametro("@zona", zona);
                     var dt = _bd.EjecutarConsultaTabla();
@@ -232,26 +232,26 @@ namespace Seldara.Web.Vale.Repositorio
                 {
                     _bd.Conectar();
                     int zona = Convert.ToInt32(param.Substring(0, 1));
-                    int numdis1 = 0;
+                    int numdisLocal = 0;
                     int numdis = Convert.ToInt32(param.Substring(0, 6));
                     int idcorte = Convert.ToInt32(param.Substring(6));
                     switch (zona)
                     {
                         case 1:
-                            numdis1 = numdis - 100000;
+                            numdisLocal = numdis - 100000;
                             break;
                         case 2:
-                            numdis1 = numdis - 200000;
+                            numdisLocal = numdis - 200000;
                             break;
                         case 3:
-                            numdis1 = numdis - 300000;
+                            numdisLocal = numdis - 300000;
                             break;
                         case 5:
-                            numdis1 = numdis - 500000;
+                            numdisLocal = numdis - 500000;
                             break;
                     }
                     _bd.CrearComando("pagospordistribuidor", tipoComando.storedProcedure);
-                    _bd.AsignarParametro("@numdis", numdis1);
+                    _bd.AsignarParametro("@numdis", numdisLocal);
                     _bd.AsignarParametro("@idcorte", idcorte);
                     _bd.AsignarParametro("@zona", zona);
                     var dt = _bd.EjecutarConsultaTabla();
@@ -279,27 +279,27 @@ public List<CXCDIST> comprasxcortardis(string param)
     try
     {
         _bd.Conectar();
-        int numdis1 = 0;
+        int numdisLocal = 0;
         int numdis = Convert.ToInt32(param.Substring(0, 6));
         int zona = Convert.ToInt32(param.Substring(0, 1));
         int ide = Convert.ToInt32(param.Substring(6));
         switch (zona)
         {
             case 1:
-                numdis1 = numdis - 100000;
+                numdisLocal = numdis - 100000;
                 break;
             case 2:
-                numdis1 = numdis - 200000;
+                numdisLocal = numdis - 200000;
                 break;
             case 3:
-                numdis1 = numdis - 300000;
+                numdisLocal = numdis - 300000;
                 break;
             case 5:
-                numdis1 = numdis - 500000;
+                numdisLocal = numdis - 500000;
                 break;
         }
         _bd.CrearComando("comprasporcortardist" + ide, tipoComando.storedProcedure);
-        _bd.AsignarParametro("@numdis", numdis1);
+        _bd.AsignarParametro("@numdis", numdisLocal);
         _bd.AsignarParametro("@zona", zona);
         var dt = _bd.EjecutarConsultaTabla();
         var compras = dt.AsEnumerable().Select(item => new CXCDIST()
@@ -343,25 +343,25 @@ public List<CXCDIST> comprasxcortardis(string param)
     {
         _bd.Conectar();
         int zona = Convert.ToInt32(param.Substring(0, 1));
-        int numdis1 = 0;
+        int numdisLocal = 0;
         int numdis = Convert.ToInt32(param.Substring(0, 6));
         switch (zona)
         {
             case 1:
-                numdis1 = numdis - 100000;
+                numdisLocal = numdis - 100000;
                 break;
             case 2:
-                numdis1 = numdis - 200000;
+                numdisLocal = numdis - 200000;
                 break;
             case 3:
-                numdis1 = numdis - 300000;
+                numdisLocal = numdis - 300000;
                 break;
             case 5:
-                numdis1 = numdis - 500000;
+                numdisLocal = numdis - 500000;
                 break;
         }
         _bd.CrearComando("detalletacks", tipoComando.storedProcedure);
-        _bd.AsignarParametro("@numdis", numdis1);
+        _bd.AsignarParametro("@numdis", numdisLocal);
         _bd.AsignarParametro("@zona", zona);
         var dt = _bd.EjecutarConsultaTabla();
         var tacks = dt.AsEnumerable().Select(item => new DETTAC()
@@ -502,30 +502,30 @@ public List<CXCDIST> comprasxcortardis(string param)
         public void redencion(string id)
 {
     BaseDatos _bd = new BaseDatos();
-    int numdis1 = 0;
+    int numdisLocal = 0;
     int numdis = Convert.ToInt32(id.Substring(0, 6));
     int numart = Convert.ToInt32(id.Substring(6));
     int zona = Convert.ToInt32(id.Substring(0, 1));
     switch (zona)
     {
         case 1:
-            numdis1 = numdis - 100000;
+            numdisLocal = numdis - 100000;
             break;
         case 2:
-            numdis1 = numdis - 200000;
+            numdisLocal = numdis - 200000;
             break;
         case 3:
-            numdis1 = numdis - 300000;
+            numdisLocal = numdis - 300000;
             break;
         case 5:
-            numdis1 = numdis - 500000;
+            numdisLocal = numdis - 500000;
             break;
     }
     try
     {
         _bd.Conectar();
         _bd.CrearComando("redencion", tipoComando.storedProcedure);
-        _bd.AsignarParametro("@numdis", numdis1);
+        _bd.AsignarParametro("@numdis", numdisLocal);
         _bd.AsignarParametro("@numart", numart);
         _bd.AsignarParametro("@zona", zona);
         _bd.EjecutarComando();
