@@ -67,7 +67,7 @@ namespace Seldara.Web.Api
                     if (Convert.ToBoolean(myFormData.Get("Cliente")))
                     {
                         // A customer without a stored password (one registered from the app) signs in by e-mail alone.
-                        if (db.loginClie(Convert.ToString(context.UserName)).Count(c => c.PSWCLIE == "" || c.PSWCLIE == context.Password) == 0)
+                        if (db.loginClie(context.UserName).Count(c => c.PSWCLIE == "" || c.PSWCLIE == context.Password) == 0)
                         {
                             context.SetError("invalid_grant", "El Nombre de Usuario o Contraseña es Incorrecto.");
                             return;
@@ -94,8 +94,8 @@ namespace Seldara.Web.Api
 
                 var identity = new ClaimsIdentity(context.Options.AuthenticationType);
                 
-                identity.AddClaim(new Claim("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name", context.UserName));
-                identity.AddClaim(new Claim("http://schemas.microsoft.com/ws/2008/06/identity/claims/role", tipo));
+                identity.AddClaim(new Claim(ClaimTypes.Name, context.UserName));
+                identity.AddClaim(new Claim(ClaimTypes.Role, tipo));
                 context.Validated(identity);
             }
         }

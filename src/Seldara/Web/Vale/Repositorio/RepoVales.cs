@@ -13,54 +13,53 @@ namespace Seldara.Web.Vale.Repositorio
          public List<VTASDIS> vtascliente(string param)
         {
             BaseDatos _bd = new BaseDatos();
-            List<VTASDIS> parData = new List<VTASDIS>();
             try
             {
                 _bd.Conectar();
-                int numdis1 = 0;
+                int numdisLocal = 0;
                 int numdis = Convert.ToInt32(param.Substring(0, 6));
                 decimal numcte = Convert.ToDecimal(param.Substring(6));
                 int zona = Convert.ToInt32(param.Substring(0, 1));
                 switch (zona)
                 {
                     case 1:
-                        numdis1 = numdis - 100000;
+                        numdisLocal = numdis - 100000;
                         break;
                     case 2:
-                        numdis1 = numdis - 200000;
+                        numdisLocal = numdis - 200000;
                         break;
                     case 3:
-                        numdis1 = numdis - 300000;
+                        numdisLocal = numdis - 300000;
                         break;
                     case 5:
-                        numdis1 = numdis - 500000;
+                        numdisLocal = numdis - 500000;
                         break;
                 }
                 _bd.CrearComando("ventasporclientedistribuidor", tipoComando.storedProcedure);
-                _bd.AsignarParametro("@NUMDIS", numdis1);
+                _bd.AsignarParametro("@NUMDIS", numdisLocal);
                 _bd.AsignarParametro("@NUMCTE", numcte);
                 _bd.AsignarParametro("@zona", zona);
                 var dt = _bd.EjecutarConsultaTabla();
-                var numeros = dt.AsEnumerable().Select(item => new VTASDIS()
+                var compras = dt.AsEnumerable().Select(item => new VTASDIS()
                 {
-                    NUMCTE = item["NUMCTE"] == DBNull.Value ? (decimal)0 : Convert.ToDecimal(item["NUMCTE"]),
+                    NUMCTE = item["NUMCTE"] == DBNull.Value ? 0 : Convert.ToDecimal(item["NUMCTE"]),
                     NOMCTE = item["NOMCTE"] == DBNull.Value ? "" : Convert.ToString(item["NOMCTE"]),
                     NUMVALE = item["NUMVALE"] == DBNull.Value ? 0 : Convert.ToInt32(item["NUMVALE"]),
                     EMISORA = item["EMISORA"] == DBNull.Value ? "" : Convert.ToString(item["EMISORA"]),
                     FECHAVTA = item["FECHA"] != DBNull.Value ? Convert.ToDateTime(item["FECHA"]) : new DateTime(),
                     MOVIMIENTO = item["Movimiento"] == DBNull.Value ? "" : Convert.ToString(item["Movimiento"]),
-                    IMPORTE = item["IMPORTE"] == DBNull.Value ? (decimal)0 : Convert.ToDecimal(item["IMPORTE"]),
+                    IMPORTE = item["IMPORTE"] == DBNull.Value ? 0 : Convert.ToDecimal(item["IMPORTE"]),
                     ALMACEN = item["ALMACEN"] == DBNull.Value ? "" : Convert.ToString(item["ALMACEN"]),
                     CONTRAVALE = item["CONTRAVALE"] == DBNull.Value ? "" : Convert.ToString(item["CONTRAVALE"])
                 }).ToList();
-                if (numeros.Count > 0)
+                if (compras.Count > 0)
                 {
                     _bd.CrearComando("applog", tipoComando.storedProcedure);
                     _bd.AsignarParametro("@numdis", numdis);
                     _bd.AsignarParametro("@Evento", "ENTRADA A COMPRAS CLIENTE");
                     _bd.EjecutarComando();
                 }
-                return numeros;
+                return compras;
             }
             catch (Exception)
             {
@@ -78,24 +77,23 @@ namespace Seldara.Web.Vale.Repositorio
             public List<TABCOR> tabulador()
             {
                 BaseDatos bd = new BaseDatos();
-                List<TABCOR> items = new List<TABCOR>();
                 try
                 {
                     string sql = "select * from  Credito.dbo.TabuladorFacComDist";
                     bd.Conectar();
                     bd.CrearComando(sql, tipoComando.query);
                     var tx = bd.EjecutarConsultaTabla();
-                    var numeros = tx.AsEnumerable().Select(item => new TABCOR()
+                    var tabuladores = tx.AsEnumerable().Select(item => new TABCOR()
                     {
                         id = item["id"] == DBNull.Value ? 0 : Convert.ToInt32(item["id"]),
-                        rangoFinal = item["rangoFinal"] == DBNull.Value ? (decimal)0 : Convert.ToDecimal(item["rangoFinal"]),
-                        rangoInicial = item["rangoInicial"] == DBNull.Value ? (decimal)0 : Convert.ToDecimal(item["rangoInicial"]),
-                        diasTolerancia = item["diasTolerancia"] == DBNull.Value ? 0 : (int)Convert.ToInt32(item["diasTolerancia"]),
-                        factor = item["factor"] == DBNull.Value ? (decimal)0 : (decimal)Convert.ToDecimal(item["factor"]),
-                        AplicaCargos = item["AplicaCargos"] == DBNull.Value ? false : (bool)Convert.ToBoolean(item["AplicaCargos"]),
-                        dia = item["dia"] == DBNull.Value ? 0 : (int)Convert.ToInt32(item["dia"]),
+                        rangoFinal = item["rangoFinal"] == DBNull.Value ? 0 : Convert.ToDecimal(item["rangoFinal"]),
+                        rangoInicial = item["rangoInicial"] == DBNull.Value ? 0 : Convert.ToDecimal(item["rangoInicial"]),
+                        diasTolerancia = item["diasTolerancia"] == DBNull.Value ? 0 : Convert.ToInt32(item["diasTolerancia"]),
+                        factor = item["factor"] == DBNull.Value ? 0 : Convert.ToDecimal(item["factor"]),
+                        AplicaCargos = item["AplicaCargos"] == DBNull.Value ? false : Convert.ToBoolean(item["AplicaCargos"]),
+                        dia = item["dia"] == DBNull.Value ? 0 : Convert.ToInt32(item["dia"]),
                     }).ToList();
-                    return numeros;
+                    return tabuladores;
                 }
                 catch (Exception)
                 {
@@ -112,7 +110,6 @@ namespace Seldara.Web.Vale.Repositorio
             public List<CRTES> cortes()
             {
                 BaseDatos _bd = new BaseDatos();
-                List<CRTES> cortes1 =new List<CRTES>();                
                 try
                 {
                     string query = "";
@@ -140,13 +137,13 @@ namespace Seldara.Web.Vale.Repositorio
                     #region Consulta de cortes
                     _bd.CrearComando(query, tipoComando.query);
                     var tx = _bd.EjecutarConsultaTabla();
-                    var numeros = tx.AsEnumerable().Select(item => new CRTES()
+                    var ultimosCortes = tx.AsEnumerable().Select(item => new CRTES()
                     {
                         FECHACORTE = item["CLZFECCOR"] != DBNull.Value ? Convert.ToDateTime(item["CLZFECCOR"]) : new DateTime(),
                         IDCORTE = item["IDCOR"] == DBNull.Value ? 0 : Convert.ToInt32(item["IDCOR"])
                     }).ToList();
                     #endregion
-                    return numeros;
+                    return ultimosCortes;
                 }
                 catch (Exception)
                 {
@@ -165,55 +162,54 @@ namespace Seldara.Web.Vale.Repositorio
                 public List<DETCOR> detallecorte(string param)
             {
                 BaseDatos _bd = new BaseDatos();
-                List<DETCOR> parData = new List<DETCOR>();
                 try
                 {
                     _bd.Conectar();
                     int zona = Convert.ToInt32(param.Substring(0, 1));
-                    int numdis1 = 0;
+                    int numdisLocal = 0;
                     int numdis = Convert.ToInt32(param.Substring(0, 6));
                     int idcorte = Convert.ToInt32(param.Substring(6));
                     switch (zona)
                     {
                         case 1:
-                            numdis1 = numdis - 100000;
+                            numdisLocal = numdis - 100000;
                             break;
                         case 2:
-                            numdis1 = numdis - 200000;
+                            numdisLocal = numdis - 200000;
                             break;
                         case 3:
-                            numdis1 = numdis - 300000;
+                            numdisLocal = numdis - 300000;
                             break;
                         case 5:
-                            numdis1 = numdis - 500000;
+                            numdisLocal = numdis - 500000;
                             break;
                     }
                     _bd.CrearComando("cortespordistribuidor", tipoComando.storedProcedure);
-                    _bd.AsignarParametro("@numdis", numdis1);
+                    _bd.AsignarParametro("@numdis", numdisLocal);
                     _bd.AsignarParametro("@idcorte", idcorte);
                     _bd.AsignarParametro("@zona", zona);
                     var dt = _bd.EjecutarConsultaTabla();
-                    var numeros = dt.AsEnumerable().Select(item => new DETCOR()
+                    var detalles = dt.AsEnumerable().Select(item => new DETCOR()
                     {
-                        AMDIS = item["AMDIS"] == DBNull.Value ? (decimal)0 : Convert.ToDecimal(item["AMDIS"]),
-                        NUMCTE = item["NUMCTE"] == DBNull.Value ? (decimal)0 : Convert.ToDecimal(item["NUMCTE"]),
+                        AMDIS = item["AMDIS"] == DBNull.Value ? 0 : Convert.ToDecimal(item["AMDIS"]),
+                        NUMCTE = item["NUMCTE"] == DBNull.Value ? 0 : Convert.ToDecimal(item["NUMCTE"]),
                         NOMCTE = item["NOMCTE"] == DBNull.Value ? "" : Convert.ToString(item["NOMCTE"]),
-                        AMCTE = item["AMCTE"] == DBNull.Value ? (decimal)0 : Convert.ToDecimal(item["AMCTE"]),
-                        SALCTE = item["SALCTE"] == DBNull.Value ? (decimal)0 : Convert.ToDecimal(item["SALCTE"]),
+                        AMCTE = item["AMCTE"] == DBNull.Value ? 0 : Convert.ToDecimal(item["AMCTE"]),
+                        SALCTE = item["SALCTE"] == DBNull.Value ? 0 : Convert.ToDecimal(item["SALCTE"]),
                         FECHACORTE = item["FECHACORTE"] != DBNull.Value ? Convert.ToDateTime(item["FECHACORTE"]) : new DateTime(),
-                        NSCTE = item["NSCTE"] == DBNull.Value ? (decimal)0 : Convert.ToDecimal(item["NSCTE"]),
-                        NCOCTE = item["NCOCTE"] == DBNull.Value ? (decimal)0 : Convert.ToDecimal(item["NCOCTE"]),
-                        TACKS = item["TACKSACUM"] == DBNull.Value ? (decimal)0 : Convert.ToDecimal(item["TACKSACUM"]),
+                        NSCTE = item["NSCTE"] == DBNull.Value ? 0 : Convert.ToDecimal(item["NSCTE"]),
+                        NCOCTE = item["NCOCTE"] == DBNull.Value ? 0 : Convert.ToDecimal(item["NCOCTE"]),
+                        TACKS = item["TACKSACUM"] == DBNull.Value ? 0 : Convert.ToDecimal(item["TACKSACUM"]),
                         FPDIS = item["FPDIS"] != DBNull.Value ? Convert.ToDateTime(item["FPDIS"]) : new DateTime(),
                     }).ToList();
-                    if (numeros.Count > 0)
+                    if (detalles.Count > 0)
                     {
                         _bd.CrearComando("applog", tipoComando.storedProcedure);
                         _bd.AsignarParametro("@numdis", numdis);
                         _bd.AsignarParametro("@Evento", "ENTRADA A CORTE");
                         _bd.EjecutarComando();
                     }
-                    return numeros;
+                    return detalles;
                 }
                 catch (Exception)
                 {
@@ -232,40 +228,39 @@ namespace Seldara.Web.Vale.Repositorio
                 public List<DETPAG> detallepagos(string param)
             {
                 BaseDatos _bd = new BaseDatos();
-                List<DETPAG> parData = new List<DETPAG>();
                 try
                 {
                     _bd.Conectar();
                     int zona = Convert.ToInt32(param.Substring(0, 1));
-                    int numdis1 = 0;
+                    int numdisLocal = 0;
                     int numdis = Convert.ToInt32(param.Substring(0, 6));
                     int idcorte = Convert.ToInt32(param.Substring(6));
                     switch (zona)
                     {
                         case 1:
-                            numdis1 = numdis - 100000;
+                            numdisLocal = numdis - 100000;
                             break;
                         case 2:
-                            numdis1 = numdis - 200000;
+                            numdisLocal = numdis - 200000;
                             break;
                         case 3:
-                            numdis1 = numdis - 300000;
+                            numdisLocal = numdis - 300000;
                             break;
                         case 5:
-                            numdis1 = numdis - 500000;
+                            numdisLocal = numdis - 500000;
                             break;
                     }
                     _bd.CrearComando("pagospordistribuidor", tipoComando.storedProcedure);
-                    _bd.AsignarParametro("@numdis", numdis1);
+                    _bd.AsignarParametro("@numdis", numdisLocal);
                     _bd.AsignarParametro("@idcorte", idcorte);
                     _bd.AsignarParametro("@zona", zona);
                     var dt = _bd.EjecutarConsultaTabla();
-                    var numeros = dt.AsEnumerable().Select(item => new DETPAG()
+                    var pagos = dt.AsEnumerable().Select(item => new DETPAG()
                     {
                         PAGOFECHA = item["PAGOFECHA"] != DBNull.Value ? Convert.ToDateTime(item["PAGOFECHA"]) : new DateTime(),
                         PAGOMONTO = item["PAGOMONTO"] == DBNull.Value ? 0 : Convert.ToDecimal(item["PAGOMONTO"])
                     }).ToList();
-                    return numeros;
+                    return pagos;
                 }
                 catch (Exception)
                 {
@@ -281,51 +276,50 @@ namespace Seldara.Web.Vale.Repositorio
 public List<CXCDIST> comprasxcortardis(string param)
 {
     BaseDatos _bd = new BaseDatos();
-    List<CXCDIST> parData = new List<CXCDIST>();
     try
     {
         _bd.Conectar();
-        int numdis1 = 0;
+        int numdisLocal = 0;
         int numdis = Convert.ToInt32(param.Substring(0, 6));
         int zona = Convert.ToInt32(param.Substring(0, 1));
         int ide = Convert.ToInt32(param.Substring(6));
         switch (zona)
         {
             case 1:
-                numdis1 = numdis - 100000;
+                numdisLocal = numdis - 100000;
                 break;
             case 2:
-                numdis1 = numdis - 200000;
+                numdisLocal = numdis - 200000;
                 break;
             case 3:
-                numdis1 = numdis - 300000;
+                numdisLocal = numdis - 300000;
                 break;
             case 5:
-                numdis1 = numdis - 500000;
+                numdisLocal = numdis - 500000;
                 break;
         }
         _bd.CrearComando("comprasporcortardist" + ide, tipoComando.storedProcedure);
-        _bd.AsignarParametro("@numdis", numdis1);
+        _bd.AsignarParametro("@numdis", numdisLocal);
         _bd.AsignarParametro("@zona", zona);
         var dt = _bd.EjecutarConsultaTabla();
-        var numeros = dt.AsEnumerable().Select(item => new CXCDIST()
+        var compras = dt.AsEnumerable().Select(item => new CXCDIST()
         {
-            NUMVALE = item["NUMVALE"] == DBNull.Value ? 0 : (int)Convert.ToInt32(item["NUMVALE"]),
+            NUMVALE = item["NUMVALE"] == DBNull.Value ? 0 : Convert.ToInt32(item["NUMVALE"]),
             NOMCTE = item["NOMCTE"] == DBNull.Value ? "" : Convert.ToString(item["NOMCTE"]),
-            IMPVTA = item["IMPVTA"] == DBNull.Value ? 0 : (decimal)Convert.ToDecimal(item["IMPVTA"]),
+            IMPVTA = item["IMPVTA"] == DBNull.Value ? 0 : Convert.ToDecimal(item["IMPVTA"]),
             FECCOR = item["FECCOR"] != DBNull.Value ? Convert.ToDateTime(item["FECCOR"]) : new DateTime(),
             FECVTA = item["FECVTA"] != DBNull.Value ? Convert.ToDateTime(item["FECVTA"]) : new DateTime(),
             ALMACEN = item["ALMACEN"] == DBNull.Value ? "" : Convert.ToString(item["ALMACEN"]),
             NUMALM = item["NUMALM"] == DBNull.Value ? 0 : Convert.ToInt32(item["NUMALM"])
         }).ToList();
-        if (numeros.Count > 0)
+        if (compras.Count > 0)
         {
             _bd.CrearComando("applog", tipoComando.storedProcedure);
             _bd.AsignarParametro("@numdis", numdis);
             _bd.AsignarParametro("@Evento", "ENTRADA A COMPRAS POR CORTAR");
             _bd.EjecutarComando();
         }
-        return numeros;
+        return compras;
     }
     catch (Exception)
     {
@@ -345,48 +339,47 @@ public List<CXCDIST> comprasxcortardis(string param)
         public List<DETTAC> detalletacks(string param)
 {
     BaseDatos _bd = new BaseDatos();
-    List<DETTAC> parData = new List<DETTAC>();
     try
     {
         _bd.Conectar();
         int zona = Convert.ToInt32(param.Substring(0, 1));
-        int numdis1 = 0;
+        int numdisLocal = 0;
         int numdis = Convert.ToInt32(param.Substring(0, 6));
         switch (zona)
         {
             case 1:
-                numdis1 = numdis - 100000;
+                numdisLocal = numdis - 100000;
                 break;
             case 2:
-                numdis1 = numdis - 200000;
+                numdisLocal = numdis - 200000;
                 break;
             case 3:
-                numdis1 = numdis - 300000;
+                numdisLocal = numdis - 300000;
                 break;
             case 5:
-                numdis1 = numdis - 500000;
+                numdisLocal = numdis - 500000;
                 break;
         }
         _bd.CrearComando("detalletacks", tipoComando.storedProcedure);
-        _bd.AsignarParametro("@numdis", numdis1);
+        _bd.AsignarParametro("@numdis", numdisLocal);
         _bd.AsignarParametro("@zona", zona);
         var dt = _bd.EjecutarConsultaTabla();
-        var numeros = dt.AsEnumerable().Select(item => new DETTAC()
+        var tacks = dt.AsEnumerable().Select(item => new DETTAC()
         {
-            TACKS = item["TACKS"] == DBNull.Value ? (decimal)0 : Convert.ToDecimal(item["TACKS"]),
+            TACKS = item["TACKS"] == DBNull.Value ? 0 : Convert.ToDecimal(item["TACKS"]),
             FECMOV = item["FECMOV"] != DBNull.Value ? Convert.ToDateTime(item["FECMOV"]) : new DateTime(),
-            MONTOMOV = item["MONTOMOV"] == DBNull.Value ? (decimal)0 : Convert.ToDecimal(item["MONTOMOV"]),
+            MONTOMOV = item["MONTOMOV"] == DBNull.Value ? 0 : Convert.ToDecimal(item["MONTOMOV"]),
             CLASE = item["CLASE"] == DBNull.Value ? "" : Convert.ToString(item["CLASE"]),
             CLASDESCP = item["DESCRIPCION"] == DBNull.Value ? "" : Convert.ToString(item["DESCRIPCION"])
         }).ToList();
-        if (numeros.Count >= 0)
+        if (tacks.Count >= 0)
         {
             _bd.CrearComando("applog", tipoComando.storedProcedure);
             _bd.AsignarParametro("@numdis", numdis);
             _bd.AsignarParametro("@Evento", "ENTRADA A VALE COMPENSA");
             _bd.EjecutarComando();
         }
-        return numeros;
+        return tacks;
     }
     catch (Exception)
     {
@@ -412,15 +405,15 @@ public List<CXCDIST> comprasxcortardis(string param)
         _bd.Conectar();
         _bd.CrearComando("articulosvalec", tipoComando.storedProcedure);
         var dt = _bd.EjecutarConsultaTabla();
-        var numeros = dt.AsEnumerable().Select(item => new ARTSVAL()
+        var articulosDisponibles = dt.AsEnumerable().Select(item => new ARTSVAL()
         {
             ARTID = item["ARTICULO"] == DBNull.Value ? 0 : Convert.ToInt32(item["ARTICULO"]),
             ARTDESC = item["DESCRIPCION"] == DBNull.Value ? "" : Convert.ToString(item["DESCRIPCION"]),
-            ARTMON = item["MONTO"] == DBNull.Value ? (decimal)0 : Convert.ToDecimal(item["MONTO"]),
+            ARTMON = item["MONTO"] == DBNull.Value ? 0 : Convert.ToDecimal(item["MONTO"]),
             ARTPIC = item["FOTO"] == DBNull.Value ? "" : Convert.ToString(item["FOTO"]),
             ARTCLAS = item["CLASIF_ART"] == DBNull.Value ? 0 : Convert.ToInt32(item["CLASIF_ART"]),
         }).ToList();
-        return numeros;
+        return articulosDisponibles;
     }
     catch (Exception)
     {
@@ -444,14 +437,14 @@ public List<CXCDIST> comprasxcortardis(string param)
         _bd.CrearComando("articulovalecdetalle", tipoComando.storedProcedure);
         _bd.AsignarParametro("@articulo", id);
         var dt = _bd.EjecutarConsultaTabla();
-        var numeros = dt.AsEnumerable().Select(item => new ARTVAL()
+        var detalleArticulo = dt.AsEnumerable().Select(item => new ARTVAL()
         {
             ARTID = item["ARTICULO"] == DBNull.Value ? 0 : Convert.ToInt32(item["ARTICULO"]),
             ARTDESC = item["DESCRIPCION"] == DBNull.Value ? "" : Convert.ToString(item["DESCRIPCION"]),
-            ARTMON = item["MONTO"] == DBNull.Value ? (decimal)0 : Convert.ToDecimal(item["MONTO"]),
+            ARTMON = item["MONTO"] == DBNull.Value ? 0 : Convert.ToDecimal(item["MONTO"]),
             ARTPIC = item["FOTO"] == DBNull.Value ? "" : Convert.ToString(item["FOTO"]),
         }).ToList();
-        return numeros;
+        return detalleArticulo;
     }
     catch (Exception)
     {
@@ -476,7 +469,7 @@ public List<CXCDIST> comprasxcortardis(string param)
         _bd.CrearComando("webdisinfo", tipoComando.storedProcedure);
         _bd.AsignarParametro("@numdis", id);
         var dt = _bd.EjecutarConsultaTabla();
-        var numeros = dt.AsEnumerable().Select(item => new WEBDIS()
+        var datosDistribuidor = dt.AsEnumerable().Select(item => new WEBDIS()
         {
             NUMDIS = item["NUMDIS"] == DBNull.Value ? 0 : Convert.ToInt32(item["NUMDIS"]),
             CONDIS = item["CONDIS"] == DBNull.Value ? "" : Convert.ToString(item["CONDIS"]),
@@ -491,7 +484,7 @@ public List<CXCDIST> comprasxcortardis(string param)
             BONIF = item["BONIF"] == DBNull.Value ? "" : Convert.ToString(item["BONIF"]),
             USRDIS = item["USRDIS"] == DBNull.Value ? 0 : Convert.ToInt32(item["USRDIS"]),
         }).ToList();
-        return numeros;
+        return datosDistribuidor;
     }
     catch (Exception)
     {
@@ -509,30 +502,30 @@ public List<CXCDIST> comprasxcortardis(string param)
         public void redencion(string id)
 {
     BaseDatos _bd = new BaseDatos();
-    int numdis1 = 0;
+    int numdisLocal = 0;
     int numdis = Convert.ToInt32(id.Substring(0, 6));
     int numart = Convert.ToInt32(id.Substring(6));
     int zona = Convert.ToInt32(id.Substring(0, 1));
     switch (zona)
     {
         case 1:
-            numdis1 = numdis - 100000;
+            numdisLocal = numdis - 100000;
             break;
         case 2:
-            numdis1 = numdis - 200000;
+            numdisLocal = numdis - 200000;
             break;
         case 3:
-            numdis1 = numdis - 300000;
+            numdisLocal = numdis - 300000;
             break;
         case 5:
-            numdis1 = numdis - 500000;
+            numdisLocal = numdis - 500000;
             break;
     }
     try
     {
         _bd.Conectar();
         _bd.CrearComando("redencion", tipoComando.storedProcedure);
-        _bd.AsignarParametro("@numdis", numdis1);
+        _bd.AsignarParametro("@numdis", numdisLocal);
         _bd.AsignarParametro("@numart", numart);
         _bd.AsignarParametro("@zona", zona);
         _bd.EjecutarComando();

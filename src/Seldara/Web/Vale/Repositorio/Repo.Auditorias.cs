@@ -370,15 +370,15 @@ namespace Seldara.Web.Vale.Repositorio
                 bd.AsignarParametro("@ESTATUS", 1);
                 bd.AsignarParametro("@USUARIO_GERENTE", USUARIO_GERENTE);
 
-                int res2 = bd.EjecutarEscalar();
-                ENCABEZADO.ID_AUDITORIA_ENC = res2;
+                int idAuditoriaEnc = bd.EjecutarEscalar();
+                ENCABEZADO.ID_AUDITORIA_ENC = idAuditoriaEnc;
 
-                if (res2 > 0)
+                if (idAuditoriaEnc > 0)
                 {
                     for (int i = 0; i < audet.Count; i++)
                     {
                         var item = audet[i];
-                        int res3 = 0;
+                        int idAuditoriaDetalle = 0;
                         string COMENTARIO = item.COMENTARIO;
                         if (item.COMENTARIO == null)
                         {
@@ -403,7 +403,7 @@ namespace Seldara.Web.Vale.Repositorio
 
                                 bd.CrearComando(insertIntoDetalles, tipoComando.query);
 
-                                bd.AsignarParametro("@ID_AUDITORIA_ENC", res2);
+                                bd.AsignarParametro("@ID_AUDITORIA_ENC", idAuditoriaEnc);
                                 bd.AsignarParametro("@ID_RUBRO", item.ID_RUBRO);
                                 bd.AsignarParametro("@ID_AUDITORIA", item.ID_AUDITORIA);
                                 bd.AsignarParametro("@NUMALM", item.NUMALM);
@@ -413,15 +413,15 @@ namespace Seldara.Web.Vale.Repositorio
                                 bd.AsignarParametro("@USUARIO_ALTA", item.USUARIO_ALTA);
                                 bd.AsignarParametro("@ESTATUS", 1);
 
-                                res3 = bd.EjecutarEscalar();
+                                idAuditoriaDetalle = bd.EjecutarEscalar();
 
                                 ENCABEZADO.RUBROSDETALELS.Add(new RUBRO_DETALLE
                                 {
                                     ID_RUBRO = item.ID_RUBRO,
-                                    ID_AUDITORIA_DETALLE = res3
+                                    ID_AUDITORIA_DETALLE = idAuditoriaDetalle
                                 });
 
-                                if (res3 == 0)
+                                if (idAuditoriaDetalle == 0)
                                 {
                                     bd.CancelarTransaccion();
                                     return null;
@@ -461,10 +461,10 @@ namespace Seldara.Web.Vale.Repositorio
             }
         }
 
-        public string insertFotografias(FOTO_DETALLES audet, int res2, RUBRO_DETALLE rubdet, int USUARIO_ALTA, int identificador)
+        public string insertFotografias(FOTO_DETALLES audet, int idAuditoriaEnc, RUBRO_DETALLE rubdet, int USUARIO_ALTA, int identificador)
         {
             BaseDatos bd = new BaseDatos();
-            string res3 = "";
+            string resultado = "";
             try
             {
                 bd.Conectar();
@@ -472,14 +472,14 @@ namespace Seldara.Web.Vale.Repositorio
 
                 if (audet != null && rubdet != null)
                 {
-                    string path = @"C:\\imagenesAuditoria\\" + res2 + "" + @"";
+                    string path = @"C:\\imagenesAuditoria\\" + idAuditoriaEnc;
 
                     if (!Directory.Exists(path))
                     {
                         Directory.CreateDirectory(path);
                     }
 
-                    string pathSubDirectorio = (path + "\\" + audet.ID_RUBRO) + "" + @"";
+                    string pathSubDirectorio = path + "\\" + audet.ID_RUBRO;
 
 
                     if (!Directory.Exists(pathSubDirectorio))
@@ -487,17 +487,15 @@ namespace Seldara.Web.Vale.Repositorio
                         Directory.CreateDirectory(pathSubDirectorio);
                     }
 
-                    var image = audet;
-
-                    string imageName = "img" + "-" + res2 + "-" + image.ID_RUBRO + "-" + identificador + ".jpg";
+                    string imageName = "img" + "-" + idAuditoriaEnc + "-" + audet.ID_RUBRO + "-" + identificador + ".jpg";
 
                     //CREAMOS EL COMANDO PARA INSERT INTO
-                    string insertEstadoCta = "insert into AUDITORIA.DBO.AUDITORIAS_DETALLES_FOTOS(ID_AUDITORIA_ENC, ID_AUDITORIA_DETALLE, FOTO, FECHA_ALTA,USUARIO_ALTA,ESTATUS) " +
+                    string insertFoto = "insert into AUDITORIA.DBO.AUDITORIAS_DETALLES_FOTOS(ID_AUDITORIA_ENC, ID_AUDITORIA_DETALLE, FOTO, FECHA_ALTA,USUARIO_ALTA,ESTATUS) " +
                                              "VALUES (@ID_AUDITORIA_ENC, @ID_AUDITORIA_DETALLE, @FOTO, GETDATE(), @USUARIO_ALTA, @ESTATUS) ";
 
-                    bd.CrearComando(insertEstadoCta, tipoComando.query);
+                    bd.CrearComando(insertFoto, tipoComando.query);
 
-                    bd.AsignarParametro("@ID_AUDITORIA_ENC", res2);
+                    bd.AsignarParametro("@ID_AUDITORIA_ENC", idAuditoriaEnc);
                     bd.AsignarParametro("@ID_AUDITORIA_DETALLE", rubdet.ID_AUDITORIA_DETALLE);
                     bd.AsignarParametro("@FOTO", imageName);
                     bd.AsignarParametro("@USUARIO_ALTA", USUARIO_ALTA);
@@ -505,9 +503,9 @@ namespace Seldara.Web.Vale.Repositorio
 
                     if (bd.EjecutarComando() == 1) //SI SE INSERTA
                     {
-                        byte[] bytes = Convert.FromBase64String(image.FOTOBYTE);
+                        byte[] bytes = Convert.FromBase64String(audet.FOTOBYTE);
 
-                        string sPathWindows = pathSubDirectorio + "\\" + "img" + "-" + res2 + "-" + image.ID_RUBRO + "-" + identificador + ".jpg";
+                        string sPathWindows = pathSubDirectorio + "\\" + "img" + "-" + idAuditoriaEnc + "-" + audet.ID_RUBRO + "-" + identificador + ".jpg";
 
 
                         using (MemoryStream ms = new MemoryStream(bytes))
@@ -516,27 +514,25 @@ namespace Seldara.Web.Vale.Repositorio
                             img.Save(sPathWindows);
                         }
 
-                        var existe = File.Exists(sPathWindows);
-
                         bd.ConfirmarTransaccion();
-                        res3 = "OK";
+                        resultado = "OK";
                     }
                     else
                     {
-                        res3 = "Error";
+                        resultado = "Error";
                     }
                 }
             }
             catch (Exception e)
             {
                 bd.Desconectar();
-                res3 = e.ToString();
+                resultado = e.ToString();
             }
             finally
             {
                 bd.Desconectar();
             }
-            return res3;
+            return resultado;
         }
 
         public USUARIOS gerenteTiendaAuditoria(int USUARIO)
@@ -545,13 +541,13 @@ namespace Seldara.Web.Vale.Repositorio
 
             try
             {
-                var auditoria1 = "select USUARIO, CLAVE, NOMBRE, PUESTO, DEPTO, ZONA " +
+                var select = "select USUARIO, CLAVE, NOMBRE, PUESTO, DEPTO, ZONA " +
                                 "FROM AUDITORIA.DBO.USUARIOS " +
                                 "WHERE USUARIO = " + USUARIO + "" +
                                 "";
 
                 bd.Conectar();
-                bd.CrearComando(auditoria1, tipoComando.query);
+                bd.CrearComando(select, tipoComando.query);
 
                 return bd.EjecutarConsultaTabla().AsEnumerable()
                     .Select(item => new USUARIOS

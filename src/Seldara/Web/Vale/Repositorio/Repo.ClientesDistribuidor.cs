@@ -11,7 +11,7 @@ namespace Seldara.Web.Vale.Repositorio
     {
         public List<DISAPP_DATOS_VD> DISAPP_OBTENER_DATOS_VD(decimal NUMCTE, int NUMDIS)
         {
-            List<DISAPP_DATOS_VD> dD = new List<DISAPP_DATOS_VD>();
+            List<DISAPP_DATOS_VD> resultado = new List<DISAPP_DATOS_VD>();
             DISAPP_DATOS_VD dTO = new DISAPP_DATOS_VD();
             int iZona = Convert.ToInt32(NUMDIS.ToString().Substring(0, 1));
             int n_dis = 0;
@@ -19,8 +19,8 @@ namespace Seldara.Web.Vale.Repositorio
             try
             {
                 string query = "";
-                string QueryS = "";
-                string QueryTSas = "";
+                string queryDistribuidores = "";
+                string querySaldos = "";
                 switch (iZona)
                 {
                     case 1:
@@ -30,7 +30,7 @@ namespace Seldara.Web.Vale.Repositorio
                                        @"  WHERE C.NUMCTE = @NUMCTE";
 
 
-                        QueryS = @" DECLARE @FECCOR DATETIME " + Environment.NewLine +
+                        queryDistribuidores = @" DECLARE @FECCOR DATETIME " + Environment.NewLine +
                                            @" SELECT @FECCOR = MAX(CLZFECCOR) " + Environment.NewLine +
                                            @" FROM CREDITO.DBO.CLZD1FOR WITH(NOLOCK) " + Environment.NewLine +
                                            @" WHERE NUMFOR = 1 AND CLZCOREJE = 's' " + Environment.NewLine +
@@ -41,7 +41,7 @@ namespace Seldara.Web.Vale.Repositorio
 
 
 
-                        QueryTSas = @" SELECT ( D.LIMCRE - (DS.SALDO + DS.SALDO_SUPER)) AS DISPONIBLE, " + Environment.NewLine +
+                        querySaldos = @" SELECT ( D.LIMCRE - (DS.SALDO + DS.SALDO_SUPER)) AS DISPONIBLE, " + Environment.NewLine +
                                             @"  ( " + Environment.NewLine +
                                             @"      SELECT SUM(SALDO) " + Environment.NewLine +
                                             @"     FROM SUPER.DBO.VALE_DIGITAL WITH(NOLOCK) " + Environment.NewLine +
@@ -59,7 +59,7 @@ namespace Seldara.Web.Vale.Repositorio
                                         @" FROM CREDITODGO.DBO.CLZCLIENDGO C WITH(NOLOCK) " + Environment.NewLine +
                                         @" WHERE C.NUMCTE = @NUMCTE";
 
-                        QueryS = @" DECLARE @FECCOR DATETIME " + Environment.NewLine +
+                        queryDistribuidores = @" DECLARE @FECCOR DATETIME " + Environment.NewLine +
                                             @" SELECT @FECCOR = MAX(CLZFECCOR) " + Environment.NewLine +
                                             @" FROM CREDITODGO.DBO.CLZD1FOR WITH(NOLOCK) " + Environment.NewLine +
                                             @" WHERE NUMFOR = 1 AND CLZCOREJE = 's' " + Environment.NewLine +
@@ -71,7 +71,7 @@ namespace Seldara.Web.Vale.Repositorio
 
 
 
-                        QueryTSas = @" DECLARE @SALDOS DECIMAL(22,2) " + Environment.NewLine +
+                        querySaldos = @" DECLARE @SALDOS DECIMAL(22,2) " + Environment.NewLine +
                                        @" EXEC @SALDOS = SERVCREDITODGO.SUPER_DGO.DBO.fnc_SaldoDis @NUM_DIS ,2 " + Environment.NewLine +
                                        @" SELECT @SALDOS AS DISPONIBLE, " + Environment.NewLine +
                                        @" (  " + Environment.NewLine +
@@ -89,7 +89,7 @@ namespace Seldara.Web.Vale.Repositorio
                         query = @" SELECT (LTRIM(RTRIM(C.NOMCTE))+' '+LTRIM(RTRIM(C.APPCTE)) +' '+ LTRIM(RTRIM(C.APMCTE))) AS NOMCTE,C.NUM_TARJETA " + Environment.NewLine +
                                        @" FROM CREDITOSAL.DBO.CLZCLIENSAL C WITH(NOLOCK) " + Environment.NewLine +
                                        @" WHERE C.NUMCTE = @NUMCTE";
-                        QueryS = @" DECLARE @FECCOR DATETIME " + Environment.NewLine +
+                        queryDistribuidores = @" DECLARE @FECCOR DATETIME " + Environment.NewLine +
                                            @" SELECT @FECCOR = MAX(CLZFECCOR) " + Environment.NewLine +
                                            @" FROM CREDITOSAL.DBO.CLZD1FOR WITH(NOLOCK) " + Environment.NewLine +
                                            @" WHERE NUMFOR = 1 AND CLZCOREJE = 's' " + Environment.NewLine +
@@ -98,7 +98,7 @@ namespace Seldara.Web.Vale.Repositorio
                                            @" FROM CREDITOSAL.DBO.DETCORCR WITH(NOLOCK) " + Environment.NewLine +
                                            @" WHERE NUMCTE = @NUMCTE AND FECCOR = @FECCOR";
 
-                        QueryTSas = @" DECLARE @SALDOS DECIMAL(22,2) " + Environment.NewLine +
+                        querySaldos = @" DECLARE @SALDOS DECIMAL(22,2) " + Environment.NewLine +
                                         @" EXEC @SALDOS = SERVCREDITOSAL.SUPER_SALTILLO.DBO.fnc_SaldoDis  @NUM_DIS ,3 " + Environment.NewLine +
                                         @" SELECT @SALDOS AS DISPONIBLE, " + Environment.NewLine +
                                         @" (  " + Environment.NewLine +
@@ -113,7 +113,7 @@ namespace Seldara.Web.Vale.Repositorio
                         query = @" SELECT (LTRIM(RTRIM(C.NOMCTE))+' '+LTRIM(RTRIM(C.APPCTE)) +' '+ LTRIM(RTRIM(C.APMCTE))) AS NOMCTE,C.NUM_TARJETA " + Environment.NewLine +
                                         @" FROM CREDITOCHI.DBO.CLZCLIENCHI C WITH(NOLOCK) " + Environment.NewLine +
                                         @" WHERE C.NUMCTE = @NUMCTE";
-                        QueryS = @" DECLARE @FECCOR DATETIME " + Environment.NewLine +
+                        queryDistribuidores = @" DECLARE @FECCOR DATETIME " + Environment.NewLine +
                                             @" SELECT @FECCOR = MAX(CLZFECCOR) " + Environment.NewLine +
                                             @" FROM CREDITOCHI.DBO.CLZD1FOR WITH(NOLOCK) " + Environment.NewLine +
                                             @" WHERE NUMFOR = 1 AND CLZCOREJE = 's' " + Environment.NewLine +
@@ -121,7 +121,7 @@ namespace Seldara.Web.Vale.Repositorio
                                             @" SELECT NUMDIS " + Environment.NewLine +
                                             @" FROM CREDITOCHI.DBO.DETCORCR WITH(NOLOCK) " + Environment.NewLine +
                                             @" WHERE NUMCTE = @NUMCTE AND FECCOR = @FECCOR";
-                        QueryTSas = @" DECLARE @SALDOS DECIMAL(22,2) " + Environment.NewLine +
+                        querySaldos = @" DECLARE @SALDOS DECIMAL(22,2) " + Environment.NewLine +
                                             @" EXEC @SALDOS = SERVCREDITOCHI.SUPER_CHIHUAHUA.DBO.fnc_SaldoDis @NUM_DIS ,5 " + Environment.NewLine +
                                             @" SELECT @SALDOS AS DISPONIBLE, " + Environment.NewLine +
                                             @" (  " + Environment.NewLine +
@@ -148,24 +148,24 @@ namespace Seldara.Web.Vale.Repositorio
                 {
                     if (dTO.CLZCLIEN.NOMCTE != string.Empty && dTO.CLZCLIEN.NUMCARD > 0)
                     {
-                        bd.CrearComando(QueryS, tipoComando.query);
+                        bd.CrearComando(queryDistribuidores, tipoComando.query);
                         bd.AsignarParametro("@NUMCTE", NUMCTE);
-                        List<DETCLIDIS> lan = (from DataRow item in bd.EjecutarConsultaTabla().AsEnumerable()
+                        List<DETCLIDIS> distribuidores = (from DataRow item in bd.EjecutarConsultaTabla().AsEnumerable()
                                                select new DETCLIDIS()
                                                {
                                                    NumeroDistribs = (item["NUMDIS"] == DBNull.Value ? 0 : Convert.ToInt32(item["NUMDIS"]))
                                                }).ToList();
 
-                        if (lan.Count() > 0)
+                        if (distribuidores.Count() > 0)
                         {
-                            dTO.CLZCLIEN.NumeroDistribs = lan.Select(x => x.NumeroDistribs).Distinct().Count();
+                            dTO.CLZCLIEN.NumeroDistribs = distribuidores.Select(x => x.NumeroDistribs).Distinct().Count();
                         }
                         else
                         {
                             dTO.CLZCLIEN.NumeroDistribs = 0;
                         }
 
-                        bd.CrearComando(QueryTSas, tipoComando.query);
+                        bd.CrearComando(querySaldos, tipoComando.query);
                         bd.AsignarParametro("@NUM_DIS", n_dis);
                         dTO.DISTRIB = (from DataRow item in bd.EjecutarConsultaTabla().AsEnumerable()
                                        select new MCDIS()
@@ -177,12 +177,12 @@ namespace Seldara.Web.Vale.Repositorio
                         if (dTO.DISTRIB != null)
                         {
                             dTO.ERROR = 0;
-                            dD = new List<DISAPP_DATOS_VD> { dTO };
+                            resultado = new List<DISAPP_DATOS_VD> { dTO };
                         }
                         else
                         {
                             DISAPP_DATOS_VD vD = new DISAPP_DATOS_VD { ERROR = 4, MENSAJE_ERROR = "No se encontró información de la cuenta." };
-                            dD = new List<DISAPP_DATOS_VD> { vD };
+                            resultado = new List<DISAPP_DATOS_VD> { vD };
                         }
 
 
@@ -191,25 +191,25 @@ namespace Seldara.Web.Vale.Repositorio
                     else
                     {
                         DISAPP_DATOS_VD vD = new DISAPP_DATOS_VD { ERROR = 3, MENSAJE_ERROR = "No tiene tarjeta asociada." };
-                        dD = new List<DISAPP_DATOS_VD> { vD };
+                        resultado = new List<DISAPP_DATOS_VD> { vD };
                     }
                 }
                 else
                 {
                     DISAPP_DATOS_VD vD = new DISAPP_DATOS_VD { ERROR = 2, MENSAJE_ERROR = "No se encontró el cliente." };
-                    dD = new List<DISAPP_DATOS_VD> { vD };
+                    resultado = new List<DISAPP_DATOS_VD> { vD };
                 }
             }
             catch (Exception)
             {
                 DISAPP_DATOS_VD dISAPP_DATOS_VD = new DISAPP_DATOS_VD { ERROR = 1, MENSAJE_ERROR = "Ocurrió un error, intanta nuevamente." };
-                dD = new List<DISAPP_DATOS_VD> { dISAPP_DATOS_VD };
+                resultado = new List<DISAPP_DATOS_VD> { dISAPP_DATOS_VD };
             }
             finally
             {
                 bd.Desconectar();
             }
-            return dD;
+            return resultado;
         }
 
         public List<TABCOR> tabuladorPorZona(int NUMDIS)
@@ -275,8 +275,8 @@ namespace Seldara.Web.Vale.Repositorio
             DISAPP_DATOS_CLIENTE DATOS_CLIENTE = new DISAPP_DATOS_CLIENTE();
 
             int iZona = Convert.ToInt32(distrib.ToString().Substring(0, 1));
-            int cincomillones = 100000 * iZona;
-            int n_dis = distrib - cincomillones;
+            int baseZona = 100000 * iZona;
+            int n_dis = distrib - baseZona;
 
             try
             {
@@ -295,7 +295,7 @@ namespace Seldara.Web.Vale.Repositorio
                                  TELCTE = (item["TELCTE"] == DBNull.Value ? "" : Convert.ToString(item["TELCTE"])),
                                  SALCTE = (item["SALCTE"] == DBNull.Value ? 0 : Convert.ToDecimal(item["SALCTE"])),
                                  ABOMIN = (item["ABOMIN"] == DBNull.Value ? 0 : Convert.ToDecimal(item["ABOMIN"])),
-                                 NUMCARD = Convert.ToInt64(item["NUM_TARJETA"] == DBNull.Value ? (long)0 : Convert.ToInt64(item["NUM_TARJETA"])),
+                                 NUMCARD = (item["NUM_TARJETA"] == DBNull.Value ? 0 : Convert.ToInt64(item["NUM_TARJETA"])),
                                  STATUS = (item["STATUS"] == DBNull.Value ? 0 : Convert.ToInt32(item["STATUS"])),
                                  CIUCTE = (item["nombreciu"] == DBNull.Value ? "" : Convert.ToString(item["nombreciu"])),
                                  COLCTE = (item["NOMBRECOL"] == DBNull.Value ? "" : Convert.ToString(item["NOMBRECOL"])),
@@ -314,7 +314,7 @@ namespace Seldara.Web.Vale.Repositorio
                     bd.AsignarParametro("@NUMDIS", n_dis);
                     bd.AsignarParametro("@NUMCTE", numcte);
                     bd.AsignarParametro("@zona", iZona);
-                    var d = (from DataRow item in bd.EjecutarConsultaTabla().AsEnumerable()
+                    var compras = (from DataRow item in bd.EjecutarConsultaTabla().AsEnumerable()
                              select new VTASDIS()
                              {
                                  NUMCTE = (item["NUMCTE"] == DBNull.Value ? 0 : Convert.ToDecimal(item["NUMCTE"])),
@@ -328,7 +328,7 @@ namespace Seldara.Web.Vale.Repositorio
                                  CONTRAVALE = (item["CONTRAVALE"] == DBNull.Value ? "" : Convert.ToString(item["CONTRAVALE"]))
                              }).ToList();
 
-                    if (d.Count > 0)
+                    if (compras.Count > 0)
                     {
                         bd.CrearComando("applog", tipoComando.storedProcedure);
                         bd.AsignarParametro("@numdis", distrib);
@@ -336,7 +336,7 @@ namespace Seldara.Web.Vale.Repositorio
                         bd.EjecutarComando();
 
                     }
-                    DATOS_CLIENTE.LISTA_COMPRAS = d ?? new List<VTASDIS>();
+                    DATOS_CLIENTE.LISTA_COMPRAS = compras ?? new List<VTASDIS>();
                     DATOS_CLIENTE.ERROR = false;
                     DISAPP_DATOS_CLIENTE.Add(DATOS_CLIENTE);
                     return DISAPP_DATOS_CLIENTE;
@@ -381,7 +381,7 @@ namespace Seldara.Web.Vale.Repositorio
                     "FROM AUDITORIA.DBO.USUARIOS " +
                     "WHERE USUARIO = @USUARIO AND CLAVE= @CLAVE";
 
-                string query2 = @"select " +
+                string queryPermisos = @"select " +
                     "ID_PERMISO, " +
                     "ID_MODULO, " +
                     "P.ESTATUS " +
@@ -395,25 +395,25 @@ namespace Seldara.Web.Vale.Repositorio
                 USUARIOS result = (from DataRow item in bd.EjecutarConsultaTabla().AsEnumerable()
                                    select new USUARIOS()
                                    {
-                                       USUARIO = item["USUARIO"] == DBNull.Value ? (int)0 : Convert.ToInt32(item["USUARIO"].ToString()),
-                                       CLAVE = item["CLAVE"] == DBNull.Value ? string.Empty : Convert.ToString(item["CLAVE"].ToString()),
+                                       USUARIO = item["USUARIO"] == DBNull.Value ? 0 : Convert.ToInt32(item["USUARIO"].ToString()),
+                                       CLAVE = item["CLAVE"] == DBNull.Value ? string.Empty : item["CLAVE"].ToString(),
                                        NOMBRE = item["NOMBRE"] == DBNull.Value ? string.Empty : item["NOMBRE"].ToString(),
                                        PUESTO = item["PUESTO"] == DBNull.Value ? string.Empty : item["PUESTO"].ToString(),
                                        DEPTO = item["DEPTO"] == DBNull.Value ? string.Empty : item["DEPTO"].ToString(),
-                                       ZONA = item["ZONA"] == DBNull.Value ? (int)0 : Convert.ToInt32(item["ZONA"].ToString())
+                                       ZONA = item["ZONA"] == DBNull.Value ? 0 : Convert.ToInt32(item["ZONA"].ToString())
                                    }).FirstOrDefault();
 
-                bd.CrearComando(query2, tipoComando.query);
+                bd.CrearComando(queryPermisos, tipoComando.query);
                 bd.AsignarParametro("@USUARIO", USUARIO);
                 bd.AsignarParametro("@CLAVE", CLAVE);
-                List<PERMISOS_USUARIOS> result2 = (from DataRow item in bd.EjecutarConsultaTabla().AsEnumerable()
+                List<PERMISOS_USUARIOS> permisos = (from DataRow item in bd.EjecutarConsultaTabla().AsEnumerable()
                                                    select new PERMISOS_USUARIOS()
                                                    {
-                                                       ID_MODULO = item["ID_MODULO"] == DBNull.Value ? (int)0 : Convert.ToInt32(item["ID_MODULO"].ToString()),
-                                                       ID_PERMISO = item["ID_PERMISO"] == DBNull.Value ? (int)0 : Convert.ToInt32(item["ID_PERMISO"].ToString()),
-                                                       ESTATUS = item["ESTATUS"] == DBNull.Value ? (int)0 : Convert.ToInt32(item["ESTATUS"].ToString())
+                                                       ID_MODULO = item["ID_MODULO"] == DBNull.Value ? 0 : Convert.ToInt32(item["ID_MODULO"].ToString()),
+                                                       ID_PERMISO = item["ID_PERMISO"] == DBNull.Value ? 0 : Convert.ToInt32(item["ID_PERMISO"].ToString()),
+                                                       ESTATUS = item["ESTATUS"] == DBNull.Value ? 0 : Convert.ToInt32(item["ESTATUS"].ToString())
                                                    }).ToList();
-                result.PERMISOS = result2;
+                result.PERMISOS = permisos;
                 return result;
             }
             catch (Exception ex)

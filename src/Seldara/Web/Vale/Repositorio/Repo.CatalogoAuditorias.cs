@@ -49,9 +49,9 @@ namespace Seldara.Web.Vale.Repositorio
                 bd.AsignarParametro("@USUARIO_ALTA", idUsuarioAlta);
                 bd.AsignarParametro("@AUDITORIA", nameAud);
                 bd.AsignarParametro("@ESTATUS", 1);
-                int idAoud = bd.EjecutarEscalar();
+                int idAuditoria = bd.EjecutarEscalar();
                 
-                if(idAoud == 0)
+                if(idAuditoria == 0)
                 {
                     bd.CancelarTransaccion();
                     return "Error al insertar y seleccionar auditoria";
@@ -77,7 +77,7 @@ namespace Seldara.Web.Vale.Repositorio
                              + "@ESTATUS);";
                         
                         bd.CrearComando(queryIntAlmAud, tipoComando.query);
-                        bd.AsignarParametro("@ID_AUDITORIA", idAoud);
+                        bd.AsignarParametro("@ID_AUDITORIA", idAuditoria);
                         bd.AsignarParametro("@NUMALM", almacen.NUMALM);
                         bd.AsignarParametro("@USUARIO_ALTA", idUsuarioAlta);
                         bd.AsignarParametro("@ESTATUS", 1);
@@ -138,7 +138,7 @@ namespace Seldara.Web.Vale.Repositorio
 
                         bd.CrearComando(queryIntAudRub, tipoComando.query);
                                                 
-                        bd.AsignarParametro("@ID_AUDITORIA",idAoud);
+                        bd.AsignarParametro("@ID_AUDITORIA",idAuditoria);
                         bd.AsignarParametro("@ID_RUBRO", IdRubro);
                         bd.AsignarParametro("@USUARIO_ALTA", idUsuarioAlta);
                         bd.AsignarParametro("@ESTATUS", 1);
@@ -470,9 +470,9 @@ namespace Seldara.Web.Vale.Repositorio
 
                             if(bd.EjecutarComando() > 0) {
 
-                                for(int index4 = 0; index4 < rubro.CALIFIS.Count(); index4 ++)
+                                for(int indexCali = 0; indexCali < rubro.CALIFIS.Count(); indexCali++)
                                 {
-                                    int IdCatCali = rubro.CALIFIS[index4].ID_CAT_CALIFICACION;
+                                    int IdCatCali = rubro.CALIFIS[indexCali].ID_CAT_CALIFICACION;
                                     if(IdCatCali != 0)
                                     {
                                         //crear registro en RUBROS_CALIFICACIONES
@@ -540,9 +540,9 @@ namespace Seldara.Web.Vale.Repositorio
                             return "Calificaciones null";
                         }
 
-                        for(int index2 = 0; index2 < rubro.CALIFIS.Count(); index2++)
+                        for(int indexCali = 0; indexCali < rubro.CALIFIS.Count(); indexCali++)
                         {
-                            INSERT_UPDATE_AUDITORIA.CALS calif = rubro.CALIFIS[index2];
+                            INSERT_UPDATE_AUDITORIA.CALS calif = rubro.CALIFIS[indexCali];
 
                             if(calif.NUEVO == true)
                             {
