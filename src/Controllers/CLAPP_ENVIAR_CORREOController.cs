@@ -3,7 +3,6 @@ using Seldara.Web.Vale.Repositorio;
 using System.Net.Http;
 using System.Web.Http.Cors;
 
-using Seldara.Web.Api.Models;
 using System.Web.Http;
 
 namespace Seldara.Web.Api.Controllers

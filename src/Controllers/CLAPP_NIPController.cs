@@ -4,7 +4,6 @@ using System.Net;
 using System.Net.Http;
 using System.Web.Http.Cors;
 
-using Seldara.Web.Api.Models;
 using System.Web.Http;
 
 namespace Seldara.Web.Api.Controllers
