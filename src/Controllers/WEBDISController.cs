@@ -30,34 +30,34 @@ namespace Seldara.Web.Api.Controllers
 
             if (value.tipo == 1)
             {
-                String usuario = value.teldis;
-                String email = value.celdis;
-                String pass = value.emaildis;
-                int idchofer = value.numdis;
-                repo.actualizardatos(idchofer, usuario, email, pass);
+                String teldis = value.teldis;
+                String celdis = value.celdis;
+                String emaildis = value.emaildis;
+                int numdis = value.numdis;
+                repo.actualizardatos(numdis, teldis, celdis, emaildis);
                 return;
             }
             if (value.tipo == 2)
             {
                 String pass = value.newcondis;
-                int idchofer = value.numdis;
-                repo.actualizarpass(idchofer, pass);
+                int numdis = value.numdis;
+                repo.actualizarpass(numdis, pass);
                 return;
             }
             //Terminos y condiciones
             if (value.tipo == 3)
             {
                 DateTime fnac = value.fecnac;
-                int chofer = value.numdis;
-                repo.actualizarTyC(chofer, fnac);
+                int numdis = value.numdis;
+                repo.actualizarTyC(numdis, fnac);
                 return;
             }
             //Token
             if (value.tipo == 4)
             {
                 String token = value.fbToken;
-                int chofer = value.numdis;
-                repo.actualizarTokenFirebase(chofer, token);
+                int numdis = value.numdis;
+                repo.actualizarTokenFirebase(numdis, token);
             }
         }
     }
