@@ -23,7 +23,7 @@ namespace Seldara.Web.Api.Controllers
             Repo repo = new Repo();
 
             // The caller's own customer number: a GET may carry no body.
-            var token = (APIS_TOKEN)repo.CLAPP_GET_TOKEN(repo.Clapp_Cliente(User.Identity.Name)[0].NUMCTE);
+            var token = repo.CLAPP_GET_TOKEN(repo.Clapp_Cliente(User.Identity.Name)[0].NUMCTE);
 
 
 
@@ -37,7 +37,7 @@ namespace Seldara.Web.Api.Controllers
             Repo repo = new Repo();
             if (repo.Clapp_Cliente(User.Identity.Name)[0].NUMCTE != Convert.ToDecimal(value.numcte))
                 return StatusCode(HttpStatusCode.Forbidden);
-            var token = (APIS_TOKEN)repo.CLAPP_CREAR_TOKEN(Convert.ToDecimal(value.numcte), Convert.ToString(value.plataforma), Convert.ToString(value.longitude), Convert.ToString(value.latitude));
+            var token = repo.CLAPP_CREAR_TOKEN(Convert.ToDecimal(value.numcte), Convert.ToString(value.plataforma), Convert.ToString(value.longitude), Convert.ToString(value.latitude));
 
             return Ok(token);
         }
