@@ -18,18 +18,16 @@ namespace Seldara.Web.Api.Controllers
                 string lista = Convert.ToString(value.lista);
                 string enc = Convert.ToString(value.enc);
 
-                int IDUSuario =      value.usuario;
-                int IDAuditoria =      value.ident;
-                int IDREFERENCIA =      value.id_enc;
+                int IDUsuario = value.usuario;
+                int IDAuditoria = value.ident;
+                int IDReferencia = value.id_enc;
                
 
-                Repo pol = new Repo();
-                var model1 = new FOTO_DETALLES();
-                var model = new RUBRO_DETALLE();
-                model1 = Newtonsoft.Json.JsonConvert.DeserializeObject<FOTO_DETALLES>(lista);
-                model = Newtonsoft.Json.JsonConvert.DeserializeObject<RUBRO_DETALLE>(enc);
+                Repo repo = new Repo();
+                var foto = Newtonsoft.Json.JsonConvert.DeserializeObject<FOTO_DETALLES>(lista);
+                var rubro = Newtonsoft.Json.JsonConvert.DeserializeObject<RUBRO_DETALLE>(enc);
 
-                var rubrosF = pol.insertFotografias(model1, IDREFERENCIA, model, IDUSuario, IDAuditoria);
+                var rubrosF = repo.insertFotografias(foto, IDReferencia, rubro, IDUsuario, IDAuditoria);
   
                 var data = new FOTO_DETALLES(){FOTOBYTE = rubrosF};
                 return Ok(data);
