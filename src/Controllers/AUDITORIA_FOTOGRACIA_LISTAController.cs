@@ -20,16 +20,14 @@ namespace Seldara.Web.Api.Controllers
         {
             try
             {
-                string lista = "";
-                lista = Convert.ToString(value.lista);
+                string lista = Convert.ToString(value.lista);
                 int det = value.det;
                 int enc = value.enc;
                 int usuario = value.usuario;
                 int ident = value.ident;
                 Repo repo = new Repo();
-                List<FOTO_DETALLES> items = new List<FOTO_DETALLES>();
                 FOTO_DETALLES itemok = new FOTO_DETALLES();
-                items = JsonConvert.DeserializeObject<List<FOTO_DETALLES>>(lista);
+                List<FOTO_DETALLES> items = JsonConvert.DeserializeObject<List<FOTO_DETALLES>>(lista);
                 // Each audit's photos go to a folder of their own, enc then det.
                 var carpeta = "C:\\\\inetpub\\\\wwwroot\\\\imagenesAuditoria\\\\" + enc + "\\\\" + det;
                 Directory.CreateDirectory(carpeta);

@@ -14,9 +14,8 @@ namespace Seldara.Web.Api.Controllers
             try
             {
                 string lista = Convert.ToString(value.lista);
-                EDITAR_CALIFICACION_AUDITORIA model = new EDITAR_CALIFICACION_AUDITORIA();
 
-                model = JsonConvert.DeserializeObject<EDITAR_CALIFICACION_AUDITORIA>(lista);
+                EDITAR_CALIFICACION_AUDITORIA model = JsonConvert.DeserializeObject<EDITAR_CALIFICACION_AUDITORIA>(lista);
 
                 Repo repo = new Repo();
                 return repo.updateCalificacion(model);

@@ -14,9 +14,8 @@ namespace Seldara.Web.Api.Controllers
             try
             {
                 string lista = Convert.ToString(value.lista);
-                GRUPO_EDIT_CALIFICACION model = new GRUPO_EDIT_CALIFICACION();
                 Repo repo = new Repo();
-                model = JsonConvert.DeserializeObject<GRUPO_EDIT_CALIFICACION>(lista);
+                GRUPO_EDIT_CALIFICACION model = JsonConvert.DeserializeObject<GRUPO_EDIT_CALIFICACION>(lista);
 
                 var data = repo.updateGrupos(model);
                

@@ -15,9 +15,8 @@ namespace Seldara.Web.Api.Controllers
             {
                 string lista = Convert.ToString(value.lista);
                 Repo repo = new Repo();
-                ELIMINAR_RUBRO_AUDITORIA modelo = new ELIMINAR_RUBRO_AUDITORIA();
 
-                modelo = JsonConvert.DeserializeObject<ELIMINAR_RUBRO_AUDITORIA>(lista);
+                ELIMINAR_RUBRO_AUDITORIA modelo = JsonConvert.DeserializeObject<ELIMINAR_RUBRO_AUDITORIA>(lista);
                 var resultado = repo.eliminarRubro(modelo);
                 return Ok(resultado);
 

@@ -21,8 +21,7 @@ namespace Seldara.Web.Api.Controllers
             {
                 string valor = Convert.ToString(value.lista);
                 Repo repo = new Repo();
-                GRUPO_CALIFICACIONES_NUEVO gcn = new GRUPO_CALIFICACIONES_NUEVO();
-                gcn = JsonConvert.DeserializeObject<GRUPO_CALIFICACIONES_NUEVO>(valor);
+                GRUPO_CALIFICACIONES_NUEVO gcn = JsonConvert.DeserializeObject<GRUPO_CALIFICACIONES_NUEVO>(valor);
                 string mensaje = repo.gruposCalificacionesNuevo(gcn);
                 return Ok(mensaje);
 

@@ -26,8 +26,7 @@ namespace Seldara.Web.Api.Controllers
                 {
                     string valor = Convert.ToString(value.rubro);
                     
-                    RUBRO_NUEVO_CALIFICACION rnc = new RUBRO_NUEVO_CALIFICACION();
-                    rnc = JsonConvert.DeserializeObject<RUBRO_NUEVO_CALIFICACION>(valor);
+                    RUBRO_NUEVO_CALIFICACION rnc = JsonConvert.DeserializeObject<RUBRO_NUEVO_CALIFICACION>(valor);
                     string mensaje = repo.INSERT_RUBRO(rnc);
                     return Ok(mensaje);
                 }
@@ -40,8 +39,7 @@ namespace Seldara.Web.Api.Controllers
                 else if (value.opcion == 3)
                 {
                     string valor = Convert.ToString(value.rubro);
-                    EDITAR_RUBRO r = new EDITAR_RUBRO();
-                    r = JsonConvert.DeserializeObject<EDITAR_RUBRO>(valor);
+                    EDITAR_RUBRO r = JsonConvert.DeserializeObject<EDITAR_RUBRO>(valor);
                     string mensaje = repo.UPDATE_RUBRO(r);
                     return Ok(mensaje);
                 }

@@ -20,13 +20,12 @@ namespace Seldara.Web.Api.Controllers
 				string lista = Convert.ToString(value.lista);
 
 				
-            NUEVA_CALIFICACION_AUDITORIA cor = new NUEVA_CALIFICACION_AUDITORIA();
 
-				 cor = JsonConvert.DeserializeObject<NUEVA_CALIFICACION_AUDITORIA>(lista);
+				NUEVA_CALIFICACION_AUDITORIA calificacion = JsonConvert.DeserializeObject<NUEVA_CALIFICACION_AUDITORIA>(lista);
 
                 Repo Repo = new Repo();
 
-				return Repo.NuevaCalificacion(cor);
+				return Repo.NuevaCalificacion(calificacion);
 
 			}
 

@@ -18,9 +18,8 @@ namespace Seldara.Web.Api.Controllers
             {
                 string objeto_lista = Convert.ToString(value.lista);
                     Repo repo = new Repo();
-                    List<AUDITORIAS_DETALLE_COPIA> items = new List<AUDITORIAS_DETALLE_COPIA>();
 
-                items = JsonConvert.DeserializeObject<List<AUDITORIAS_DETALLE_COPIA>>(objeto_lista);
+                List<AUDITORIAS_DETALLE_COPIA> items = JsonConvert.DeserializeObject<List<AUDITORIAS_DETALLE_COPIA>>(objeto_lista);
 
                 ENCABEZADO_DETALLE_AUDITORIA resultado = repo.auditoriasTransaccionBool(items);
                  if (resultado != null) { 

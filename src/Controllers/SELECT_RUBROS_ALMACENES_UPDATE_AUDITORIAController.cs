@@ -14,12 +14,11 @@ namespace Seldara.Web.Api.Controllers
             try
             {
                 string json = Convert.ToString(value.valor);
-                INSERT_UPDATE_AUDITORIA ob = new INSERT_UPDATE_AUDITORIA();
                 Repo repo = new Repo();
 
-                ob = JsonConvert.DeserializeObject<INSERT_UPDATE_AUDITORIA>(json);
+                INSERT_UPDATE_AUDITORIA auditoria = JsonConvert.DeserializeObject<INSERT_UPDATE_AUDITORIA>(json);
 
-                string result = repo.insertUpdateAuditoria(ob);
+                string result = repo.insertUpdateAuditoria(auditoria);
 
                 return Ok(result);
             }
