@@ -11,15 +11,15 @@ namespace Seldara.Web.Api.Controllers
         // POST api/<controller>
         public IHttpActionResult Post([FromBody]dynamic value)
         {
-            Repo Buscar = new Repo();
+            Repo repo = new Repo();
             // The body is bound at runtime, so each member read is resolved only when it runs, and
             // tipo is compared as a number.
             if (value.tipo == 1)
             {
                 // Assigning a dynamic member to a string converts the JSON value at runtime.
                 string campo = value.campo;
-                var cantidad = Buscar.Clapp_Campos(campo);
-                return Ok(cantidad);
+                var resultado = repo.Clapp_Campos(campo);
+                return Ok(resultado);
             }
             else if (value.tipo == 2)
             {
@@ -29,15 +29,15 @@ namespace Seldara.Web.Api.Controllers
                 string depto = value.depto;
                 string linea = value.linea;
                 string sublinea = value.sublinea;
-                var cantidad = Buscar.Clapp_getArticulosEstruc(marca, giro, division, depto, linea, sublinea);
-                return Ok(cantidad);
+                var resultado = repo.Clapp_getArticulosEstruc(marca, giro, division, depto, linea, sublinea);
+                return Ok(resultado);
             }
             else if (value.tipo == 3)
             {
                 string id = value.id;
                 string color = value.color;
-                var cantidad = Buscar.Clapp_getArticulo(id, color);
-                return Ok(cantidad);
+                var resultado = repo.Clapp_getArticulo(id, color);
+                return Ok(resultado);
 
             }
             else if (value.tipo == 4)
@@ -50,8 +50,8 @@ namespace Seldara.Web.Api.Controllers
                 string depto = value.depto;
                 string linea = value.linea;
                 string sublinea = value.sublinea;
-                var cantidad = Buscar.Clapp_getArticulosEstruc10(marca, giro, division, depto, linea, sublinea);
-                return Ok(cantidad);
+                var resultado = repo.Clapp_getArticulosEstruc10(marca, giro, division, depto, linea, sublinea);
+                return Ok(resultado);
             }
 
                 // Any other or absent tipo still answers 200 OK, with no body.

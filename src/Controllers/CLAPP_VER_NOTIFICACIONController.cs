@@ -23,16 +23,16 @@ namespace Seldara.Web.Api.Controllers
                 List<CLAPP_VISTAS> registros = new List<CLAPP_VISTAS>();
                 if (accion == 1)
                 {
-                    Repo ada = new Repo();
-                    ada.UpdateNotificacionesVistas(numcte);
+                    Repo repo = new Repo();
+                    repo.UpdateNotificacionesVistas(numcte);
                     registros.Add(new CLAPP_VISTAS { MSJ_NO_VISTOS = 0 });
                     return Ok(registros);
                 }
                 else
                 {
-                    Repo ada = new Repo();
-                    int vemensajes = ada.VerficiarNotificacionesNoVistas(numcte);
-                    registros.Add(new CLAPP_VISTAS { MSJ_NO_VISTOS = vemensajes });
+                    Repo repo = new Repo();
+                    int noVistos = repo.VerficiarNotificacionesNoVistas(numcte);
+                    registros.Add(new CLAPP_VISTAS { MSJ_NO_VISTOS = noVistos });
                     return Ok(registros);
                 }
 

@@ -9,8 +9,8 @@ namespace Seldara.Web.Api.Controllers
         // POST api/<CLAPP_VIG_BILLETEController>
         public IHttpActionResult Post([FromBody] dynamic value)
         {
-            Repo proceso = new Repo();
-            return Ok(proceso.CLAPP_OBTENER_VIG_BILLETE());
+            Repo repo = new Repo();
+            return Ok(repo.CLAPP_OBTENER_VIG_BILLETE());
         }
     }
 }

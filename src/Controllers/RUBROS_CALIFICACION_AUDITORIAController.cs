@@ -18,7 +18,7 @@ namespace Seldara.Web.Api.Controllers
                 // completes without reading any other field.
                 if (value.opcion == 1)
                 {
-                    var RepositiorieGeneric = new Repo();
+                    var repo = new Repo();
 
                     // Assigning to int forces a runtime conversion, so a missing or non-numeric
                     // field throws here.
@@ -29,13 +29,13 @@ namespace Seldara.Web.Api.Controllers
                 }
                 else if (value.opcion == 2)
                 {
-                    var RepositiorieGeneric = new Repo();
+                    var repo = new Repo();
 
                     int id_rubro = value.id_rubro;
                 }
                 else if (value.opcion == 3)
                 {
-                    var RepositiorieGeneric = new Repo();
+                    var repo = new Repo();
 
                     int id_rubro = value.id_rubro;
                     int id_cat_calificacion = value.id_cat_calificacion;
