@@ -30,8 +30,8 @@ namespace Seldara.Web.Api.Controllers
                     int id_rubro = value.id_rubro;
                     int id_audit = value.id_auditoria;
                     int numalm = value.numalm;
-                    string codproc = value.valor;
-                    string comnt = value.comentario;
+                    string valor = value.valor;
+                    string comentario = value.comentario;
                     string foto = value.foto;
                     int user = value.usuario_alta;
                     

@@ -21,9 +21,9 @@ namespace Seldara.Web.Api.Controllers
 
                 Repo r = new Repo();
 
-                List<Notificacion> a = r.get_Notificaciones_usuario(numcte);
+                List<Notificacion> notificaciones = r.get_Notificaciones_usuario(numcte);
 
-                return Ok(a);
+                return Ok(notificaciones);
             }
             catch (Exception ex)
             {

@@ -19,16 +19,16 @@ namespace Seldara.Web.Api.Controllers
             try
             {
 
-                int numero = value.numalm;
+                int numalm = value.numalm;
 
                 int estilo = value.estilom;
 
 
                 Repo Repo = new Repo();
 
-                var usr = Repo.BUEN_FIN_ARTICULO(numero , estilo);
+                var resultado = Repo.BUEN_FIN_ARTICULO(numalm , estilo);
               
-                return Ok(usr);
+                return Ok(resultado);
 
 
 

@@ -18,9 +18,9 @@ namespace Seldara.Web.Api.Controllers
         {
             Repo r = new Repo();
 
-            List<TABCOR> ofertas = r.tabulador();
+            List<TABCOR> tabulador = r.tabulador();
 
-            return Ok(ofertas);
+            return Ok(tabulador);
         }
 
     }

@@ -17,8 +17,8 @@ namespace Seldara.Web.Api.Controllers
         public IHttpActionResult Get(int id)
         {
             Repo repo = new Repo();
-            var request = repo.WEBDIS(id);
-            return Ok(request);
+            var datos = repo.WEBDIS(id);
+            return Ok(datos);
         }
         // POST api/<controller>
         public void Post([FromBody] dynamic value)
