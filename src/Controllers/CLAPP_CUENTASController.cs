@@ -22,27 +22,27 @@ namespace Seldara.Web.Api.Controllers
         [HttpPost()]
         public IHttpActionResult Post([FromBody]dynamic value)
         {
-            CLAPP_CUENTA cUENTA;
+            CLAPP_CUENTA resultado;
             Repo repositorio = new Repo();
             if (Convert.ToInt32(value.tipo) == 1)
             {
-                cUENTA = repositorio.CLAPP_VALIDA_CUENTA(Convert.ToString(value.USERID));
+                resultado = repositorio.CLAPP_VALIDA_CUENTA(Convert.ToString(value.USERID));
             }
             else
             {
                 if (Convert.ToInt32(value.tipo) == 2)
                 {
-                    cUENTA = repositorio.CLAPP_VALIDA_CODIGO(Convert.ToString(value.USERID), Convert.ToInt32(value.CODIGO));
+                    resultado = repositorio.CLAPP_VALIDA_CODIGO(Convert.ToString(value.USERID), Convert.ToInt32(value.CODIGO));
                 }
                 else
                 {
                     if (Convert.ToInt32(value.tipo) == 3)
                     {
                         int valido = Convert.ToInt32(value.VALIDO);
-                        cUENTA = repositorio.CLAPP_CREAR_CUENTA(Convert.ToString(value.USERID), Convert.ToString(value.EMAIL), Convert.ToString(value.NOMBRE), Convert.ToInt32(value.VALIDO));
-                        if (cUENTA.enviarCorreo && valido == 0)
+                        resultado = repositorio.CLAPP_CREAR_CUENTA(Convert.ToString(value.USERID), Convert.ToString(value.EMAIL), Convert.ToString(value.NOMBRE), Convert.ToInt32(value.VALIDO));
+                        if (resultado.enviarCorreo && valido == 0)
                         {
-                            cUENTA.mensaje = EnviarCorreo(cUENTA);
+                            resultado.mensaje = EnviarCorreo(resultado);
                         }
                     }
                     else
@@ -51,11 +51,11 @@ namespace Seldara.Web.Api.Controllers
                         CLAPP_CUENTA cuenta = repositorio.CLAPP_VALIDA_CUENTA(Convert.ToString(value.USERID));
                         if (!User.IsInRole("Cliente") || cuenta == null || !cuenta.EMAIL.Equals(User.Identity.Name, StringComparison.OrdinalIgnoreCase))
                             return Unauthorized();
-                        cUENTA = repositorio.CLAPP_ELIMINA_CUENTA(Convert.ToString(value.USERID));
+                        resultado = repositorio.CLAPP_ELIMINA_CUENTA(Convert.ToString(value.USERID));
                     }
                 }
             }
-            return Ok(cUENTA);
+            return Ok(resultado);
         }
 
         private string EnviarCorreo(CLAPP_CUENTA cuenta)

@@ -9,21 +9,21 @@ namespace Seldara.Web.Api.Controllers
     {
         public IHttpActionResult Post([FromBody]dynamic value)
         {
-            List<RESPONSE> aux = new List<RESPONSE>();
+            List<RESPONSE> respuestas = new List<RESPONSE>();
             try
             {
                 string webDis = value.webdis;
                 int idCorte = value.id_corte;
                 Repo repo = new Repo();
                 string response = repo.ACEPTA_CARGO_RELACION(webDis, idCorte);
-                aux.Add(new RESPONSE { response = response });
+                respuestas.Add(new RESPONSE { response = response });
 
             }
             catch
             {
-                aux.Add(new RESPONSE { response = "ERROR" });
+                respuestas.Add(new RESPONSE { response = "ERROR" });
             }
-            return Ok(aux);
+            return Ok(respuestas);
         }
     }
 }
