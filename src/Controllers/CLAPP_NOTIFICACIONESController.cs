@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Web.Http.Cors;
-using Seldara.Web.Api.Models;
 using System.Web.Http;
 
 namespace Seldara.Web.Api.Controllers
@@ -22,9 +21,9 @@ namespace Seldara.Web.Api.Controllers
 
                 Repo r = new Repo();
 
-                List<Notificacion> a = r.get_Notificaciones_usuario(numcte);
+                List<Notificacion> notificaciones = r.get_Notificaciones_usuario(numcte);
 
-                return Ok(a);
+                return Ok(notificaciones);
             }
             catch (Exception ex)
             {
