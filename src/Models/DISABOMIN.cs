@@ -9,7 +9,7 @@ namespace Seldara.Web.Api.Models
     public class DISABOMIN
     {
         public long NUMDIS { get; set; }
-        public System.Nullable<System.DateTime> FECCOR { get; set; }
+        public DateTime? FECCOR { get; set; }
         public decimal ABOMIN { get; set; }
         public decimal  BLINDAJE { get; set; }
         public decimal CARCTE { get; set; }

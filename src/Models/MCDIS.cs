@@ -12,7 +12,7 @@ namespace Seldara.Web.Api.Models
         public decimal LIMITEDIS { get; set; }
         public decimal SALDISPDIS { get; set; }
         public decimal ABOMIN { get; set; }
-        public System.DateTime FECCOR { get; set; }
+        public DateTime FECCOR { get; set; }
 
         public decimal SALDOVD { get; set; }
         /// <summary>
