@@ -1,4 +1,4 @@
--- Store audits (the AUDITORIA jobs of Repo.6-9): auditors and their permissions, stores, audits with
+-- Store audits (the AUDITORIA jobs of the Repo pieces for audits and their login): auditors and their permissions, stores, audits with
 -- their stores and rubros, rating groups and ratings, the report catalogue, and the filled-in audits
 -- (header, one detail per rubro, photos). The code reads every key and status as int, VALOR of a
 -- rating as decimal; keys the code never supplies are IDENTITY. ESTATUS 1 = active, 0 = removed.
