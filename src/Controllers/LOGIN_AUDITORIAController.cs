@@ -22,7 +22,7 @@ namespace Seldara.Web.Api.Controllers
 
                 Repo Repo = new Repo();
 
-                var usr = Repo.lOGIN_AUDITORIAS(id, contrasena);
+                var usr = Repo.LOGIN_AUDITORIAS(id, contrasena);
 
                 return Ok(usr);
 

@@ -366,7 +366,7 @@ namespace Seldara.Web.Vale.Repositorio
             return Parametro;
         }
 
-        public USUARIOS lOGIN_AUDITORIAS(int USUARIO, string CLAVE)
+        public USUARIOS LOGIN_AUDITORIAS(int USUARIO, string CLAVE)
         {
             BaseDatos bd = new BaseDatos();
             try
